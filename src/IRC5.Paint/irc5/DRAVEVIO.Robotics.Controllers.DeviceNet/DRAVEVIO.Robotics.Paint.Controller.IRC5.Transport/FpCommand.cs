@@ -1,0 +1,178 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Net.NetworkInformation;
+using System.Text;
+using DRAVEVIO.Robotics.Paint.Logging;
+
+namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
+{
+    /// <summary>
+    /// Representation and event handler for the controllervs FlexPendant commands. This is a singelton class.
+    /// </summary>
+    public class FpCommand : IDisposable
+    {
+
+        internal struct AyncReceive
+        {
+            public System.Net.Sockets.Socket Socket;
+            public byte[] Buffer;
+            public EndPoint EndPoint;
+        }
+
+
+        private const int _receivePort = 9997;
+        private bool _listen;
+        static private FpCommand _instance;
+
+        private Handler<string> _onFpCommand;
+
+        /// <summary>
+        /// Occurs when a message is received from the controller.
+        /// </summary>
+        public event Handler<string> OnFpCommand
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                _onFpCommand = (Handler<string>)Delegate.Combine(_onFpCommand, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                _onFpCommand = (Handler<string>)Delegate.Remove(_onFpCommand, value);
+            }
+        }
+
+        #region Constructor / Destructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="FpCommand"/> class.
+        /// </summary>
+        public FpCommand()
+        {
+            _listen = true;
+
+            try
+            {
+                IPHostEntry ipEntry;
+                try
+                {
+                    ipEntry = Dns.GetHostEntry(Dns.GetHostName());
+                }
+                catch { return; }
+
+
+                foreach (IPAddress ip in ipEntry.AddressList)
+                {
+                    try
+                    {
+                        if (ip.AddressFamily != AddressFamily.InterNetwork)
+                            continue;
+
+                        Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
+                        IPEndPoint ep = new IPEndPoint(ip, _receivePort);
+                        socket.Bind(ep);
+
+                        AyncReceive ayncReceive = new AyncReceive();
+                        ayncReceive.Socket = socket;
+                        ayncReceive.Buffer = new byte[1500];
+                        ayncReceive.EndPoint = ep;
+
+                        socket.BeginReceiveFrom(ayncReceive.Buffer, 0, ayncReceive.Buffer.Length, SocketFlags.None, ref ayncReceive.EndPoint, new AsyncCallback(OnDataReceived), ayncReceive);
+
+
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Exception(e);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Exception(e);
+            }
+        }
+
+        /// <summary>
+        /// Destructor
+        /// </summary>
+        ~FpCommand()
+        {
+            _listen = false;
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets the FlexPendant instance.
+        /// </summary>
+        /// <value>The instance.</value>
+        public static FpCommand Instance
+        {
+            get
+            {
+                try
+                {
+                    if (_instance == null)
+                        _instance = new FpCommand();
+                    return _instance;
+                }
+                catch (Exception e)
+                {
+                    throw new Exception(e.ToString());
+                }
+            }
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Called when data is received on the receiver socket.
+        /// </summary>
+        /// <param name="ar">The sate of the incomming message.</param>
+        private void OnDataReceived(IAsyncResult ar)
+        {
+            if (!_listen)
+                return;
+
+            AyncReceive ayncReceive = (AyncReceive)ar.AsyncState;
+
+            int length;
+            try
+            {
+                length = ayncReceive.Socket.EndReceiveFrom(ar, ref ayncReceive.EndPoint);
+                string strMessage = Encoding.GetEncoding(1252).GetString(ayncReceive.Buffer, 0, length);
+                ThreadPool.QueueUserWorkItem(a =>
+                {
+                    if (_onFpCommand != null)
+                        _onFpCommand(strMessage);
+                });
+            }
+            catch (Exception e)
+            {
+                Log.Exception(e);
+            }
+            ayncReceive.Socket.BeginReceiveFrom(ayncReceive.Buffer, 0, ayncReceive.Buffer.Length, SocketFlags.None, ref ayncReceive.EndPoint, new AsyncCallback(OnDataReceived), ayncReceive);
+        }
+
+        #region IDisposable Members
+
+        void IDisposable.Dispose()
+        {
+            _listen = false;
+        }
+
+        #endregion
+
+        #endregion
+    }
+}

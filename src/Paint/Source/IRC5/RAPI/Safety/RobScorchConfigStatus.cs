@@ -1,0 +1,11 @@
+namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
+{
+    public enum RobScorchConfigStatus
+    {
+        ScorchConfigError,
+        ScorchConfigLoaded,
+        ScorchConfigValidated,
+        ScorchConfigLocked,
+        ScorchConfigMismatch
+    }
+}

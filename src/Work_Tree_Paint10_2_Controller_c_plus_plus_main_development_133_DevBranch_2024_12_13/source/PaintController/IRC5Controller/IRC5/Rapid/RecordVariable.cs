@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using DRAVEVIO.Robotics.Paint.Logging;
+
+namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
+{
+  public class RecordVariable
+  {
+    internal RecordVariable(Rapid rapid, Variable owner)
+    {
+      this.m_strName = owner.Name;
+      this.m_strValue = "";
+      this.m_Rapid = rapid;
+      this.m_Owner = owner;
+      this.m_strType = owner.Type;
+      this.m_TopReference = null;
+      this._items = new List<RecordVariable>();
+      try
+      {
+        this.m_DataType = this.m_Rapid.GetDataType(owner._robSymbolDynamic.GetDataTypeUrl());
+      }
+      catch (Exception ex)
+      {
+        Log.Exception(ex);
+      }
+      try
+      {
+        int num = this.m_DataType == null ? 0 : this.m_DataType.Count;
+        for (int index = 0; index < num; ++index)
+        {
+          string key = this.m_DataType[index];
+          if (!string.IsNullOrEmpty(key))
+          {
+            string name = this.m_DataType[key].Name;
+            if (!string.IsNullOrEmpty(name))
+            {
+              RecordVariable recordVariable = new RecordVariable(rapid, this, key, name);
+              this._items.Add(recordVariable);
+            }
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        Log.Exception(ex);
+      }
+      try
+      {
+        string strValue = owner.Value;
+        this.SetValue(strValue);
+      }
+      catch (Exception ex)
+      {
+        Log.Exception(ex);
+      }
+    }
+
+    internal RecordVariable(Rapid rapid, RecordVariable topReference, string name, string type)
+    {
+      this.m_strValue = "";
+      this.m_Rapid = rapid;
+      this.m_strType = type;
+      this.m_strName = name;
+      this.m_TopReference = topReference;
+      this._items = new List<RecordVariable>();
+      try
+      {
+        this.m_DataType = this.m_Rapid.DataTypes[this.m_strType];
+      }
+      catch (Exception ex)
+      {
+        Log.Exception(ex);
+      }
+      try
+      {
+        int num = this.m_DataType == null ? 0 : this.m_DataType.Count;
+        for (int index = 0; index < num; ++index)
+        {
+          string key = this.m_DataType[index];
+          RecordVariable recordVariable = new RecordVariable(rapid, topReference, key, this.m_DataType[key].Name);
+          this._items.Add(recordVariable);
+        }
+      }
+      catch (Exception ex)
+      {
+        Log.Exception(ex);
+      }
+    }
+
+    public virtual string Type => this.m_strType;
+
+    public string Name => this.m_strName;
+
+    public int Elements => this.m_DataType.Count;
+
+    public RecordVariable this[string name]
+    {
+      get
+      {
+        if (this._items == null)
+          return (RecordVariable) null;
+        foreach (RecordVariable recordVariable in this._items)
+        {
+          if (recordVariable.Name.ToLower() == name.ToLower())
+            return recordVariable;
+        }
+        return (RecordVariable) null;
+      }
+    }
+
+    public RecordVariable this[int index]
+    {
+      get
+      {
+        if (this._items == null)
+          return (RecordVariable) null;
+        return index < this._items.Count && index >= 0 ? this._items[index] : (RecordVariable) null;
+      }
+    }
+
+    public virtual string Value
+    {
+      get
+      {
+        if (this._items.Count == 0)
+          return this.m_strValue;
+        StringBuilder stringBuilder = new StringBuilder("[");
+        for (int index = 0; index < this._items.Count; ++index)
+        {
+          if (index > 0)
+            stringBuilder.Append(", ");
+          stringBuilder.Append(this._items[index].Value);
+        }
+        stringBuilder.Append("]");
+        return stringBuilder.ToString();
+      }
+      set
+      {
+        this.SetValue(value);
+        if (this.m_TopReference != null)
+          this.m_TopReference.ValueChanged();
+        else
+          this.ValueChanged();
+      }
+    }
+
+    public static List<string> SplitValue(string text)
+    {
+      List<string> stringList = new List<string>();
+      if (text.Length < 2 || (int) text[0] != (int) '[' || (int) text[text.Length - 1] != (int) ']')
+      {
+        stringList.Add(text);
+        return stringList;
+      }
+      text = text.Substring(1, text.Length - 2);
+      while (text.Length > 0)
+      {
+        int num = 0;
+        bool flag = false;
+        for (int index = 0; index < text.Length; ++index)
+        {
+          if ((int) text[index] == (int) ',' && !flag && num < 1)
+          {
+            stringList.Add(text.Substring(0, index));
+            text = text.Substring(index, text.Length - index);
+            if ((int) text[0] == (int) ',')
+              text = text.Substring(1);
+            index = -1;
+          }
+          else if ((int) text[index] == (int) '[' && !flag)
+            ++num;
+          else if ((int) text[index] == (int) ']' && !flag)
+            --num;
+          else if ((int) text[index] == (int) '"')
+            flag = !flag;
+        }
+        if (text.Length > 0)
+        {
+          if ((int) text[0] == (int) ',')
+            text = text.Substring(1);
+          stringList.Add(text);
+          text = string.Empty;
+        }
+      }
+      return stringList;
+    }
+
+    private void ValueChanged()
+    {
+      if (this.m_Owner == null)
+        return;
+      this.m_Owner.Value = this.Value;
+    }
+
+    private void SetValue(string value)
+    {
+      if (this._items.Count == 0)
+      {
+        this.m_strValue = value;
+      }
+      else
+      {
+        List<string> stringList = RecordVariable.SplitValue(value);
+        for (int index = 0; index < this._items.Count; ++index)
+          this._items[index].SetValue(stringList[index]);
+      }
+    }
+
+    private Rapid m_Rapid;
+    private Variable m_Owner;
+    private string m_strType;
+    private string m_strName;
+    private DataType m_DataType;
+    internal RecordVariable m_TopReference;
+    private List<RecordVariable> _items;
+    private string m_strValue;
+  }
+}

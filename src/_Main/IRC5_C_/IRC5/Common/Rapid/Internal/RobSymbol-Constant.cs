@@ -1,0 +1,171 @@
+namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
+{
+    using System;
+    using DRAVEVIO.Robotics.Paint.Logging;
+
+    /// <summary>
+    /// Represents a Rapid Constant symbol.
+    /// </summary>
+    public class Constant : RobSymbolBase
+    {
+        private readonly int[] _dim;
+        private readonly int _heap;
+        private readonly int _linked;
+        private readonly int _local;
+        private readonly int _named;
+        private readonly int _nDim;
+        private readonly int _refCount;
+        private readonly int _storage;
+        private readonly string _dataType = string.Empty;
+        private readonly string _typeUrl = string.Empty;
+
+        /// <summary>
+        /// Initializes a new instance of the Constant class.
+        /// </summary>
+        /// <param name="name">The symbol name.</param>
+        /// <param name="url">The url.</param>
+        /// <param name="type">The symbol type.</param>
+        /// <param name="version">The encoding format version.</param>
+        /// <param name="robSymbols">All decoded symbols in a RAPID module.</param>
+        /// <param name="index">The start symbol index.</param>
+        internal Constant(string name, string url, string type, int version, string[] robSymbols, ref int index)
+            : base(name, url, type, version)
+        {
+            try
+            {
+                this._named = int.Parse(robSymbols[index++]);
+                this._linked = int.Parse(robSymbols[index++]);
+                this._local = int.Parse(robSymbols[index++]);
+                this._typeUrl = robSymbols[index++];
+                this._dataType = robSymbols[index++];
+                this._nDim = int.Parse(robSymbols[index++]);
+                this._storage = int.Parse(robSymbols[index++]);
+                this._heap = int.Parse(robSymbols[index++]);
+                this._refCount = 0;
+                this._dim = new int[this._nDim];
+
+                for (int i = 0; i < this._nDim; i++)
+                {
+                    this._dim[i] = int.Parse(robSymbols[index++]);
+                }
+
+                this.values.Add(RobSymbolBase.NAME_OF_DATATYPE, this._dataType);
+                this.values.Add(RobSymbolBase.TYPURL, this._typeUrl);
+            }
+            catch (Exception e)
+            {
+                Log.Exception(e);
+            }
+        }
+
+        /// <summary>
+        /// Gets the named.
+        /// </summary>
+        public int Named
+        {
+            get
+            {
+                return this._named;
+            }
+        }
+
+        /// <summary>
+        /// Gets the linked.
+        /// </summary>
+        public int Linked
+        {
+            get
+            {
+                return this._linked;
+            }
+        }
+
+        /// <summary>
+        /// Gets the local.
+        /// </summary>
+        public int Local
+        {
+            get
+            {
+                return this._local;
+            }
+        }
+
+        /// <summary>
+        /// Gets the type URL.
+        /// </summary>
+        public string TypeUrl
+        {
+            get
+            {
+                return this._typeUrl;
+            }
+        }
+
+        /// <summary>
+        /// Gets the data type.
+        /// </summary>
+        public string DataType
+        {
+            get
+            {
+                return this._dataType;
+            }
+        }
+
+        /// <summary>
+        /// Gets the number of dimensions.
+        /// </summary>
+        public int NDim
+        {
+            get
+            {
+                return this._nDim;
+            }
+        }
+
+        /// <summary>
+        /// Gets the storage.
+        /// </summary>
+        public int Storage
+        {
+            get
+            {
+                return this._storage;
+            }
+        }
+
+        /// <summary>
+        /// Gets the heap.
+        /// </summary>
+        public int Heap
+        {
+            get
+            {
+                return this._heap;
+            }
+        }
+
+        /// <summary>
+        /// Gets the ref count.
+        /// </summary>
+        public int RefCount
+        {
+            get
+            {
+                return this._refCount;
+            }
+        }
+
+        /// <summary>
+        /// Gets the dim.
+        /// </summary>
+        public int[] Dim
+        {
+            get
+            {
+                return this._dim;
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem.Internal;
+
+using mesg = DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem;
+
+namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem.Internal
+{
+    public enum RobIOSignalLogicalState
+    {
+        Unknown = 0,
+        Blocked = 1,
+        Unblocked = 2
+    }
+
+    public enum RobIOSignalValueQuality
+    {
+        Unknown = 0,
+        Good = 1,
+        Bad = 2
+    }
+}

@@ -1,0 +1,7 @@
+namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
+{
+    enum ExceptionType
+    {
+        Format
+    }
+}
