@@ -399,7 +399,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
 
             if ((this.Type & IOSignalType.Group) != 0)
             {
-                maxValue = Math.Pow(2, GetNumberOfSignalBits()) - 1;
+                maxValue = System.Math.Pow(2, GetNumberOfSignalBits()) - 1;
             }
             else
             {

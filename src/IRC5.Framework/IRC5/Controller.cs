@@ -170,6 +170,18 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             }
         }
 
+
+        /// <summary>
+        /// Connects to a controller that <see cref="NetScanner"/> found and logs on as the default local user.
+        /// </summary>
+        public static Controller Create(ControllerInfo info)
+        {
+            Controller controller = new Controller(new TcpTransport(info.Host, info.Port, info.GUID));
+            controller.Connect();
+            controller._initialized = controller.LoginDefaultUserAsLocal() == S_OK;
+            return controller;
+        }
+
         #endregion
 
         #region Node subsystems
@@ -1421,7 +1433,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         {
             Match m = Regex.Match(value, @"-BackupState (?<State>[\w]+)");
             if (!m.Success)
-                throw new RapFormatException(GetType().ToString() + "::UnpackBackupState(value='" + value + "'): no regex match", ExceptionType.Format);
+                throw new RapFormatException(GetType().ToString() + "::UnpackBackupState(value='" + value + "'): no regex match", ExceptionType.Format, value);
             switch (m.Groups["State"].Value)
             {
                 case "None":
@@ -1429,7 +1441,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 case "InProgress":
                     return BackupState.InProgress;
             }
-            throw new RapFormatException(GetType().ToString() + "::UnpackBackupState(value='" + value + "'): unknown state", ExceptionType.Format);
+            throw new RapFormatException(GetType().ToString() + "::UnpackBackupState(value='" + value + "'): unknown state", ExceptionType.Format, value);
         }
 
         public event Handler<Controller, BackupResult> BackupEvent
@@ -1490,7 +1502,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         {
             Match m = Regex.Match(value, @"-BackupEvent (?<State>[\w]+) -SeqNo \d+");
             if (!m.Success)
-                throw new RapFormatException(GetType().ToString() + "::UnpackBackupEvent(value='" + value + "'): no regex match", ExceptionType.Format);
+                throw new RapFormatException(GetType().ToString() + "::UnpackBackupEvent(value='" + value + "'): no regex match", ExceptionType.Format, value);
             switch (m.Groups["State"].Value)
             {
                 case "Finished":
@@ -1498,7 +1510,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 case "Error":
                     return BackupResult.Error;
             }
-            throw new RapFormatException(GetType().ToString() + "::UnpackBackupEvent(value='" + value + "'): unknown state", ExceptionType.Format);
+            throw new RapFormatException(GetType().ToString() + "::UnpackBackupEvent(value='" + value + "'): unknown state", ExceptionType.Format, value);
         }
 
 
@@ -1819,7 +1831,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 if (!strdev[0].StartsWith("-noelts"))
                     return new StorageDevice[0];
                 int noelts = int.Parse(strdev[0].Substring("-noelts".Length).Trim(new char[] { ' ' }));
-                for (int i = 0; i < Math.Min(noelts, strdev.Length - 1); i++)
+                for (int i = 0; i < System.Math.Min(noelts, strdev.Length - 1); i++)
                 {
                     try
                     {

@@ -12,7 +12,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
         /// <summary>
         /// Holds the EventLogInstance
         /// </summary>
-        private EventLog.Internal.Registry m_Registry;
+        private Internal.Registry m_Registry;
 
         /// <summary>
         /// The <see cref="MessageData"/> description of the <see cref="Message"/>.
@@ -21,7 +21,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
         #endregion Fields
 
         #region Properties
-        internal EventLog.Internal.Registry Registry { get { return m_Registry; } }
+        internal Internal.Registry Registry { get { return m_Registry; } }
         internal MessageData MessageData { get { return m_MessageData; } }
         #endregion Properties
 
@@ -32,7 +32,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
         /// <param name="message">Message is a config-file line read from an event-log file addressable in the IRC5 file system.
         ///<para/>Ex: "-SQN 4494 -Domain 8 -Type "State Change" -Number 3424 -TargetName "Mechanical Unit Group Guard Lo0 open" -TimeStamp 1401715900, -Params "Guard lo0" "  ""
         /// <para/>-SQN: Sequence number</param>
-        internal Message(EventLog.Internal.Registry registry, string message)
+        internal Message(Internal.Registry registry, string message)
         {
             var a = message.IndexOf("-SQN ") + "-SQN ".Length;
             var b = message.IndexOf(' ', a);

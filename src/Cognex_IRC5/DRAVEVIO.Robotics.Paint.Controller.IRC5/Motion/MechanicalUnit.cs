@@ -5,11 +5,11 @@ using System.Xml;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
-using Convert = DRAVEVIO.Robotics.Paint.Convert.Convert;
 using Math = DRAVEVIO.Robotics.Paint.Math;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
 {
+    using Convert = DRAVEVIO.Robotics.Paint.Convert.Convert;
     public class MechanicalUnit : RobotClient
     {
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DRAVEVIO.Robotics.Paint.IO;
-using DRAVEVIO.Robotics.Paint.Controller.RCP;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;

@@ -39,7 +39,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EPS
 			string[] items = value.Split('\t');
 			if (items.Length < 2) return units.ToArray();
 			int count = int.Parse(items[0]);
-			for (int i = 1; i < Math.Min(count + 1, items.Length); i++)
+			for (int i = 1; i < System.Math.Min(count + 1, items.Length); i++)
 			{
 				string[] item = items[i].Split(';');
 				if (item.Length > 1)

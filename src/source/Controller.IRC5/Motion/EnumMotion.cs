@@ -101,6 +101,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
     /// </summary>
     public enum UnitType
     {
+        Unknown = 0,
         None = 0,
         Robot = 1,
         TcpRobot = 2,

@@ -157,6 +157,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         Bus = 8,
         Category = 16,
         Blocked = 32,
-        CategoryPON = 64
+        CategoryPON = 64,
+        CategoryRCP = 128
     }
 }

@@ -6,7 +6,6 @@ using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.Convert;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
-using DRAVEVIO.Robotics.Paint.Controller.IRC5.Exceptions;
 
 #endregion
 

@@ -89,7 +89,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private ModuleType m_Type;
         private FileSystemHelper m_FileSystemHelper;
 
-        private Rapid.Internal.RobSymbolBase m_RSD;
+        private Internal.RobSymbolBase m_RSD;
 
         internal Module(string module, ModuleType type, Task task, RobotCommunicationProtocol rcp)
             : base(task.Url + "/" + module, rcp)
@@ -257,7 +257,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get 
             {
-                Rapid.Internal.Module module = Rapid.Internal.RobSymbolHelper.GetSymbolProperties(this.RCP, this.Url, this.Url) as Rapid.Internal.Module;
+                Internal.Module module = Internal.RobSymbolHelper.GetSymbolProperties(this.RCP, this.Url, this.Url) as Internal.Module;
                 return ((module != null) && (module.Changed > 0));
             }
         }
@@ -806,20 +806,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             args.Append(" -SymTyp ");
             args.Append((int)symType);
 
-            List<Rapid.Internal.RobSymbolBase> symbols = Rapid.Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
+            List<Internal.RobSymbolBase> symbols = Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
             int local = 0;
             foreach (var item in symbols)
             {
                 switch (item.Type)
                 {
-                    case Rapid.Internal.RobSymbolType.Constant:
-                        local = ((Rapid.Internal.Constant)item).Local;
+                    case Internal.RobSymbolType.Constant:
+                        local = ((Internal.Constant)item).Local;
                         break;
-                    case Rapid.Internal.RobSymbolType.Variable:
-                        local = ((Rapid.Internal.Variable)item).Local;
+                    case Internal.RobSymbolType.Variable:
+                        local = ((Internal.Variable)item).Local;
                         break;
-                    case Rapid.Internal.RobSymbolType.Persistent:
-                        local = ((Rapid.Internal.Persistent)item).Local;
+                    case Internal.RobSymbolType.Persistent:
+                        local = ((Internal.Persistent)item).Local;
                         break;
                 }
 
@@ -855,7 +855,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             args.Append(" -TypURL ");
             args.Append(symbol.GetDataTypeUrl());
 
-            symbols = Rapid.Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
+            symbols = Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
             foreach (RobSymbolBase item in symbols)
                 if (item.Url.Split('/').Length < 5)
                     variables.Add(new Variable(this.Task, item));
@@ -1446,14 +1446,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>
         /// Gets the RapidObject of the module. Used for communication with the modules RCP.
         /// </summary>
-        public Rapid.Internal.Module RobSymbol
+        public Internal.Module RobSymbol
         {
             get
             {
                 if (m_RSD == null)
-                    m_RSD = Rapid.Internal.RobSymbolHelper.GetSymbolProperties(this.RCP, this.Url, this.Url);
+                    m_RSD = Internal.RobSymbolHelper.GetSymbolProperties(this.RCP, this.Url, this.Url);
 
-                return m_RSD as Rapid.Internal.Module; 
+                return m_RSD as Internal.Module; 
             }
         }
 
@@ -1716,9 +1716,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     int index = 0;
                     symbol_data = value.Substring(value.IndexOf(';') + 1).Split(';');
                     //#2;e2[-1][3];e2[ 3] Sym2 num [ 13:5 - 13:11]  0 0 num ;2;1;e6[ 1] RETRY * Statement construct outside of an errorhandler. [ 15:13 - 15:18] 0;
-                    RobSymbolBase ret = Rapid.Internal.RobSymbolFactory.Create(symbol_data, version, ref index);
+                    RobSymbolBase ret = Internal.RobSymbolFactory.Create(symbol_data, version, ref index);
                     if ((symbol_data.Length - 1) != index)
-                        throw new Exception(typeof(Rapid.Internal.RobSymbolFactory) + "::RobSymbolBase(...): Not all data has been processed!");
+                        throw new Exception(typeof(Internal.RobSymbolFactory) + "::RobSymbolBase(...): Not all data has been processed!");
                     return ret;
                 }
             }
@@ -1928,7 +1928,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <returns>The routines in a list of RobSymbolBase</returns>
         public List<RobSymbolBase> GetRoutines(SymbolType symbolType)
         {
-            List<Rapid.Internal.RobSymbolBase> routines = Rapid.Internal.RobSymbolHelper.SearchSymbolsByRegularExpression(this.m_Task.RCP, this.Url, true, Internal.RobSymbolSearchOutput.All, "", Internal.RobSymbolSearchMethod.Scope, string.Empty, symbolType);
+            List<Internal.RobSymbolBase> routines = Internal.RobSymbolHelper.SearchSymbolsByRegularExpression(this.m_Task.RCP, this.Url, true, Internal.RobSymbolSearchOutput.All, "", Internal.RobSymbolSearchMethod.Scope, string.Empty, symbolType);
             routines.Sort();
             return routines;
         }
@@ -1942,11 +1942,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             string name = symbolType.ToString();
 
-            List<Rapid.Internal.RobSymbolBase> symbols = this.SearchSymbolsBodyByRegExp("^" + name + ".*");
+            List<Internal.RobSymbolBase> symbols = this.SearchSymbolsBodyByRegExp("^" + name + ".*");
 
             List<string> names = new List<string>();
 
-            foreach (Rapid.Internal.RobSymbolBase symbol in symbols)
+            foreach (Internal.RobSymbolBase symbol in symbols)
                 names.Add(symbol.Name);
 
             int i = 1;
@@ -1959,9 +1959,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return name + i.ToString();
         }
 
-        private List<Rapid.Internal.RobSymbolBase> SearchSymbolsBodyByRegExp(string regExp)
+        private List<Internal.RobSymbolBase> SearchSymbolsBodyByRegExp(string regExp)
         {
-            List<Rapid.Internal.RobSymbolBase> symbols = new List<Internal.RobSymbolBase>();
+            List<Internal.RobSymbolBase> symbols = new List<Internal.RobSymbolBase>();
 
             StringBuilder args = new StringBuilder();
             args.Append(" -Recursive ");
@@ -1971,7 +1971,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             args.Append(" -VarTyp 3");
             args.Append(" -RegExp \"" + regExp + "\"");
 
-            symbols = Rapid.Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
+            symbols = Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
             symbols.Sort();
 
             return symbols;

@@ -6,7 +6,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// <summary>
     /// representation of a row and column
     /// </summary>
-    public struct TextRange
+    public class TextRange
     {
         /// <summary> text range from the start to the end of any text</summary>
         public static TextRange Default = new TextRange(TextPosition.Empty, TextPosition.Infinite);
@@ -20,6 +20,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// end position
         /// </summary>
         public TextPosition End;
+
+        public TextRange()
+        {
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TextRange"/> class.

@@ -21,6 +21,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
     public enum RobSymbolSearchMethod
     {
+        Undefined = -1,
         None = 0,
         Block = 1,
         Scope = 2,

@@ -1,5 +1,4 @@
 using System;
-using DRAVEVIO.Robotics.Paint.Controller.IRC5.FileServices;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 {
