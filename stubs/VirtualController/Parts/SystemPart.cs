@@ -98,6 +98,17 @@ namespace VirtualController
                 case "SUB State": return Reply.Ok(State);
                 case "GET Mode":
                 case "SUB Mode": return Reply.Ok(Mode);
+                case "SET StateUsingKeyLess":
+                    if (r.Args != "RUN" && r.Args != "STAND_BY")
+                        return Reply.Error();
+                    SetState(r.Args);
+                    return Reply.Ok();
+                case "SET OPMode":
+                    string mode = (r.Arg("opmode") ?? "").ToUpperInvariant();
+                    if (mode != "AUTO" && mode != "MANR" && mode != "MANF")
+                        return Reply.Error();
+                    SetMode(mode);
+                    return Reply.Ok();
             }
             return null;
         }
