@@ -183,8 +183,51 @@ namespace VirtualController
             return false;
         }
 
+        /// <summary>
+        /// Childs on CONFIG (the domains, GetArray format), SaveAs on CONFIG/&lt;domain&gt; (writes the domain's text
+        /// to the file named), Attribute Get/Set on CONFIG/&lt;domain&gt;/&lt;type&gt; by the decimal public id.
+        /// </summary>
         public override Reply Handle(Request r)
         {
+            string[] path = r.Url.Split('/');
+            if (path[0] != "CONFIG")
+                return null;
+            if (path.Length == 1 && r.Is("GET", "CONFIG", "Childs"))
+            {
+                IList<string> domains = Domains;
+                int mark = Math.Clamp(int.Parse(r.Arg("mark") ?? "0"), 0, domains.Count);
+                StringBuilder sb = new StringBuilder();
+                sb.AppendFormat("-noelts,all,mark,cc {0},1,{1},0", domains.Count - mark, domains.Count);
+                for (int i = mark; i < domains.Count; i++)
+                    sb.Append('\t').Append(domains[i]).Append(";CfgD");
+                return Reply.Ok(sb.ToString());
+            }
+            if (path.Length == 2 && r.Op == "GET" && r.Property == "SaveAs")
+            {
+                string file = r.Arg("File");
+                if (!HasDomain(path[1]) || string.IsNullOrEmpty(file))
+                    return Reply.Error();
+                File.WriteAllText(Device.Disk(file), Text(path[1]), Encoding.Latin1);
+                return Reply.Ok();
+            }
+            if (path.Length == 3 && r.Property == "Attribute" && (r.Op == "GET" || r.Op == "SET"))
+            {
+                if (!HasDomain(path[1]))
+                    return Reply.Error();
+                List<CfgInstance> instances = Instances(path[1], path[2]);
+                string attribute = r.Arg("Attribute") ?? "";
+                int id;
+                CfgInstance instance = int.TryParse(r.Arg("Instance"), out id) ? instances.Find(c => c.Id == id) : null;
+                if (instance == null || !instances.Exists(c => c[attribute] != null))
+                    return Reply.Error();
+                if (r.Op == "GET")
+                    return Reply.Ok("-Value " + (instance[attribute] ?? ""));
+                string value = r.Arg("Value");
+                if (value == null)
+                    return Reply.Error();
+                Set(path[1], path[2], id, attribute, value);
+                return Reply.Ok();
+            }
             return null;
         }
     }
