@@ -1,4 +1,6 @@
 // Stand-in for an IRC5 paint robot controller: the event log, one list of entries per domain.
+using System.Text;
+
 namespace VirtualController
 {
     /// <summary>
@@ -51,11 +53,68 @@ namespace VirtualController
                 TimeStamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                 Params = parameters
             });
+            Device.Publish("EVENTLOGS", "ChangeCount", "-SeqNo " + _sequence);
         }
+
+        /// <summary>The domains that the log keeps, in order.</summary>
+        public static readonly int[] Domains = { Operational, System, Hardware, Program, Motion, IO, User };
 
         public override Reply Handle(Request r)
         {
+            if (r.Url == "EVENTLOGS")
+            {
+                if (r.Is("GET", r.Url, "Childs"))
+                    return Reply.Ok(string.Format("-noelts,all,mark,cc {0},1,{0},0\t", Domains.Length)
+                        + string.Join("\t", Domains.Select(d => d + ";ElogDomain")));
+                if (r.Is("SET", r.Url, "ClearLog"))
+                {
+                    Entries.Clear();
+                    return Reply.Ok();
+                }
+                return null;
+            }
+            int domain;
+            if (!r.Url.StartsWith("EVENTLOGS/") || !int.TryParse(r.Url.Substring("EVENTLOGS/".Length), out domain)
+                || Array.IndexOf(Domains, domain) < 0)
+                return null;
+            List<ElogEntry> entries = Entries.FindAll(e => e.Domain == domain);
+            if (r.Is("GET", r.Url, "NoOfEvents"))
+                return Reply.Ok("-NoOfEvents " + entries.Count);
+            if (r.Is("SET", r.Url, "ClearLog"))
+            {
+                Entries.RemoveAll(e => e.Domain == domain);
+                return Reply.Ok();
+            }
+            if (r.Is("GET", r.Url, "Log"))
+                return Reply.Ok(Log(entries, int.Parse(r.Arg("GTSeqNo") ?? "-1"), r.Arg("Mode"), int.Parse(r.Arg("MaxNoMess") ?? "0")));
             return null;
+        }
+
+        /// <summary>
+        /// The entries of a domain as Log answers them: FIFO those after the sequence number, oldest first; LIFO those
+        /// before it (-1: all), newest first; at most max (0: all). Every answer is complete.
+        /// </summary>
+        private static string Log(List<ElogEntry> entries, int sequence, string mode, int max)
+        {
+            List<ElogEntry> found;
+            if (mode == "FIFO")
+                found = entries.FindAll(e => e.Sequence > sequence);
+            else
+            {
+                found = entries.FindAll(e => sequence == -1 || e.Sequence < sequence);
+                found.Reverse();
+            }
+            if (max > 0 && found.Count > max)
+                found.RemoveRange(max, found.Count - max);
+            StringBuilder reply = new StringBuilder("-NoMess,Complete " + found.Count + ",1 ");
+            foreach (ElogEntry e in found)
+            {
+                reply.AppendFormat("\t-SQN {0} -Domain {1} -Type \"{2}\" -Number {3} -TargetName \"{4}\" -TimeStamp {5}",
+                    e.Sequence, e.Domain, e.Type, e.Number, e.Target, e.TimeStamp);
+                if (e.Params != null && e.Params.Length > 0)
+                    reply.Append(" -Params \"" + string.Join("\",\"", e.Params) + "\"");
+            }
+            return reply.ToString();
         }
     }
 }
