@@ -1032,7 +1032,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
         private string GetControllerLanguage()
         {
-            return GetEnvironmentVariable("LANGUAGE") ?? "en";
+            return FileSystem.GetLanugage() != null ? FileSystem.GetLanugage().Name : GetEnvironmentVariable("LANGUAGE") ?? "en";
         }
 
         /// <summary>

@@ -103,11 +103,13 @@ namespace VirtualController
                         return Reply.Error();
                     SetState(r.Args);
                     return Reply.Ok();
+                case "SET Language": Language = r.Arg("Language"); return Reply.Ok();
                 case "SET OPMode":
                     string mode = (r.Arg("opmode") ?? "").ToUpperInvariant();
                     if (mode != "AUTO" && mode != "MANR" && mode != "MANF")
                         return Reply.Error();
                     SetMode(mode);
+                    Device.Part<ElogPart>().Write(ElogPart.Operational, 17, "State Change", "", mode);
                     return Reply.Ok();
             }
             return null;
