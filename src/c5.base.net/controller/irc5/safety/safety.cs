@@ -829,7 +829,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
 
             for (int i = 0; i < elementCount; i++)
             {
-                elementArray[i] = (elementValues[i] == '1') ? true : false;
+                elementArray[i] = (elementValues[i + 1] == '1') ? true : false;
             }
 
             return elementArray;
