@@ -417,7 +417,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
         {
             add 
             {
-                _coordinateSystemChanged += value;
                 
                 try
                 {
@@ -427,6 +426,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                 {
                     Log.Exception(e);
                 }
+                _coordinateSystemChanged += value;
             }
             remove 
             { 
@@ -438,7 +438,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
         {
             add
             {
-                _workObjectChanged += value;
                 try
                 {
                     value(this, Workobject);
@@ -447,6 +446,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                 {
                     Log.Exception(e);
                 }
+                _workObjectChanged += value;
             }
             remove
             {
@@ -458,7 +458,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
         {
             add
             {
-                _toolChanged += value;
                 try
                 {
                     value(this, Tool);
@@ -467,6 +466,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                 {
                     Log.Exception(e);
                 }               
+                _toolChanged += value;
             }
             remove 
             { 
