@@ -133,6 +133,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 _rapid = new Lazy<Rapid.Rapid>(() => new Rapid.Rapid(this), true);
                 _uas = new Lazy<UAS.UAS>(() => { return new UAS.UAS(this) { User = String.Empty }; }, true);
                 _eps = new Lazy<EPS.EPS>(() => new EPS.EPS(this), true);
+                _ipc = new Lazy<Messaging.IPC>(() => new Messaging.IPC(this), true);
 
                 _operatorIO = new Lazy<UIInstructions.RobUIInstructions>(() => new UIInstructions.RobUIInstructions(this), true);
                 _devices = new Lazy<Devices.Devices>(() => new Devices.Devices(this), true);
@@ -216,6 +217,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         private Lazy<EventLog.EventLog> _eventLog;
         private Lazy<Rapid.Rapid> _rapid;
         private Lazy<EPS.EPS> _eps;
+        private Lazy<Messaging.IPC> _ipc;
+        public Messaging.IPC IPC
+        {
+            get { return _ipc.Value; }
+        }
         internal virtual UAS.UAS UAS
         {
             get { return _uas.Value; }
@@ -1650,7 +1656,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 case "mod":
                     privileges = Privileges.Modify;
                     break;
-                case "exec":
+                case "exe":
                     privileges = Privileges.Execute;
                     break;
                 case "pend_mod":
