@@ -78,7 +78,8 @@ namespace Robotics.Tests
             controller.ModeChanged += (c, mode, conditions) => changes.Enqueue(conditions);
             controller.SpeedRatio = 50;
             Assert.Equal(S_OK, controller.Safety.SetOPMode("Automatic"));
-            Assert.True(VirtualControllerFixture.WaitFor(() => controller.Mode == (ControllerMode.Automatic | ControllerMode.NotAcknowledged)));
+            Assert.True(VirtualControllerFixture.WaitFor(() => changes.Any(a => a != null && a.Length > 0)));
+            Assert.Equal(ControllerMode.Automatic | ControllerMode.NotAcknowledged, controller.Mode);
             Assert.True(Logged(ElogPart.Operational, 17, "State Change", "AUTO"));
             AutoConditionRequest speed = changes.Last(a => a != null && a.Length > 0).Single();
             Assert.Equal(AutoCondition.SpeedOverride, speed.AutoCondition);

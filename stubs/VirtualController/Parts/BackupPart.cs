@@ -10,7 +10,7 @@ namespace VirtualController
     public class BackupPart : Part
     {
         /// <summary>How long a backup or a diagnostics run takes, in milliseconds.</summary>
-        public int Duration = 300;
+        public int Duration = 500;
 
         private static readonly string[] Folders = { "HOME", "RAPID", "SYSPAR" };
         private const uint DiagnosticsRunning = 0x00048002;
