@@ -86,7 +86,7 @@ namespace VirtualController
                         Send(f[0] + " " + Reply.S_OK + " ");
                         continue;
                     }
-                    Request request = new Request { Session = this, Op = f[1] };
+                    Request request = new Request { Session = this, Op = f[1], Url = "", Property = "", Args = "" };
                     if (f[1] == "QSENDB")
                         request.Buffer = Convert.FromBase64String(f[2]);
                     else
