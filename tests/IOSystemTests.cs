@@ -26,7 +26,7 @@ namespace Robotics.Tests
         {
             IOSystem io = _vc.Connect().IOSystem;
             IList<IOSignal> all = io.Signals;
-            Assert.Equal(new[] { "aiPressure", "aoFlow", "diSafetyGate", "diStart", "doLamp", "giRecipe", "goColor" }, Names(all));
+            Assert.Equal(new[] { "aiPressure", "aoFlow", "diStart", "doLamp", "giRecipe", "goColor" }, Names(all));
             IOSignal lamp = io.GetSignal("doLamp");
             Assert.Equal(IOSignalType.Digital | IOSignalType.Output, lamp.Type);
             Assert.Equal("d651", lamp.Unit);

@@ -158,6 +158,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         Category = 16,
         Blocked = 32,
         CategoryPON = 64,
-        CategoryRCP = 128
+        CategoryRCP = 16
     }
 }
