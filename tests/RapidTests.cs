@@ -1,0 +1,96 @@
+using DRAVEVIO.Robotics.Paint.Controller.IRC5;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
+using VirtualController;
+
+namespace Robotics.Tests
+{
+    [Collection("VirtualController")]
+    public class RapidTests
+    {
+        private readonly VirtualControllerFixture _vc;
+
+        public RapidTests(VirtualControllerFixture vc)
+        {
+            _vc = vc;
+        }
+
+        private Module MainModule(Controller controller)
+        {
+            return controller.Rapid.GetTask("T_ROB1").GetModule("MainModule");
+        }
+
+        [Fact]
+        public void TasksAndTheirModulesAreListed()
+        {
+            Rapid rapid = _vc.Connect().Rapid;
+            Assert.Equal(new[] { "T_ROB1" }, rapid.Tasks.Select(t => t.Name));
+            Assert.Equal("T_ROB1", rapid.DefaultTask.Name);
+            DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Task task = rapid.GetTask("t_rob1");
+            Assert.Same(rapid.DefaultTask, task);
+            Assert.Equal(new[] { "MainModule", "user" }, task.Modules.Select(m => m.Name));
+            Assert.Equal(ModuleType.Program, task.GetModule("MainModule").Type);
+            Assert.Equal(ModuleType.System, task.GetModule("USER").Type);
+            Assert.Null(task.GetModule("NoSuchModule"));
+        }
+
+        [Fact]
+        public void DataTypesHaveTheirComponentsAndAliasesTheirBase()
+        {
+            Rapid rapid = _vc.Connect().Rapid;
+            DataType pos = rapid.DataTypes["pos"];
+            Assert.Equal(new[] { "x", "y", "z" }, Enumerable.Range(0, pos.Count).Select(i => pos[i]));
+            Assert.Equal("num", pos.GetTypeName(0));
+            Assert.Equal("pose : [trans:pos : [x:num, y:num, z:num], rot:orient : [q1:num, q2:num, q3:num, q4:num]]", rapid.DataTypes["pose"].GetDefinition(true));
+            Assert.Equal("dionum : num", rapid.DataTypes["dionum"].GetDefinition(true));
+            DataType robtarget = rapid.GetDataType("RAPID/robtarget");
+            Assert.Equal("robtarget", robtarget.Name);
+            Assert.Equal("confdata", robtarget.GetTypeName(2));
+        }
+
+        [Fact]
+        public void InstructionTypesHaveTheirArguments()
+        {
+            Rapid rapid = _vc.Connect().Rapid;
+            InstructionType moveJ = rapid.InstructionTypes["movej"];
+            Assert.Equal(new[] { "ToPoint", "Speed", "Zone", "Tool", "WObj" }, moveJ.Arguments.Select(a => a.Name));
+            Assert.Equal("robtarget", moveJ.GetArgument("ToPoint").Type);
+            Assert.True(moveJ.GetArgument("WObj").Optional);
+            Assert.False(moveJ.GetArgument("Speed").Optional);
+            Assert.Equal(new[] { "String", "Num", "Bool", "Pos" }, rapid.InstructionTypes["tpwrite"].Arguments.Select(a => a.Name));
+
+            InstructionType[] own = rapid.DefaultTask.GetInstructionTypes();
+            Assert.Equal(new[] { "main", "paint", "double", "onAlarm" }, own.Select(i => i.Name));
+            InstructionType paint = own[1];
+            Assert.Equal(new[] { "layers", "fast" }, paint.Arguments.Select(a => a.Name));
+            Assert.True(paint.Arguments[1].Optional);
+        }
+
+        [Fact]
+        public void ModuleSymbolsAreReadFromTheText()
+        {
+            Module module = MainModule(_vc.Connect());
+            IList<Variable> variables = module.GetModuleVariables();
+            Assert.Equal(new[] { "counter", "ready", "message", "maxCount", "speeds", "home", "gun" }, variables.Select(v => v.Name));
+            Variable speeds = module.GetVariable("speeds");
+            Assert.Equal("num", speeds.Type);
+            Assert.True(speeds.IsArray);
+            Assert.Equal(new[] { 3 }, speeds.Dimensions);
+            Assert.Equal("Persistent", module.GetVariable("message").DefinitionType.ToString());
+
+            List<Variable> nums = module.GetVariables(variables[0].RobSymbol, new TextPosition(12, 9), SymbolType.Data, false);
+            Assert.Equal(new[] { "answer", "counter", "hidden", "layerCount", "maxCount", "reg1", "reg2", "speeds" }, nums.Select(v => v.Name));
+            Assert.Equal(new[] { "double", "main", "onAlarm", "paint" }, module.GetRoutines(SymbolType.Routine).Select(r => r.Name));
+            Assert.Equal("Variable1", module.GetDefaultName(SymbolType.Variable));
+
+            Assert.Equal("HOME:/MainModule.mod", module.RobSymbol.FileName);
+            Assert.Equal(ModuleAttributes.None, module.Attributes);
+            Assert.Equal(ModuleAttributes.SysModule, module.Task.GetModule("user").Attributes);
+            Assert.False(module.Task.GetModule("user").IsChanged);
+        }
+
+        private static string RapidSymbolTypeOf(Variable v)
+        {
+            return v.DefinitionType.ToString();
+        }
+    }
+}
