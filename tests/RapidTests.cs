@@ -1,5 +1,6 @@
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
+using DRAVEVIO.Robotics.Paint;
 using VirtualController;
 
 namespace Robotics.Tests
@@ -88,9 +89,94 @@ namespace Robotics.Tests
             Assert.False(module.Task.GetModule("user").IsChanged);
         }
 
-        private static string RapidSymbolTypeOf(Variable v)
+        [Fact]
+        public void AtomicValuesAreReadAndWritten()
         {
-            return v.DefinitionType.ToString();
+            Controller controller = _vc.Connect();
+            Module module = MainModule(controller);
+            Variable counter = module.GetVariable("counter");
+            Variable message = controller.Rapid.GetVariable("message");
+            Variable ready = module.GetModuleVariables().Single(v => v.Name == "ready");
+            Assert.Equal("0", counter.Value);
+            Assert.Equal("\"Hello\"", message.Value);
+            Assert.Equal("FALSE", ready.Value);
+
+            counter.Value = "7";
+            message.Value = "\"Good bye\"";
+            ready.Value = "TRUE";
+            Assert.Equal("7", counter.Value);
+            Assert.Equal("\"Good bye\"", message.Value);
+            Assert.Equal("TRUE", ready.Value);
+            Assert.Equal("7", controller.Rapid.GetValue("RAPID/T_ROB1/MainModule/counter"));
+            Assert.Equal(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/counter", "0"));
+            Assert.Equal("0", counter.Value);
+            message.Value = "\"Hello\"";
+            ready.Value = "FALSE";
+        }
+
+        [Fact]
+        public void ArrayItemsAreReadAndWritten()
+        {
+            Variable speeds = MainModule(_vc.Connect()).GetVariable("speeds");
+            Assert.Equal("[100,200,300]", speeds.Value);
+            Assert.Equal("200", speeds[1].Value);
+            speeds[1].Value = "250";
+            Assert.Equal("250", speeds[1].Value);
+            Assert.Equal("[100,250,300]", speeds.Value);
+            speeds[1].Value = "200";
+        }
+
+        [Fact]
+        public void RecordsAreReadAndWrittenByComponent()
+        {
+            Controller controller = _vc.Connect();
+            Variable home = MainModule(controller).GetVariable("home");
+            RecordVariable record = Variable.AsRecord(controller.Rapid, home);
+            Assert.Equal(3, record.Elements);
+            Assert.Equal("800", record["z"].Value);
+            record["z"].Value = "750";
+            Assert.Equal("[500,0,750]", home.Value);
+
+            RecordVariable gun = Variable.AsRecord(controller.Rapid, controller.Rapid.GetVariable("gun"));
+            Assert.Equal("250", gun["tframe"]["trans"]["z"].Value);
+            Assert.Equal("[0, 0, 100]", gun["tload"]["cog"].Value);
+            record["z"].Value = "800";
+        }
+
+        [Fact]
+        public void ValueChangesAreRaised()
+        {
+            Controller controller = _vc.Connect();
+            Variable counter = MainModule(controller).GetVariable("counter");
+            List<string> seen = new List<string>();
+            Handler<Variable, string> handler = (v, value) => { lock (seen) seen.Add(value); };
+            counter.ValueChanged += handler;
+            MainModule(_vc.Connect()).GetVariable("counter").Value = "3";
+            Assert.True(VirtualControllerFixture.WaitFor(() => { lock (seen) return seen.Contains("3"); }));
+            counter.ValueChanged -= handler;
+            counter.Value = "0";
+        }
+
+        [Fact]
+        public void WrongTypeOrConstantIsRefused()
+        {
+            Controller controller = _vc.Connect();
+            Module module = MainModule(controller);
+            Variable counter = module.GetVariable("counter");
+            counter.Value = "\"text\"";
+            Assert.Equal("0", counter.Value);
+            Assert.NotEqual(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/ready", "1"));
+            Assert.NotEqual(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/home", "[1,2]"));
+            Assert.NotEqual(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/maxCount", "11"));
+            Assert.Equal("10", module.GetVariable("maxCount").Value);
+        }
+
+        [Fact]
+        public void SymbolDeclarationIsTheDeclarationsRange()
+        {
+            SymbolDecl decl = MainModule(_vc.Connect()).GetVariable("ready").GetSymbolDecl();
+            TextRange range = Assert.Single(decl.Ranges);
+            Assert.Equal(new TextRange(3, 5, 3, 28).ToString(), range.ToString());
         }
     }
 }

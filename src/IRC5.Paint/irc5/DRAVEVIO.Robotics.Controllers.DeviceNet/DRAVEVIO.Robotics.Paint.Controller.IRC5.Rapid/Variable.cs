@@ -200,7 +200,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
 		private string GetFullURL()
 		{
-			return Controller.GetUrl(RCP) + "/" + _robSymbolDynamic.Url;
+			return Controller.GetUrl(RCP) + "/" + _robSymbolDynamic.Url.TrimStart('/');
         }
 
 		/// <summary> liefert den Datentype der Persistente-Variable</summary>
