@@ -83,7 +83,7 @@ namespace Robotics.Tests
             Assert.Equal(new[] { "double", "main", "onAlarm", "paint" }, module.GetRoutines(SymbolType.Routine).Select(r => r.Name));
             Assert.Equal("Variable1", module.GetDefaultName(SymbolType.Variable));
 
-            Assert.Equal("HOME:/MainModule.mod", module.RobSymbol.FileName);
+            Assert.EndsWith("/MainModule.mod", module.RobSymbol.FileName);
             Assert.Equal(ModuleAttributes.None, module.Attributes);
             Assert.Equal(ModuleAttributes.SysModule, module.Task.GetModule("user").Attributes);
             Assert.False(module.Task.GetModule("user").IsChanged);
@@ -177,6 +177,152 @@ namespace Robotics.Tests
             SymbolDecl decl = MainModule(_vc.Connect()).GetVariable("ready").GetSymbolDecl();
             TextRange range = Assert.Single(decl.Ranges);
             Assert.Equal(new TextRange(3, 5, 3, 28).ToString(), range.ToString());
+        }
+        private static string Line(Module module, int line)
+        {
+            TextRange range = new TextRange(line, 1, line, 200);
+            return module.GetText(ref range);
+        }
+
+        [Fact]
+        public void TextIsSetThroughATemporaryFileAndReadBack()
+        {
+            Controller controller = _vc.Connect();
+            Module module = MainModule(controller);
+            string original = module.Text;
+            ulong cc = module.ChangeCount;
+            Assert.StartsWith("MODULE MainModule\n    VAR num counter := 0;", original);
+
+            module.Text = original.Replace("    LOCAL VAR num hidden := 1;", "    VAR num added := 4;");
+            Assert.Contains("VAR num added := 4;", module.Text);
+            Assert.Equal(cc + 1, module.ChangeCount);
+            Assert.Equal("4", module.GetVariable("added").Value);
+            Assert.Empty(Directory.GetFiles(_vc.Device.Disk(controller.TranslatePath("%TEMP%")), "*.tmp"));
+
+            module.Text = original;
+            Assert.Equal(original, module.Text);
+            Assert.Null(module.GetVariable("added"));
+        }
+
+        [Fact]
+        public void TextRangeIsRead()
+        {
+            Module module = MainModule(_vc.Connect());
+            TextRange range = new TextRange(3, 5, 3, 200);
+            RobRetrievalStatus status = RobRetrievalStatus.Failed;
+            Assert.Equal("VAR bool ready := FALSE;", module.GetText(ref range, ref status));
+            Assert.Equal(RobRetrievalStatus.OK, status);
+            Assert.Equal(28, range.End.Column);
+            range = new TextRange(1, 1, 2, 7);
+            Assert.Equal("MODULE MainModule\n    VAR", module.GetText(ref range));
+            range = new TextRange(30, 1, 99, 1);
+            module.GetText(ref range, ref status);
+            Assert.Equal(RobRetrievalStatus.EndOfFile, status);
+        }
+
+        [Fact]
+        public void TextIsInsertedReplacedAndDeleted()
+        {
+            Module module = MainModule(_vc.Connect());
+            string original = module.Text;
+            ulong cc;
+            Assert.Equal(0x00048000u, module.Insert(RobReplaceMode.InsertAfter, new TextPosition(12, 9), "\n        reg1 := 1;", RobQueryMode.Try, out cc));
+            Assert.Equal(module.ChangeCount, cc);
+            Assert.Equal("        reg1 := 1;", Line(module, 13));
+            Assert.Equal(0x00048000u, module.Replace(new TextRange(13, 9, 13, 18), "reg2 := 2;", RobQueryMode.Try, out cc));
+            Assert.Equal("        reg2 := 2;", Line(module, 13));
+            Assert.Equal(0x00048000u, module.Delete(new TextRange(12, 200, 13, 200), RobQueryMode.Try, out cc));
+            Assert.Equal(original, module.Text);
+        }
+
+        [Fact]
+        public void TextThatIsNoModuleIsRefusedUnlessForced()
+        {
+            Module module = MainModule(_vc.Connect());
+            string original = module.Text;
+            ulong cc;
+            Assert.NotEqual(0x00048000u, module.Delete(new TextRange(17, 5, 17, 11), RobQueryMode.Try, out cc));
+            Assert.Equal(original, module.Text);
+        }
+
+        [Fact]
+        public void TextIsSearched()
+        {
+            Module module = MainModule(_vc.Connect());
+            Assert.Equal(new TextPosition(13, 9), module.SearchText("TPWrite"));
+            Assert.Equal(new TextPosition(28, 9), module.SearchText(new TextPosition(14, 1), "tpwrite"));
+            Assert.Equal(new TextPosition(0, 0), module.SearchText("MoveL"));
+        }
+
+        [Fact]
+        public void TextChangesAreRaisedWithTheChangeCount()
+        {
+            Module module = MainModule(_vc.Connect());
+            List<ulong> seen = new List<ulong>();
+            Handler<Module, ulong> handler = (m, cc) => { lock (seen) seen.Add(cc); };
+            module.TextChanged += handler;
+            ulong changeCount;
+            module.Replace(new TextRange(12, 9, 12, 21), "counter := 0;", RobQueryMode.Try, out changeCount);
+            Assert.True(VirtualControllerFixture.WaitFor(() => { lock (seen) return seen.Contains(changeCount); }));
+            Assert.Equal(changeCount, module.ChangeCount);
+            module.TextChanged -= handler;
+        }
+
+        [Fact]
+        public void TextIsCopiedAndPasted()
+        {
+            Module module = MainModule(_vc.Connect());
+            string original = module.Text;
+            Assert.Equal(0x00048000u, module.CopyToBuffer(new TextRange(11, 200, 12, 21)));
+            string newName;
+            ulong cc;
+            Assert.Equal(0x00048000u, module.PasteFromBuffer(new TextRange(16, 200, 16, 200), RobReplaceMode.InsertAfter, RobQueryMode.Try, out newName, out cc));
+            Assert.Equal(module.ChangeCount, cc);
+            Assert.Equal("        counter := 0;", Line(module, 17));
+            module.Delete(new TextRange(16, 200, 17, 200), RobQueryMode.Try, out cc);
+            Assert.Equal(original, module.Text);
+        }
+
+        [Fact]
+        public void PersistentsAreSynchronizedIntoTheText()
+        {
+            Controller controller = _vc.Connect();
+            Module module = MainModule(controller);
+            Variable message = module.GetVariable("message");
+            message.Value = "\"Synced\"";
+            Assert.False(module.GetSyncPersStatus());
+            module.SynchronizePersistent();
+            Assert.True(module.GetSyncPersStatus());
+            Assert.Contains("PERS string message := \"Synced\";", module.Text);
+            Assert.Equal("\"Synced\"", message.Value);
+            message.Value = "\"Hello\"";
+            module.SynchronizePersistent();
+            Assert.Contains("PERS string message := \"Hello\";", module.Text);
+        }
+
+        [Fact]
+        public void DataIsValidatedAgainstItsType()
+        {
+            Module module = MainModule(_vc.Connect());
+            Assert.Equal(0x00048000u, module.ValidateData("num", "42.5"));
+            Assert.Equal(0x00048000u, module.ValidateData("robtarget", "[[1,2,3],[1,0,0,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]"));
+            Assert.NotEqual(0x00048000u, module.ValidateData("num", "abc"));
+            Assert.NotEqual(0x00048000u, module.ValidateData("pos", "[1,2]"));
+        }
+
+        [Fact]
+        public void ModuleIsSavedToTheControllersDisk()
+        {
+            Controller controller = _vc.Connect();
+            Module module = MainModule(controller);
+            ulong cc;
+            module.Replace(new TextRange(12, 9, 12, 21), "counter := 0;", RobQueryMode.Try, out cc);
+            Assert.True(module.IsChanged);
+            Assert.Equal(0x00048000u, module.Save());
+            string path = controller.TranslatePath("%HOME%/programs/MainModule.mod");
+            Assert.Equal(module.Text, File.ReadAllText(_vc.Device.Disk(path)));
+            Assert.False(module.IsChanged);
+            Assert.Equal("HOME:/programs/MainModule.mod", module.RobSymbol.FileName);
         }
     }
 }
