@@ -84,6 +84,7 @@ namespace Robotics.Tests
             Assert.Equal("Variable1", module.GetDefaultName(SymbolType.Variable));
 
             Assert.EndsWith("/MainModule.mod", module.RobSymbol.FileName);
+            Assert.Equal(new TextRange(1, 1, 30, 9).ToString(), module.TextRange.ToString());
             Assert.Equal(ModuleAttributes.None, module.Attributes);
             Assert.Equal(ModuleAttributes.SysModule, module.Task.GetModule("user").Attributes);
             Assert.False(module.Task.GetModule("user").IsChanged);
@@ -169,6 +170,7 @@ namespace Robotics.Tests
             Assert.NotEqual(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/home", "[1,2]"));
             Assert.NotEqual(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/maxCount", "11"));
             Assert.Equal("10", module.GetVariable("maxCount").Value);
+            Assert.Null(controller.Rapid.GetVariable("noSuchData"));
         }
 
         [Fact]

@@ -353,7 +353,7 @@ namespace VirtualController
                 return Reply.Error(Reply.E_INVALIDARG);
             RapidModule module = task.FindModule(p[2]);
             if (module != null && p.Length == 3)
-                return Reply.Ok(module.Statements[0].Range.Split(' ')[0] + " " + module.Statements[0].Column + " " + module.Statements.Last().EndLine + " " + module.Statements.Last().EndColumn);
+                return Reply.Ok(module.Statements[0].Line + " " + module.Statements[0].Column + " " + module.Statements.Last().EndLine + " " + module.Statements.Last().EndColumn);
             string name = module == null ? p[2] : p.Length > 3 ? p[3] : "";
             RapidData data = module == null ? task.FindData(name) : module.FindData(name);
             if (data != null)
