@@ -238,7 +238,7 @@ namespace Robotics.Tests
         }
 
         [Fact]
-        public void TextThatIsNoModuleIsRefusedUnlessForced()
+        public void TextThatIsNoModuleIsRefused()
         {
             Module module = MainModule(_vc.Connect());
             string original = module.Text;
