@@ -32,7 +32,7 @@ namespace DRAVEVIO.Robotics.Paint.Logging
         /// <summary>
         /// Messages below this severity are not written.
         /// </summary>
-        public static Severity Level = Severity.WARNING;
+        private const Severity Level = Severity.WARNING;
 
         public static void Msg(Severity severity, string message)
         {
