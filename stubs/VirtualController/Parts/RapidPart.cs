@@ -194,7 +194,7 @@ namespace VirtualController
             return list;
         }
 
-        private static RapidSymbol RoutineSymbol(RapidRoutine r, string url)
+        internal static RapidSymbol RoutineSymbol(RapidRoutine r, string url)
         {
             int local = r.Local ? 1 : 0;
             int nPar = r.Params.Count == 0 ? 0 : r.Params.Max(p => p.ParNum);
@@ -211,7 +211,7 @@ namespace VirtualController
             return r.Params.Select(p => new RapidSymbol(p.Name, url + "/" + p.Name, "PAR", 1, 0, "RAPID/" + p.Type, p.Type, p.Required ? 1 : 0, p.Mode, p.Dims, p.ParNum, p.AltNum, 0) { DataType = p.Type }).Reverse();
         }
 
-        private static RapidSymbol DataSymbol(RapidTask task, RapidData d)
+        internal static RapidSymbol DataSymbol(RapidTask task, RapidData d)
         {
             List<object> f = new List<object> { 1, 0, d.Local ? 1 : 0 };
             if (d.Kind == "PER")
@@ -440,14 +440,6 @@ namespace VirtualController
                         module.Position(found, out line, out column);
                     return Reply.Ok(line + "," + column + " -CC " + module.ChangeCount);
                 case "GET SymbolDecl": return SymbolDecl(r.Args);
-                case "GET Symbol":
-                    int[] pos = Pos(r.Arg("Pos"));
-                    RapidData data = module.Data.Find(d => d.Declaration.Contains(pos[0], pos[1]));
-                    RapidRoutine routine = module.Routines.Find(x => x.Header.Contains(pos[0], pos[1]));
-                    if (data == null && routine == null)
-                        return Reply.Error(Reply.E_INVALIDARG);
-                    return Reply.Ok("#2;" + (data != null ? DataSymbol(task, data) : RoutineSymbol(routine, "RAPID/" + task.Name + "/" + module.Name + "/" + routine.Name)).Record);
-                case "GET Object": return GetObject(module, Pos(r.Arg("Pos")));
                 case "SET CopyToBuffer":
                     int[] beg = Pos(r.Arg("BegPos")), end = Pos(r.Arg("EndPos"));
                     int from = module.Before(beg[0], beg[1]);
@@ -587,24 +579,6 @@ namespace VirtualController
             if (text != module.Text)
                 SetText(task, module, text, true);
             return Reply.Ok();
-        }
-
-        /// <summary>Object: the statement at a position, "sl sc el ec &lt;RobObjectType&gt; 0 0 &lt;data type&gt; 0".</summary>
-        private static Reply GetObject(RapidModule module, int[] pos)
-        {
-            RapidStatement s = module.Statements.LastOrDefault(x => x.Contains(pos[0], pos[1]));
-            if (s == null)
-                return Reply.Error(Reply.E_INVALIDARG);
-            RapidData data = module.Data.Find(d => d.Declaration == s);
-            RapidRoutine routine = module.Routines.Find(x => x.Header == s);
-            int type = data != null ? (data.Kind == "CON" ? 4 : data.Kind == "VAR" ? 5 : 6)
-                : routine != null ? (routine.Kind == "FUN" ? 7 : routine.Kind == "PRC" ? 8 : 9)
-                : s == module.Statements[0] ? 3
-                : s.Text.Contains(":=") ? 21
-                : Regex.IsMatch(s.Text, @"^IF\b", RegexOptions.IgnoreCase) ? 22
-                : Regex.IsMatch(s.Text, @"^WHILE\b", RegexOptions.IgnoreCase) ? 24
-                : Regex.IsMatch(s.Text, @"^FOR\b", RegexOptions.IgnoreCase) ? 25 : 27;
-            return Reply.Ok(s.Range + " " + type + " 0 0 " + (data != null ? data.Type : "-") + " 0");
         }
 
         /// <summary>SaveModule: writes the module's text to the file asked ("-File "/hd0a/..." -Name module").</summary>

@@ -112,6 +112,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>
+        /// The pick list of a head "Name#index".
+        /// </summary>
+        public PickList GetPickList(string head)
+        {
+            return new PickList(this, head);
+        }
+
+        /// <summary>
+        /// The task's service routines.
+        /// </summary>
+        public ServiceRoutine[] GetServiceRoutines()
+        {
+            return Array.ConvertAll(RCP.GetArray(this.Url, "ServiceRoutines"), s => new ServiceRoutine(s));
+        }
+
+        /// <summary>
         /// Raised when a module of the task changes.
         /// </summary>
         internal event Handler<Task, RobotEventData> TaskChanged
