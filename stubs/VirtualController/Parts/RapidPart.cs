@@ -377,7 +377,7 @@ namespace VirtualController
             RapidModule module = m.Groups[1].Success ? task.FindModule(m.Groups[1].Value) : null;
             RapidData data = m.Groups[1].Success ? (module == null ? null : module.FindData(m.Groups[2].Value)) : task.FindData(m.Groups[2].Value);
             if (data == null)
-                return r.Op == "SUB" ? null : Reply.Error(Reply.E_INVALIDARG);
+                return null;
             if (r.Op == "SUB")
                 return null;
             List<int> index = m.Groups[3].Success ? m.Groups[3].Value.Split(',').Select(s => int.Parse(s.Trim())).ToList() : new List<int>();

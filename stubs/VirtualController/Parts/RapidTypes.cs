@@ -97,6 +97,11 @@ namespace VirtualController
             Routine("Abs", "FUN", "num", "Value:num");
             Routine("StrLen", "FUN", "num", "Str:string");
             Routine("NumToStr", "FUN", "string", "Val:num Dec:num");
+            Record("listitem", "image:string text:string");
+            Routine("UIMsgBox", "PRC", null, "\\Header:string MsgLine1:string \\Wrap:bool \\Buttons:num \\Icon:num \\Result:num:2");
+            Routine("UINumEntry", "FUN", "num", "\\Header:string \\Message:string \\Wrap:bool \\Icon:num \\InitValue:num \\MinValue:num \\MaxValue:num \\AsInteger:switch");
+            Routine("UIAlphaEntry", "FUN", "string", "\\Header:string \\Message:string \\Wrap:bool \\Icon:num \\InitString:string");
+            Routine("UIListView", "FUN", "num", "\\Result:num:2 \\Header:string ListItems:listitem \\Buttons:num \\Icon:num \\DefaultIndex:num");
         }
 
         private static void Atomic(string name, int size, int valueType)

@@ -34,6 +34,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             get { return this._rapid; }
         }
 
+        private ProgramPointer _programPointer;
+        private MotionPointer _motionPointer;
+
+        public ProgramPointer ProgramPointer
+        {
+            get { return this._programPointer ?? (this._programPointer = new ProgramPointer(this)); }
+        }
+
+        public MotionPointer MotionPointer
+        {
+            get { return this._motionPointer ?? (this._motionPointer = new MotionPointer(this)); }
+        }
+
         internal FileSystemHelper FileSystem
         {
             get { return this._rapid.FileSystem; }

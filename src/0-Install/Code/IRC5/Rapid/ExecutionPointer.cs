@@ -83,7 +83,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                                           Int32.Parse(match.Groups["BeginColumn"].Value)),
                                           new TextPosition(
                                              Int32.Parse(match.Groups["EndLine"].Value),
-                                             ppData.Range.End.Column = Int32.Parse(match.Groups["EndColumn"].Value)
+                                             Int32.Parse(match.Groups["EndColumn"].Value)
                                       ));
 
             ppData.Module = match.Groups["Module"].Value;
