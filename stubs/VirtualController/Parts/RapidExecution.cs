@@ -277,7 +277,15 @@ namespace VirtualController
                     }
                     RapidStatement executed = ex.Frames.Last().Statement;
                     string error;
-                    bool cycleEnd = Execute(ex, out error);
+                    bool cycleEnd = false;
+                    try
+                    {
+                        cycleEnd = Execute(ex, out error);
+                    }
+                    catch (Exception e)
+                    {
+                        error = e.Message;
+                    }
                     Publish(ex);
                     if (error != null)
                     {
