@@ -80,5 +80,14 @@ namespace VirtualController
         {
             return new Reply(hr, result);
         }
+
+        /// <summary>
+        /// All the items at once, as RCP.GetArray reads them: "-noelts,all,mark,cc N,1,N,0" and a tab before each item.
+        /// </summary>
+        public static Reply Array(IEnumerable<string> items)
+        {
+            List<string> list = items.ToList();
+            return Ok("-noelts,all,mark,cc " + list.Count + ",1," + list.Count + ",0" + string.Concat(list.Select(i => "\t" + i)));
+        }
     }
 }

@@ -64,8 +64,7 @@ namespace VirtualController
             if (r.Url == "EVENTLOGS")
             {
                 if (r.Is("GET", r.Url, "Childs"))
-                    return Reply.Ok(string.Format("-noelts,all,mark,cc {0},1,{0},0\t", Domains.Length)
-                        + string.Join("\t", Domains.Select(d => d + ";ElogDomain")));
+                    return Reply.Array(Domains.Select(d => d + ";ElogDomain"));
                 if (r.Is("SET", r.Url, "ClearLog"))
                 {
                     Entries.Clear();

@@ -138,11 +138,6 @@ namespace VirtualController
             }
         }
 
-        private static string Array(List<string> elements)
-        {
-            return string.Format("-noelts,all,mark,cc {0},1,{0},0", elements.Count) + (elements.Count > 0 ? "\t" + string.Join("\t", elements) : "");
-        }
-
         private static string Xml(CfgInstance c)
         {
             StringBuilder sb = new StringBuilder();
@@ -208,7 +203,7 @@ namespace VirtualController
                         if (Passes(r, "", s) && Passes(r, "2", s))
                             found.Add(string.Format("{0};IOSig{1};{2};{3};0;0;0;0;0;{4};{5};{6}",
                                 s.Name, s.Type, s.Blocked ? "b" : "u", s.Quality, Number(s.Value), s.Unit.Name, Access(s.Cfg["Access"])));
-                    return Reply.Ok(Array(found));
+                    return Reply.Array(found);
                 }
                 if (r.Is("SET", r.Url, "UnBlockAll"))
                 {
@@ -230,7 +225,7 @@ namespace VirtualController
             if (p[1] != "IOBUSES")
                 return null;
             if (p.Length == 2)
-                return r.Is("GET", r.Url, "Childs") ? Reply.Ok(Array(Buses.Select(b => b.Name + ";IOBus").ToList())) : null;
+                return r.Is("GET", r.Url, "Childs") ? Reply.Array(Buses.Select(b => b.Name + ";IOBus")) : null;
             IoBus bus = Buses.Find(b => Same(b.Name, p[2]));
             if (bus == null)
                 return new Reply(Reply.E_INVALIDARG, "");
@@ -238,7 +233,7 @@ namespace VirtualController
             {
                 switch (r.Op + " " + r.Property)
                 {
-                    case "GET Childs": return Reply.Ok(Array(Units.Where(u => u.Bus == bus).Select(u => u.Name + ";IOUnit").ToList()));
+                    case "GET Childs": return Reply.Array(Units.Where(u => u.Bus == bus).Select(u => u.Name + ";IOUnit"));
                     case "GET Prop":
                     case "SUB State": return new Reply(S_OK_BUS, bus.State);
                 }
@@ -351,7 +346,7 @@ namespace VirtualController
                 return null;
             List<CfgInstance> instances = cfg.Instances(p[1], p[2]);
             if (p.Length == 3 && r.Is("GET", r.Url, "Childs"))
-                return Reply.Ok(Array(instances.Select(c => (c.Name ?? c.Id.ToString()) + ";CfgIIx").ToList()));
+                return Reply.Array(instances.Select(c => (c.Name ?? c.Id.ToString()) + ";CfgIIx"));
             if (p.Length == 5 && r.Is("GET", r.Url, "Value"))
             {
                 CfgInstance instance = instances.Find(c => Same(c.Name ?? c.Id.ToString(), p[3]));

@@ -131,7 +131,7 @@ namespace VirtualController
             if (string.Equals(r.Url, Url, StringComparison.OrdinalIgnoreCase))
                 return HandleMotion(r);
             if (string.Equals(r.Url, Url + "/MECHUNITS", StringComparison.OrdinalIgnoreCase) && r.Is("GET", r.Url, "Childs"))
-                return Array(_units.ConvertAll(u => u.Name + ";MechUnit"));
+                return Reply.Array(_units.ConvertAll(u => u.Name + ";MechUnit"));
             if (!r.Url.StartsWith(Units, StringComparison.OrdinalIgnoreCase))
                 return null;
             MotionUnit unit = Unit(r.Url.Substring(Units.Length));
@@ -142,7 +142,7 @@ namespace VirtualController
                 return HandleAxis(r, unit, axisArg);
             switch (r.Op + " " + r.Property)
             {
-                case "GET MotorCalibNames": return Array(unit.Axes.ConvertAll(a => a.Name + ";MotorCalib"));
+                case "GET MotorCalibNames": return Reply.Array(unit.Axes.ConvertAll(a => a.Name + ";MotorCalib"));
                 case "GET Status": return Reply.Ok(Status(unit));
                 case "GET Mode": return Reply.Ok(unit.Activated ? "Activated" : "Deactivated");
                 case "GET Type": return Reply.Ok(unit.Type);
@@ -349,12 +349,6 @@ namespace VirtualController
             return value.ToString("0.######", CultureInfo.InvariantCulture);
         }
 
-        /// <summary>An array reply as RCP.GetArray reads it.</summary>
-        private static Reply Array(List<string> elements)
-        {
-            return Reply.Ok(string.Format("-noelts,all,mark,cc {0},1,{0},0", elements.Count)
-                + (elements.Count > 0 ? "\t" + string.Join("\t", elements) : ""));
-        }
 
         public static double[] RotationZ(double degrees)
         {

@@ -139,9 +139,9 @@ namespace VirtualController
             if (r.Property == "Childs" && r.Op == "GET")
             {
                 if (segs.Length == 1)
-                    return Array(Tasks.Select(t => t.Name + ";TSK"));
+                    return Reply.Array(Tasks.Select(t => t.Name + ";TSK"));
                 if (segs.Length == 2 && task != null)
-                    return Array(task.Modules.Select(m => m.Name + (m.SysModule ? ";SYS" : ";PRG")));
+                    return Reply.Array(task.Modules.Select(m => m.Name + (m.SysModule ? ";SYS" : ";PRG")));
             }
             if (task == null)
                 return null;
@@ -163,11 +163,6 @@ namespace VirtualController
             return HandleModule(r, task, module);
         }
 
-        private static Reply Array(IEnumerable<string> items)
-        {
-            List<string> list = items.ToList();
-            return Reply.Ok("-noelts,all,mark,cc " + list.Count + ",1," + list.Count + ",0" + string.Concat(list.Select(i => "\t" + i)));
-        }
 
         #region Symbols
 
