@@ -3,7 +3,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     using System;
     using System.Collections.Generic;
     using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
-    using DRAVEVIO.Robotics.Paint.Logging;
 
     /// <summary>
     /// A RAPID task of the controller, e.g. T_ROB1.
@@ -16,6 +15,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private List<Module> _lstModules = new List<Module>();
         private Handler<Task, RobotEventData> _taskChanged;
         private RobEventSubscription _taskSubscription;
+        private ProgramPointer _programPointer;
+        private MotionPointer _motionPointer;
 
         internal Task(string name, Rapid rapid, RobotCommunicationProtocol rcp)
             : base(rapid.Url + "/" + name, rcp)
@@ -33,9 +34,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get { return this._rapid; }
         }
-
-        private ProgramPointer _programPointer;
-        private MotionPointer _motionPointer;
 
         public ProgramPointer ProgramPointer
         {
