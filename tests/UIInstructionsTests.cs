@@ -25,15 +25,16 @@ namespace Robotics.Tests
         }
 
         /// <summary>
-        /// Puts main's body in place, subscribes to the operator instructions, starts one cycle and runs the test;
-        /// then stops the program, puts the cycle back, releases mastership and restores the module and the data.
+        /// Puts main's body (and module data before main) in place, subscribes to the operator instructions, starts one
+        /// cycle and runs the test; then stops the program, puts the cycle back, releases mastership and restores the
+        /// module and the data.
         /// </summary>
-        private void Run(string main, Action<Controller, ConcurrentQueue<TpInstructionsEventArgs>> test)
+        private void Run(string main, Action<Controller, ConcurrentQueue<TpInstructionsEventArgs>> test, string data = "")
         {
             Controller controller = _vc.Connect();
             Module module = controller.Rapid.GetTask("T_ROB1").GetModule("MainModule");
             string original = module.Text;
-            module.Text = Regex.Replace(original, @"PROC main\(\).*?ENDPROC", "PROC main()\n" + main + "    ENDPROC", RegexOptions.Singleline);
+            module.Text = Regex.Replace(original, @"PROC main\(\).*?ENDPROC", data + "PROC main()\n" + main + "    ENDPROC", RegexOptions.Singleline);
             ConcurrentQueue<TpInstructionsEventArgs> received = new ConcurrentQueue<TpInstructionsEventArgs>();
             controller.UIInstructions.OnTpInstructions += (ui, e) => received.Enqueue(e);
             Assert.True(controller.Rapid.RequestMaster());
@@ -68,7 +69,8 @@ namespace Robotics.Tests
                 "        TPWrite \"Layers: \" \\Num:=layerCount;\n" +
                 "        TPReadFK reg1, \"Paint now?\", \"Yes\", \"No\", \"\", \"\", \"\";\n" +
                 "        TPReadNum reg2, \"How many coats?\";\n" +
-                "        reg1 := UINumEntry(\\Header:=\"Coats\" \\Message:=\"Number of coats\" \\InitValue:=2 \\MinValue:=1 \\MaxValue:=5 \\AsInteger);\n",
+                "        reg1 := UINumEntry(\\Header:=\"Coats\" \\Message:=\"Number of coats\" \\InitValue:=2 \\MinValue:=1 \\MaxValue:=5 \\AsInteger);\n" +
+                "        reg2 := UIListView(\\Header:=\"Paint colour\", colours);\n",
                 (controller, received) =>
                 {
                     RobUIInstructions ui = controller.UIInstructions;
@@ -93,6 +95,15 @@ namespace Robotics.Tests
                         { "HEADER", "Coats" }, { "MESSAGE", "Number of coats" }, { "INITVALUE", "2" }, { "MINVALUE", "1" }, { "MAXVALUE", "5" }, { "ASINTEGER", "TRUE" }
                     }, entry.Args);
                     ui.SendTpInstructionsCompleted(new TPCompleteEventArgs(entry.Url, entry.Messages));
+
+                    TpInstructionsEventArgs list = Next(received, UIInstructionType.IListView);
+                    Assert.Equal(new Dictionary<string, string>
+                    {
+                        { "HEADER", "Paint colour" }, { "LISTITEMS", "[[\"\",\"Red\"],[\"\",\"Green\"]]" },
+                        { "LISTITEMS{ 1 }", "[\"\",\"Red\"]" }, { "LISTITEMS{ 2 }", "[\"\",\"Green\"]" }
+                    }, list.Args);
+                    ui.SendTpInstructionsAnswer(new TPCompleteEventArgs(list.Url, list.Messages, "RESULT", "2"));
+                    ui.SendTpInstructionsCompleted(new TPCompleteEventArgs(list.Url, list.Messages));
                     Assert.True(VirtualControllerFixture.WaitFor(() => !Running));
 
                     Assert.Equal(new[] { UIInstructionType.TPErase, UIInstructionType.TPWrite },
@@ -101,7 +112,8 @@ namespace Robotics.Tests
                     Assert.Equal(UIInstructionEventType.Post, write.InstructionEventType);
                     Assert.Equal("Layers: 3", write.Messages);
                     Assert.Equal("0", controller.Rapid.GetValue("RAPID/T_ROB1/user/reg1"));
-                });
+                    Assert.Equal("2", controller.Rapid.GetValue("RAPID/T_ROB1/user/reg2"));
+                }, "VAR listitem colours{2} := [[\"\",\"Red\"],[\"\",\"Green\"]];\n    ");
         }
 
         [Fact]

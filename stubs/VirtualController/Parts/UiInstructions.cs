@@ -1,4 +1,6 @@
 // Stand-in for an IRC5 paint robot controller: the operator window's instructions (TP and UI instructions) of running RAPID.
+using System.Text.RegularExpressions;
+
 namespace VirtualController
 {
     /// <summary>
@@ -35,7 +37,8 @@ namespace VirtualController
     /// UINumEntry, UIAlphaEntry, UIListView (sent: they wait) are pushed as Value of DHROOT/TPInstruction. While an
     /// instruction waits, its arguments are read as Value of "RAPID/task/instruction/ARG", its answer (TPAnswer or
     /// RESULT) is written there, and TPCompleted (ValueTPx) stores the answer in the program's data and lets the
-    /// program go on. Requests to an instruction that does not wait are refused with PROTOCOL_* codes.
+    /// program go on. An array argument's elements are read as "ARG{ i }" (1-based; past the last: an error).
+    /// Requests to an instruction that does not wait are refused with PROTOCOL_* codes.
     /// </summary>
     public class UiInstructions : Part
     {
@@ -113,6 +116,13 @@ namespace VirtualController
                 string value;
                 if (arg.Equals(i.AnswerName, StringComparison.OrdinalIgnoreCase) && i.Answer != null)
                     return Reply.Ok(i.Answer);
+                Match element = Regex.Match(arg, @"^(\w+)\{\s*(\d+)\s*\}$");
+                if (element.Success && i.Args.TryGetValue(element.Groups[1].Value, out value))
+                {
+                    List<object> items = RapidTypes.Parse(value) as List<object>;
+                    int n = int.Parse(element.Groups[2].Value);
+                    return items != null && n >= 1 && n <= items.Count ? Reply.Ok(RapidTypes.Format(items[n - 1])) : Reply.Error(Reply.E_INVALIDARG, "no element " + arg);
+                }
                 return i.Args.TryGetValue(arg, out value) ? Reply.Ok(value) : Reply.Error(Reply.E_INVALIDARG, "no argument " + arg);
             }
             if (arg.Equals(i.AnswerName, StringComparison.OrdinalIgnoreCase))

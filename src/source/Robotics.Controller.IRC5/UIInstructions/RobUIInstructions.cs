@@ -429,7 +429,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
                     string key = string.Format("LISTITEMS{{ {0} }}", i++);
                     try
                     {
-                        string listVal = GetValue(_controller.Url + "/" + url + "/" + key);
+                        string listVal = GetValue(url + "/" + key);
                         if (listVal == null)
                         {
                             break;
@@ -461,7 +461,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
 
             try
             {
-                string xx = GetValue(_controller.Url + "/" + url + "/WRAP");
+                string xx = GetValue(url + "/WRAP");
                 wrap = bool.Parse(xx);
                 int t = 1;
                 xx = "DUMMY";
@@ -469,7 +469,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
                 {
                     string key = "MSGARRAY{" + t + "}";
 
-                    xx = GetValue(_controller.Url + "/" + url + "/" + key);
+                    xx = GetValue(url + "/" + key);
                     switch (xx)
                     {
                         case null:
