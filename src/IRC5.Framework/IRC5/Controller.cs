@@ -1074,6 +1074,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                     EventLog.SetLanguage(value);
                 if (_devices != null)
                     Devices.SetLanguage(value);
+                UAS.SetLanguage(value);
             }
             else
             {

@@ -662,6 +662,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
             this.CurrentUser = DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS.User.None;
         }
 
+        internal void SetLanguage(Language language)
+        {
+            if (_registry != null)
+                _registry.SetLanguage(language);
+        }
+
         internal IList<ApplicationGrantConfig> GetApplicationGrantsConfig
         {
             get
