@@ -141,6 +141,32 @@ namespace Robotics.Tests
                 controller.UAS.GetApplicationGrantDescription("PaintAdmin"));
             Assert.Equal(texts.SelectSingleNode("//Text[@resourceID='UAS_PAINT_ADMIN_HELP']").InnerText,
                 controller.UAS.GetApplicationGrantHelpText("PaintAdmin"));
+
+            Language language = controller.GetLanguage();
+            try
+            {
+                controller.SetLanguage(controller.Languages.Single(l => l.Name == "en"));
+                Assert.Equal("Paint tables", controller.UAS.GetApplicationGrantDescription("PaintTables"));
+                controller.SetLanguage(controller.Languages.Single(l => l.Name == "de"));
+                Assert.Equal("Lacktabellen", controller.UAS.GetApplicationGrantDescription("PaintTables"));
+            }
+            finally
+            {
+                controller.SetLanguage(language);
+            }
+        }
+
+        [Fact]
+        public void EveryUasConfigPartIsRead()
+        {
+            Controller controller = _vc.Connect();
+            var config = controller.UAS.Configuration;
+            string users = config.ReadUASConfig(RobUASConfigPart.Users);
+            Assert.All(controller.UAS.UasUsers, u => Assert.Contains("name=\"" + u.Name + "\"", users));
+            string grants = config.ReadUASConfig(RobUASConfigPart.Grants);
+            Assert.All(controller.UAS.UasGrants, g => Assert.Contains("name=\"" + g.Name + "\"", grants));
+            Assert.StartsWith("<Groups", config.ReadUASConfig(RobUASConfigPart.Groups));
+            Assert.StartsWith("<Groups", config.ReadUASConfig(RobUASConfigPart.Groups_Template));
         }
 
         [Fact]

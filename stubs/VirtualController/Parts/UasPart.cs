@@ -19,7 +19,7 @@ namespace VirtualController
     /// <summary>
     /// The users (%SYSTEM%/INTERNAL/uas_users.xml on the disk: the system's grants, each user with its grants and
     /// application grants) and their logons: each logon gets a new Uid. The application grants' configuration is
-    /// %SYSTEM%/INTERNAL/uas_appgrants.xml.
+    /// %SYSTEM%/INTERNAL/uas_appgrants.xml. It holds no groups.
     /// </summary>
     public class UasPart : Part
     {
@@ -149,9 +149,15 @@ namespace VirtualController
             }
             if (r.Op == "GET" && r.Property.StartsWith("UASConfig", StringComparison.OrdinalIgnoreCase))
             {
-                if (!string.Equals(Request.Option(r.Property, "Part"), "AppGrants", StringComparison.OrdinalIgnoreCase))
-                    return Reply.Error(Reply.E_NOTIMPL);
-                return Reply.Ok(Config(File.ReadAllText(AppGrantsFile)));
+                switch ((Request.Option(r.Property, "Part") ?? "").ToUpperInvariant())
+                {
+                    case "APPGRANTS": return Reply.Ok(Config(File.ReadAllText(AppGrantsFile)));
+                    case "USERS": return Reply.Ok(Config(File.ReadAllText(UsersFile)));
+                    case "GRANTS": return Reply.Ok(Config(Users().SelectSingleNode("/UserList/Grants").OuterXml));
+                    case "GROUPS":
+                    case "GROUPSTEMPLATE": return Reply.Ok(Config("<Groups/>"));
+                    default: return Reply.Error(Reply.E_NOTIMPL);
+                }
             }
             if (r.Is("SET", "", "LogonUser"))
             {
