@@ -30,13 +30,15 @@ namespace Robotics.Tests
             ElogEntry auto = written[written.Count - 2];
 
             Assert.Contains(controller.EventLog.Domains, d => d.Name == "IO & Communication");
+            Domain common = controller.EventLog.Domains.Single(d => d.Name == "Common");
+            Assert.Equal(_vc.Device.Part<ElogPart>().Entries.Select(e => e.Sequence).Reverse(), common.Messages.Select(m => m.SequenceNumber));
             Domain domain = Operational(controller);
             Assert.Equal(written.Count, domain.MessageCount);
             Assert.Equal(written.Select(e => e.Sequence).Reverse(), domain.Messages.Select(m => m.SequenceNumber));
 
             Message last = domain.LastMessage;
             Assert.Equal(written[written.Count - 1].Sequence, last.SequenceNumber);
-            Assert.Equal(17, last.ID);
+            Assert.Equal(10017, last.ID);
             Assert.Equal(EventType.Information, last.Type);
             Assert.Equal("Operating mode changed to MANR", last.Title);
             Assert.Equal("The operating mode of the controller was changed to MANR.", last.Description);
@@ -57,7 +59,7 @@ namespace Robotics.Tests
             try
             {
                 controller.Safety.SetOPMode("Automatic");
-                Assert.True(VirtualControllerFixture.WaitFor(() => { lock (received) return received.Any(m => m.ID == 17); }));
+                Assert.True(VirtualControllerFixture.WaitFor(() => { lock (received) return received.Any(m => m.ID == 10017); }));
                 Message message;
                 lock (received)
                     message = received.Single();

@@ -22,11 +22,13 @@ namespace VirtualController
     /// </summary>
     public class ElogPart : Part
     {
-        public const int Operational = 0;
-        public const int System = 1;
-        public const int Hardware = 2;
-        public const int Program = 3;
-        public const int Motion = 4;
+        /// <summary>Domain 0 holds every entry, whatever its own domain (as on an IRC5).</summary>
+        public const int Common = 0;
+        public const int Operational = 1;
+        public const int System = 2;
+        public const int Hardware = 3;
+        public const int Program = 4;
+        public const int Motion = 5;
         public const int IO = 7;
         public const int User = 8;
 
@@ -57,7 +59,7 @@ namespace VirtualController
         }
 
         /// <summary>The domains that the log keeps, in order.</summary>
-        public static readonly int[] Domains = { Operational, System, Hardware, Program, Motion, IO, User };
+        public static readonly int[] Domains = { Common, Operational, System, Hardware, Program, Motion, IO, User };
 
         public override Reply Handle(Request r)
         {
@@ -76,12 +78,13 @@ namespace VirtualController
             if (!r.Url.StartsWith("EVENTLOGS/") || !int.TryParse(r.Url.Substring("EVENTLOGS/".Length), out domain)
                 || Array.IndexOf(Domains, domain) < 0)
                 return null;
-            List<ElogEntry> entries = Entries.FindAll(e => e.Domain == domain);
+            Predicate<ElogEntry> inDomain = e => domain == Common || e.Domain == domain;
+            List<ElogEntry> entries = Entries.FindAll(inDomain);
             if (r.Is("GET", r.Url, "NoOfEvents"))
                 return Reply.Ok("-NoOfEvents " + entries.Count);
             if (r.Is("SET", r.Url, "ClearLog"))
             {
-                Entries.RemoveAll(e => e.Domain == domain);
+                Entries.RemoveAll(inDomain);
                 return Reply.Ok();
             }
             if (r.Is("GET", r.Url, "Log"))
