@@ -1,6 +1,7 @@
 using DRAVEVIO.Robotics.Paint;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem;
 using VirtualController;
 
 namespace Robotics.Tests
@@ -50,26 +51,34 @@ namespace Robotics.Tests
         }
 
         [Fact]
-        public void NewMessageDeliversTheModeChange()
+        public void NewMessageDeliversEachNewMessageOnce()
         {
             Controller controller = _vc.Connect();
+            Unit unit = controller.IOSystem.GetBus("DeviceNet1").GetUnit("d652");
             List<Message> received = new List<Message>();
             Handler<EventLog, Message> handler = (log, message) => { lock (received) received.Add(message); };
             controller.EventLog.NewMessage += handler;
+            // The controller's events are handled one after another: a state handler that waits holds the log's
+            // events back until both causes are logged; the first state of a new subscription comes after them.
+            ManualResetEventSlim logged = new ManualResetEventSlim(), handled = new ManualResetEventSlim();
+            Handler<Controller, ControllerState> hold = (c, s) => logged.Wait();
+            controller.StateChanged += hold;
             try
             {
-                controller.Safety.SetOPMode("Automatic");
-                Assert.True(VirtualControllerFixture.WaitFor(() => { lock (received) return received.Any(m => m.ID == 10017); }));
-                Message message;
-                lock (received)
-                    message = received.Single();
-                Assert.Equal(_vc.Device.Part<ElogPart>().Entries.Last().Sequence, message.SequenceNumber);
-                Assert.Equal("Operating mode changed to AUTO", message.Title);
-                Assert.Equal("The operating mode of the controller was changed to AUTO.", message.Description);
+                controller.Safety.SetOPMode("ManualFullSpeed");
+                Assert.True(unit.SetLogicalState(RobIOUnitLogicalState.Disabled));
+                logged.Set();
+                controller.StateChanged -= hold;
+                controller.StateChanged += (c, s) => handled.Set();
+                Assert.True(handled.Wait(5000));
+                Assert.Equal(new[] { "Operating mode changed to MANF", "I/O unit d652 disabled" }, received.Select(m => m.Title));
+                Assert.Equal(_vc.Device.Part<ElogPart>().Entries.TakeLast(2).Select(e => e.Sequence), received.Select(m => m.SequenceNumber));
+                Assert.Equal("The operating mode of the controller was changed to MANF.", received[0].Description);
             }
             finally
             {
                 controller.EventLog.NewMessage -= handler;
+                unit.SetLogicalState(RobIOUnitLogicalState.Enabled);
                 controller.Safety.SetOPMode("Manual");
             }
         }

@@ -291,6 +291,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 				{
 					if (message.SequenceNumber > m_SQN && _newMessage != null)
 					{
+						m_SQN = message.SequenceNumber;
 						try
 						{
 							_newMessage(this, message);
@@ -301,7 +302,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 						}
 					}
 				}
-			m_SQN = int.Parse(match.Groups["SeqNo"].Value);
 		}
 
 		#region Statics
