@@ -74,7 +74,7 @@ namespace Robotics.Tests
         [Fact]
         public void ConfigurationMastershipIsHeldByOneClientAtATime()
         {
-            Controller first = _vc.Connect();
+            Controller first = ConnectRemote();
             Controller second = _vc.Connect();
             Mastership seen = Mastership.Local;
             second.Configuration.MasterChanged += (c, m) => seen = m;
@@ -85,6 +85,11 @@ namespace Robotics.Tests
             Assert.True(VirtualControllerFixture.WaitFor(() => seen == Mastership.Remote));
             Assert.False(second.Configuration.RequestMaster());
             Assert.False(second.Configuration.IsMaster);
+            bool remote;
+            int uid;
+            string application, location, alias;
+            Controller.GetCurrentMaster(second.RCP, "CFG", out remote, out uid, out application, out location, out alias);
+            Assert.Equal(new[] { "FlexPaintPendant", "Operator" }, new[] { location, alias });
 
             Assert.Equal(S_OK, first.Configuration.ReleaseMaster());
             Assert.False(first.Configuration.IsMaster);

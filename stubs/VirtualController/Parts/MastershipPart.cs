@@ -32,12 +32,14 @@ namespace VirtualController
             return Master(domain) == session;
         }
 
-        private string Status(string domain)
+        /// <summary>Who holds the domain; with logon: also what the holder's logon told.</summary>
+        private string Status(string domain, bool logon = false)
         {
             Session master = Master(domain);
             if (master == null)
                 return "-Status NoMaster";
-            return string.Format("-Status {0} -Uid {1}", master.Locale == "Local" ? "HeldLocal" : "HeldRemote", master.Uid);
+            return string.Format("-Status {0} -Uid {1}{2}", master.Locale == "Local" ? "HeldLocal" : "HeldRemote", master.Uid,
+                logon ? " " + Device.Part<UasPart>().LogonText(master) : "");
         }
 
         private void Changed(string domain)
@@ -50,7 +52,7 @@ namespace VirtualController
         {
             string domain = r.Arg("Domain");
             if (r.Is("SUB", r.Url, "CurrentMasterUid") || r.Is("GET", "", "CurrentMaster2"))
-                return Reply.Ok(Status(domain));
+                return Reply.Ok(Status(domain, r.Op == "GET"));
             if (r.Is("SET", "", "RequestMaster2"))
             {
                 Session master = Master(domain);

@@ -42,10 +42,8 @@ namespace VirtualController
             Session holder = Holder;
             if (holder == null || !State.StartsWith("pend_"))
                 return null;
-            Logon logon = Device.Part<UasPart>().LogonOf(holder) ?? new Logon { Application = "", Location = "", Alias = "" };
-            string alias = string.IsNullOrEmpty(logon.Alias) ? holder.User : logon.Alias;
-            return string.Format("-Uid {0} -Req {1} -app \"{2}\" -loc \"{3}\" -alias \"{4}\" -Count 1",
-                Uid, State == "pend_mod" ? "modify" : "execute", logon.Application, logon.Location, alias);
+            return string.Format("-Uid {0} -Req {1} {2} -Count 1",
+                Uid, State == "pend_mod" ? "modify" : "execute", Device.Part<UasPart>().LogonText(holder));
         }
 
         private void SetState(int uid, string state)

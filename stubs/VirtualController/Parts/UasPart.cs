@@ -68,11 +68,14 @@ namespace VirtualController
             return e != null && e.GetAttribute("enabled") == "true" ? e.GetAttribute("password") : null;
         }
 
-        /// <summary>What the logon of the session told, or null.</summary>
-        public Logon LogonOf(Session session)
+        /// <summary>What the logon of the session told: -app "..." -loc "..." -alias "..." (alias: the user if none).</summary>
+        public string LogonText(Session session)
         {
             Logon logon;
-            return _logons.TryGetValue(session, out logon) ? logon : null;
+            if (!_logons.TryGetValue(session, out logon))
+                logon = new Logon { Application = "", Location = "", Alias = "" };
+            return string.Format("-app \"{0}\" -loc \"{1}\" -alias \"{2}\"", logon.Application, logon.Location,
+                string.IsNullOrEmpty(logon.Alias) ? session.User : logon.Alias);
         }
 
         /// <summary>The grants of the users file's element: Grant names and ApplicationGrant key/value pairs, as XML.</summary>
