@@ -1,8 +1,10 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Xml;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Messaging;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS;
@@ -39,12 +41,17 @@ namespace Robotics.Tests
             local.OnRemoteRequest += (c, r) => asked = r;
             local.OnRemoteState += (c, r) => state = r.Privileges;
             remote.ManualModePrivilegesChanged += (c, p) => changed = p;
+            ConcurrentQueue<string> pushed = new ConcurrentQueue<string>();
+            local.RCP.Subscribe(new RobEventSubscription(local.Url, "RMMPRequest", "", d => pushed.Enqueue(d.Data)));
 
             Assert.Equal(S_OK, remote.RequestManualModePrivileges(Privileges.Execute));
-            Assert.True(VirtualControllerFixture.WaitFor(() => asked != null));
+            Assert.True(VirtualControllerFixture.WaitFor(() => asked != null && !pushed.IsEmpty));
             Assert.Equal(Privileges.Execute, asked.Privileges);
             Assert.Equal((int)remote.RCP.CID, asked.UserID);
             Assert.Equal("Operator", asked.User);
+            Assert.StartsWith("-Uid", pushed.First());
+            Assert.NotEqual(S_OK, remote.GrantRequest(asked));
+            Assert.Equal(Privileges.None, remote.GetManualModePrivileges());
 
             Assert.Equal(S_OK, local.GrantRequest(asked));
             Assert.Equal(Privileges.Execute, remote.GetManualModePrivileges());

@@ -63,7 +63,8 @@ namespace VirtualController
                 case "SUB RMMPStateUid":
                     return Reply.Ok(StateText());
                 case "SUB RMMPRequest":
-                    return Reply.Ok(RequestText());
+                    string pending = RequestText();
+                    return pending == null ? null : Reply.Ok(pending);
                 case "SET RMMPRequest":
                     string req = r.Arg("Req");
                     if (r.Session.Uid == 0 || (req != "modify" && req != "execute"))
@@ -74,7 +75,7 @@ namespace VirtualController
                     Device.Publish("", "RMMPRequest", RequestText(), s => s.Session != r.Session);
                     return Reply.Ok();
                 case "SET RMMPCmdResp":
-                    if (Holder == null || !State.StartsWith("pend_") || r.Arg("Uid") != Uid.ToString())
+                    if (Holder == null || Holder == r.Session || !State.StartsWith("pend_") || r.Arg("Uid") != Uid.ToString())
                         return Reply.Error(Reply.E_REJECT);
                     switch (r.Arg("Cmd"))
                     {
