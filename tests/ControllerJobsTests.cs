@@ -1,4 +1,7 @@
+using System.Buffers.Binary;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.SystemProperties;
@@ -124,10 +127,25 @@ namespace Robotics.Tests
             DateTime time = new DateTime(2024, 6, 10, 6, 13, 20);
             controller.Time = time;
             Assert.InRange((controller.Time - time).TotalSeconds, 0, 5);
-            DateTime tested = DateTime.MinValue;
-            Assert.True(controller.TestTimeServer("pool.ntp.org", ref tested));
-            Assert.InRange((tested - time).TotalSeconds, 0, 5);
             controller.Time = DateTime.UtcNow;
+            // a time server of the test's own on a loopback address beside VC_HOST's
+            string ntp = "127.0.0." + (IPAddress.Parse(_vc.Host).GetAddressBytes()[3] + 100);
+            DateTime served = new DateTime(2031, 2, 3, 4, 5, 6, DateTimeKind.Utc), tested = DateTime.MinValue;
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Parse(ntp), 123)))
+            {
+                Task.Run(() =>
+                {
+                    IPEndPoint client = null;
+                    server.Receive(ref client);
+                    byte[] answer = new byte[48];
+                    BinaryPrimitives.WriteUInt32BigEndian(answer.AsSpan(40), (uint)(served - new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds);
+                    server.Send(answer, answer.Length, client);
+                });
+                Assert.True(controller.TestTimeServer(ntp, ref tested));
+                Assert.Equal(served, tested);
+            }
+            Assert.False(controller.TestTimeServer(ntp, ref tested));
+            Assert.False(controller.TestTimeServer("ntp.invalid", ref tested));
 
             Assert.Equal(S_OK, controller.SetTimeZone("Europe/Berlin"));
             Assert.Equal("Europe/Berlin", controller.GetTimeZone());
