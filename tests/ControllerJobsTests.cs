@@ -190,13 +190,14 @@ namespace Robotics.Tests
         }
 
         [Fact]
-        public void BackupAndRestoreBringBackTheHomeFolder()
+        public void BackupAndRestoreBringBackTheHomeFolderAndTheProgram()
         {
             Controller controller = _vc.Connect();
             ConcurrentQueue<BackupResult> results = new ConcurrentQueue<BackupResult>();
             controller.BackupEvent += (c, r) => results.Enqueue(r);
             string readme = controller.TranslatePath("%HOME%/readme.txt");
             byte[] original = controller.FileServices.GetBytes(readme);
+            Assert.Equal(S_OK, controller.Rapid.SetValue("RAPID/T_ROB1/user/layerCount", "4"));
 
             controller.Backup("/hd0a/BACKUP/b1");
             Assert.Equal(BackupState.InProgress, controller.GetBackupState());
@@ -207,8 +208,13 @@ namespace Robotics.Tests
 
             using (Stream stream = controller.FileServices.CreateFile(readme).GetWriteStream())
                 stream.Write(Encoding.ASCII.GetBytes("changed"));
+            controller.Rapid.SetValue("RAPID/T_ROB1/user/layerCount", "9");
+            controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/counter", "7");
             Assert.Equal(S_OK, controller.Restore("/hd0a/BACKUP/b1", RestoreInclude.Modules, RestoreIgnoreMismatch.None, true));
             Assert.Equal(original, controller.FileServices.GetBytes(readme));
+            Assert.Equal("4", controller.Rapid.GetValue("RAPID/T_ROB1/user/layerCount"));
+            Assert.Equal("0", controller.Rapid.GetValue("RAPID/T_ROB1/MainModule/counter"));
+            controller.Rapid.SetValue("RAPID/T_ROB1/user/layerCount", "3");
             Assert.False(controller.FileServices.DirectoryExists("/hd0a/BACKUP/b1"));
         }
 

@@ -5,7 +5,8 @@ namespace VirtualController
 {
     /// <summary>
     /// Backup copies the system's HOME, RAPID and SYSPAR folders (with a BACKINFO folder) into a folder on a storage
-    /// device; restore puts them back. Backup and diagnostics take a while and run in the background.
+    /// device, with each task's modules as loaded in RAPID/&lt;task&gt;; restore puts them back and loads those modules.
+    /// Backup and diagnostics take a while and run in the background.
     /// </summary>
     public class BackupPart : Part
     {
@@ -104,6 +105,7 @@ namespace VirtualController
                     Directory.CreateDirectory(Path.GetDirectoryName(file.Value));
                     File.Copy(file.Key, file.Value, true);
                 }
+                Device.Part<RapidPart>().Backup(Path.Combine(target, "RAPID"));
                 return true;
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
@@ -136,6 +138,8 @@ namespace VirtualController
                     if (Directory.Exists(to))
                         Directory.Delete(to, true);
                     Device.CopyDirectory(Path.Combine(source, folder), to);
+                    if (folder == "RAPID")
+                        Device.Part<RapidPart>().Restore(system.SystemFolder + "/RAPID");
                 }
             if (deleteDirectory)
                 Directory.Delete(source, true);

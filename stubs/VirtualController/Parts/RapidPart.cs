@@ -106,7 +106,7 @@ namespace VirtualController
 
         private void Load(RapidTask task, string file)
         {
-            string path = Device.Disk(Device.Part<SystemPart>().Environment("HOME") + file.Substring(file.IndexOf(':') + 1));
+            string path = Device.Disk(file.StartsWith("/") ? file : Device.Part<SystemPart>().Environment("HOME") + file.Substring(file.IndexOf(':') + 1));
             string error;
             RapidModule module = RapidModule.Parse(File.ReadAllText(path, Encoding.Latin1), out error);
             if (module == null)
@@ -116,6 +116,29 @@ namespace VirtualController
             }
             module.FileName = file;
             task.Modules.Add(module);
+        }
+
+        /// <summary>Writes each task's modules as loaded (persistents with their values) into folder/&lt;task&gt; (a local path).</summary>
+        public void Backup(string folder)
+        {
+            foreach (RapidTask task in Tasks)
+            {
+                Directory.CreateDirectory(Path.Combine(folder, task.Name));
+                foreach (RapidModule module in task.Modules)
+                    File.WriteAllText(Path.Combine(folder, task.Name, Path.GetFileName(module.FileName)), PersText(module), Encoding.Latin1);
+            }
+        }
+
+        /// <summary>Loads the modules of folder/&lt;task&gt; (a path on the disk) in place of each task's modules.</summary>
+        public void Restore(string folder)
+        {
+            foreach (RapidTask task in Tasks)
+                if (Directory.Exists(Device.Disk(folder + "/" + task.Name)))
+                {
+                    task.Modules.Clear();
+                    foreach (string file in Directory.GetFiles(Device.Disk(folder + "/" + task.Name)).OrderBy(f => f, StringComparer.Ordinal))
+                        Load(task, folder + "/" + task.Name + "/" + Path.GetFileName(file));
+                }
         }
 
         public RapidTask FindTask(string name)
@@ -560,8 +583,8 @@ namespace VirtualController
             return init != null && RapidTypes.Format(init) == RapidTypes.Format(d.Value);
         }
 
-        /// <summary>SyncPers: writes the current values of the module's persistents into their declarations.</summary>
-        private Reply SyncPers(RapidTask task, RapidModule module)
+        /// <summary>The module's text with the current values of its persistents in their declarations.</summary>
+        private static string PersText(RapidModule module)
         {
             string text = module.Text;
             foreach (RapidData d in module.Data.Where(x => x.Kind == "PER" && !Synchronized(x)).OrderByDescending(x => x.Declaration.Line))
@@ -571,6 +594,13 @@ namespace VirtualController
                 string declaration = Regex.Replace(d.Declaration.Text, @"(\s*:=.*)?;$", " := " + RapidTypes.Format(d.Value) + ";", RegexOptions.Singleline);
                 text = text.Substring(0, from) + declaration + text.Substring(to);
             }
+            return text;
+        }
+
+        /// <summary>SyncPers: writes the current values of the module's persistents into their declarations.</summary>
+        private Reply SyncPers(RapidTask task, RapidModule module)
+        {
+            string text = PersText(module);
             if (text != module.Text)
                 SetText(task, module, text, true);
             return Reply.Ok();
