@@ -42,10 +42,8 @@ namespace VirtualController
             Session holder = Holder;
             if (holder == null || !State.StartsWith("pend_"))
                 return null;
-            Logon logon = Device.Part<UasPart>().LogonOf(holder) ?? new Logon { Application = "", Location = "", Alias = "" };
-            string alias = string.IsNullOrEmpty(logon.Alias) ? holder.User : logon.Alias;
-            return string.Format("-Uid {0} -Req {1} -app \"{2}\" -loc \"{3}\" -alias \"{4}\" -Count 1",
-                Uid, State == "pend_mod" ? "modify" : "execute", logon.Application, logon.Location, alias);
+            return string.Format("-Uid {0} -Req {1} {2} -Count 1",
+                Uid, State == "pend_mod" ? "modify" : "execute", Device.Part<UasPart>().LogonText(holder));
         }
 
         private void SetState(int uid, string state)
@@ -65,7 +63,8 @@ namespace VirtualController
                 case "SUB RMMPStateUid":
                     return Reply.Ok(StateText());
                 case "SUB RMMPRequest":
-                    return Reply.Ok(RequestText());
+                    string pending = RequestText();
+                    return pending == null ? null : Reply.Ok(pending);
                 case "SET RMMPRequest":
                     string req = r.Arg("Req");
                     if (r.Session.Uid == 0 || (req != "modify" && req != "execute"))
@@ -76,7 +75,7 @@ namespace VirtualController
                     Device.Publish("", "RMMPRequest", RequestText(), s => s.Session != r.Session);
                     return Reply.Ok();
                 case "SET RMMPCmdResp":
-                    if (Holder == null || !State.StartsWith("pend_") || r.Arg("Uid") != Uid.ToString())
+                    if (Holder == null || Holder == r.Session || !State.StartsWith("pend_") || r.Arg("Uid") != Uid.ToString())
                         return Reply.Error(Reply.E_REJECT);
                     switch (r.Arg("Cmd"))
                     {
