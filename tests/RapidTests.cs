@@ -300,6 +300,15 @@ namespace Robotics.Tests
             message.Value = "\"Hello\"";
             module.SynchronizePersistent();
             Assert.Contains("PERS string message := \"Hello\";", module.Text);
+
+            Variable gun = module.GetVariable("gun");
+            string tool = gun.Value;
+            gun.Value = tool.Replace("250", "9E+09");
+            module.SynchronizePersistent();
+            Assert.Contains("PERS tooldata gun := [TRUE,[[0,0,9E+09],", module.Text);
+            gun.Value = tool;
+            module.SynchronizePersistent();
+            Assert.Contains("PERS tooldata gun := " + tool + ";", module.Text);
         }
 
         [Fact]

@@ -272,7 +272,7 @@ namespace VirtualController
                     double d;
                     if (!Regex.IsMatch(s, @"^[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?$") || !double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                         return null;
-                    return type.Name == "num" ? ((double)(float)d).ToString("G7", CultureInfo.InvariantCulture) : d.ToString(CultureInfo.InvariantCulture);
+                    return type.Name == "num" ? ((float)d).ToString(CultureInfo.InvariantCulture) : d.ToString(CultureInfo.InvariantCulture);
                 case "bool":
                     if (s.Equals("TRUE", StringComparison.OrdinalIgnoreCase) || s.Equals("FALSE", StringComparison.OrdinalIgnoreCase))
                         return s.ToUpperInvariant();
