@@ -241,8 +241,13 @@ namespace Robotics.Tests
                 Assert.Equal(S_OK, pp.Set("MainModule", new TextPosition(21, 1)));
                 Assert.Equal("fill", pp.Routine);
                 Assert.Equal(21, pp.Range.Start.Line);
+                Assert.Equal(S_OK, pp.Set("main", RobExecutionLevel.Trap));
+                Assert.Equal(RobExecutionType.Interrupt, pp.Type);
                 Assert.Equal(S_OK, pp.SetUrl("RAPID/T_ROB1/MainModule/fill"));
                 Assert.Equal(20, pp.Range.Start.Line);
+                Assert.Equal(RobExecutionType.Normal, pp.Type);
+                Assert.Equal(S_OK, pp.SetUrl("RAPID/T_ROB1/MainModule/fill", RobExecutionLevel.User));
+                Assert.Equal(RobExecutionType.UserRoutine, pp.Type);
 
                 Assert.NotEqual(S_OK, pp.Set("noSuchRoutine"));
                 Assert.Equal("fill", pp.Routine);

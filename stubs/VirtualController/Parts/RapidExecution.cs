@@ -23,13 +23,15 @@ namespace VirtualController
 
     /// <summary>
     /// The execution of a task: its call stack (the program pointer is the statement of the top frame), the
-    /// statement executed last (the motion pointer), and whether it runs.
+    /// statement executed last (the motion pointer), their execution type (the level the pointer was set at: 1 normal,
+    /// 2 trap, 4 user routine) and whether it runs.
     /// </summary>
     public class TaskExecution
     {
         public RapidTask Task;
         public readonly List<RapidFrame> Frames = new List<RapidFrame>();
         public RapidFrame Motion;
+        public int ExecType = 1;
         public bool Running;
         public bool StopRequested;
         public UiInstruction Pending;
@@ -126,8 +128,8 @@ namespace VirtualController
             if (f == null)
                 return "-BegPos 0,0 -EndPos 0,0 -Module  -Routine  -CC +0";
             RapidStatement s = f.Statement;
-            return string.Format("-BegPos {0},{1} -EndPos {2},{3} -Module {4} -Routine {5} -CC +{6} -ExecType 1",
-                s.Line, s.Column, s.EndLine, s.EndColumn, f.Module.Name, f.Routine.Name, f.Module.ChangeCount);
+            return string.Format("-BegPos {0},{1} -EndPos {2},{3} -Module {4} -Routine {5} -CC +{6} -ExecType {7}",
+                s.Line, s.Column, s.EndLine, s.EndColumn, f.Module.Name, f.Routine.Name, f.Module.ChangeCount, ex.ExecType);
         }
 
         /// <summary>Pushes the program and motion pointer to their subscribers if they moved.</summary>
@@ -192,6 +194,7 @@ namespace VirtualController
                 return Reply.Error(Reply.E_INVALIDARG, "no such routine or position");
             ex.Frames.Clear();
             ex.Frames.Add(frame);
+            ex.ExecType = r.Arg("ExLev") == "U" ? 4 : r.Arg("ExLev") == "T" ? 2 : 1;
             Publish(ex);
             return Reply.Ok();
         }
@@ -219,6 +222,7 @@ namespace VirtualController
                 RapidFrame main = Frame(ex.Task, null, "main");
                 if (main != null)
                     ex.Frames.Add(main);
+                ex.ExecType = 1;
             }
             tasks = tasks.Where(x => x.Frames.Count > 0).ToList();
             if (tasks.Count == 0)
