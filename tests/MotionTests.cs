@@ -1,5 +1,6 @@
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using VirtualController;
 using Transformation = DRAVEVIO.Robotics.Paint.Math.Transformation;
 
@@ -52,7 +53,8 @@ namespace Robotics.Tests
         [Fact]
         public void ToolWorkobjectJogModeAndCoordinateSystemAreSetWithTheirEvents()
         {
-            MechanicalUnit rob = _vc.Connect().Motion.GetMechanicalUnit("ROB_1");
+            Controller controller = _vc.Connect();
+            MechanicalUnit rob = controller.Motion.GetMechanicalUnit("ROB_1");
             List<string> tools = new List<string>(), wobjs = new List<string>();
             List<CoordinateSystem> coords = new List<CoordinateSystem>();
             List<JoggingMode> modes = new List<JoggingMode>();
@@ -60,26 +62,42 @@ namespace Robotics.Tests
             rob.WorkobjectChanged += (u, w) => wobjs.Add(w);
             rob.CoordinateSystemChanged += (u, c) => coords.Add(c);
             rob.JoggingModeChanged += (u, m) => modes.Add(m);
+            Module module = controller.Rapid.GetTask("T_ROB1").GetModule("MainModule");
+            string original = module.Text;
+            module.Text = original.Replace("LOCAL VAR", "PERS wobjdata wobjCar := [FALSE,TRUE,\"\",[[0,0,500],[1,0,0,0]],[[0,0,0],[1,0,0,0]]];\n    LOCAL VAR");
+            try
+            {
+                rob.Tool = "tBell";
+                rob.Tool = "gun";
+                rob.Workobject = "wobjCar";
+                rob.CoordinateSystem = CoordinateSystem.Tool;
+                rob.JoggingMode = JoggingMode.Cartesian;
 
-            rob.Tool = "tBell";
-            rob.Workobject = "wobjCar";
-            rob.CoordinateSystem = CoordinateSystem.Tool;
-            rob.JoggingMode = JoggingMode.Cartesian;
+                Assert.Equal(new[] { "tool0", "gun" }, tools);
+                Assert.Equal(new[] { "wobj0", "wobjCar" }, wobjs);
+                Assert.Equal(new[] { CoordinateSystem.World, CoordinateSystem.Tool }, coords);
+                Assert.Equal(new[] { JoggingMode.Cartesian }, modes);
+                MechanicalUnit fresh = _vc.Connect().Motion.GetMechanicalUnit("ROB_1");
+                Assert.Equal("gun", fresh.Tool);
+                Assert.Equal("wobjCar", fresh.Workobject);
+                Assert.Equal(CoordinateSystem.Tool, fresh.CoordinateSystem);
+                Assert.Equal(JoggingMode.Cartesian, fresh.JoggingMode);
 
-            Assert.Equal(new[] { "tool0", "tBell" }, tools);
-            Assert.Equal(new[] { "wobj0", "wobjCar" }, wobjs);
-            Assert.Equal(new[] { CoordinateSystem.World, CoordinateSystem.Tool }, coords);
-            Assert.Equal(new[] { JoggingMode.Cartesian }, modes);
-            MechanicalUnit fresh = _vc.Connect().Motion.GetMechanicalUnit("ROB_1");
-            Assert.Equal("tBell", fresh.Tool);
-            Assert.Equal("wobjCar", fresh.Workobject);
-            Assert.Equal(CoordinateSystem.Tool, fresh.CoordinateSystem);
-            Assert.Equal(JoggingMode.Cartesian, fresh.JoggingMode);
-
-            rob.Tool = "tool0";
-            rob.Workobject = "wobj0";
-            rob.CoordinateSystem = CoordinateSystem.World;
-            rob.JoggingMode = JoggingMode.AxisGroup1;
+                MotionUnit unit = StandIn("ROB_1");
+                double[] gun = unit.Position(unit.Joints, new double[] { 0, 0, 250, 1, 0, 0, 0 });
+                Assert.Equal(gun[2], fresh.CartesianPosition.Translation.Z, 6);
+                Assert.Equal(gun[0], rob.GetPosition(CoordinateSystem.Base, "wobj0", "gun").Translation.X, 6);
+                Assert.Equal(gun[2] - 500, rob.GetPosition(CoordinateSystem.Workobject, "wobjCar", "gun").Translation.Z, 6);
+                Assert.Null(rob.GetPosition(CoordinateSystem.Base, "wobj0", "tBell"));
+            }
+            finally
+            {
+                rob.Tool = "tool0";
+                rob.Workobject = "wobj0";
+                rob.CoordinateSystem = CoordinateSystem.World;
+                rob.JoggingMode = JoggingMode.AxisGroup1;
+                module.Text = original;
+            }
         }
 
         [Fact]

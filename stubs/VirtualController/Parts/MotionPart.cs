@@ -151,8 +151,8 @@ namespace VirtualController
                 case "GET WObj": return Reply.Ok(unit.WObj);
                 case "GET JogMode": return Reply.Ok("-Motion " + unit.JogMode);
                 case "GET CoordSystem": return Reply.Ok("-Coord " + unit.Coord);
-                case "SET Tool": return SetJogParameter(Regex.IsMatch(r.Args, @"^\w+$"), () => unit.Tool = r.Args);
-                case "SET WObj": return SetJogParameter(Regex.IsMatch(r.Args, @"^\w+$"), () => unit.WObj = r.Args);
+                case "SET Tool": return SetJogParameter(Regex.IsMatch(r.Args, @"^\w+$") && Frame(unit, r.Args, "tooldata") != null, () => unit.Tool = r.Args);
+                case "SET WObj": return SetJogParameter(Regex.IsMatch(r.Args, @"^\w+$") && Frame(unit, r.Args, "wobjdata") != null, () => unit.WObj = r.Args);
                 case "SET JogMode":
                     string mode = r.Arg("Motion");
                     return SetJogParameter(Regex.IsMatch(mode ?? "", "^(AxisGroup1|AxisGroup2|Align|Cartesian|GoToPos|ConfigurationJog)$"), () => unit.JogMode = mode);
@@ -313,16 +313,36 @@ namespace VirtualController
             return Reply.Ok();
         }
 
-        /// <summary>"{World|Base|Wobj|} tool wobj": the TCP in world (= base = wobj0) coordinates, or in its own
-        /// tool coordinates (the origin).</summary>
-        private static Reply RobotTarget(MotionUnit unit, string args)
+        /// <summary>"{World|Base|Wobj|} tool wobj": the TCP of the tool in world (= base) coordinates, in the work
+        /// object's, or in its own tool coordinates (the origin).</summary>
+        private Reply RobotTarget(MotionUnit unit, string args)
         {
             string[] a = (args ?? "").Split(' ');
             if (!unit.IsRobot || a.Length < 3)
                 return Reply.Error();
             string coord = string.Join(" ", a, 0, a.Length - 2).Trim();
-            double[] p = coord == "" ? new double[] { 0, 0, 0, 1, 0, 0, 0 } : unit.Position(unit.Joints, new double[] { 0, 0, 0, 1, 0, 0, 0 });
+            double[] tool = Frame(unit, a[a.Length - 2], "tooldata"), wobj = Frame(unit, a[a.Length - 1], "wobjdata");
+            if (tool == null || wobj == null)
+                return Reply.Error();
+            double[] p = coord == "" ? new double[] { 0, 0, 0, 1, 0, 0, 0 } : unit.Position(unit.Joints, tool);
+            if (coord == "Wobj")
+                p = Compose(Inverse(wobj), p);
             return Reply.Ok(Target(p));
+        }
+
+        /// <summary>The frame (x, y, z, qw, qx, qy, qz) of a tooldata (its tframe) or wobjdata (its uframe and oframe) of
+        /// the unit's task; tool0 and wobj0 (of BASE) or none are the base frame; null if the task declares no such data.</summary>
+        private double[] Frame(MotionUnit unit, string name, string type)
+        {
+            if (name == "<none>" || name.Equals(type == "tooldata" ? "tool0" : "wobj0", StringComparison.OrdinalIgnoreCase))
+                return new double[] { 0, 0, 0, 1, 0, 0, 0 };
+            RapidTask task = Device.Part<RapidPart>().FindTask(unit.Task);
+            RapidData data = task == null ? null : task.FindData(name);
+            if (data == null || !type.Equals(data.Type, StringComparison.OrdinalIgnoreCase) || data.Dims.Count > 0)
+                return null;
+            List<object> value = (List<object>)data.Value;
+            Func<object, double[]> numbers = v => Regex.Matches(RapidTypes.Format(v), @"[^\[\],]+").Select(m => double.Parse(m.Value, CultureInfo.InvariantCulture)).ToArray();
+            return type == "tooldata" ? numbers(value[1]) : Compose(numbers(value[3]), numbers(value[4]));
         }
 
         private static Reply CalcFromJoints(MotionUnit unit, string args)
@@ -349,6 +369,20 @@ namespace VirtualController
             return value.ToString("0.######", CultureInfo.InvariantCulture);
         }
 
+
+        /// <summary>Frame b (x, y, z, qw, qx, qy, qz), given in frame a, in a's reference.</summary>
+        private static double[] Compose(double[] a, double[] b)
+        {
+            double[] q = { a[3], a[4], a[5], a[6] };
+            double[] t = Rotate(q, new[] { b[0], b[1], b[2] });
+            return new[] { a[0] + t[0], a[1] + t[1], a[2] + t[2] }.Concat(Multiply(q, new[] { b[3], b[4], b[5], b[6] })).ToArray();
+        }
+
+        private static double[] Inverse(double[] a)
+        {
+            double[] q = { a[3], -a[4], -a[5], -a[6] };
+            return Rotate(q, new[] { -a[0], -a[1], -a[2] }).Concat(q).ToArray();
+        }
 
         public static double[] RotationZ(double degrees)
         {
