@@ -56,11 +56,8 @@ namespace VirtualController
         /// <summary>The position and orientation (qw, qx, qy, qz) of the tool frame for these joints.</summary>
         public double[] Position(double[] joints, double[] toolFrame)
         {
-            double[] t = MotionPart.Rotate(Orientation, new[] { toolFrame[0], toolFrame[1], toolFrame[2] });
-            double[] p = MotionPart.RotateZ(new[] { Flange[0] + t[0], Flange[1] + t[1], Flange[2] + t[2] }, joints[0]);
-            double[] q = MotionPart.Multiply(MotionPart.Multiply(MotionPart.RotationZ(joints[0]), Orientation),
-                new[] { toolFrame[3], toolFrame[4], toolFrame[5], toolFrame[6] });
-            return new[] { p[0], p[1], p[2], q[0], q[1], q[2], q[3] };
+            return MotionPart.Compose(new double[] { 0, 0, 0 }.Concat(MotionPart.RotationZ(joints[0])).ToArray(),
+                MotionPart.Compose(Flange.Concat(Orientation).ToArray(), toolFrame));
         }
     }
 
@@ -371,7 +368,7 @@ namespace VirtualController
 
 
         /// <summary>Frame b (x, y, z, qw, qx, qy, qz), given in frame a, in a's reference.</summary>
-        private static double[] Compose(double[] a, double[] b)
+        public static double[] Compose(double[] a, double[] b)
         {
             double[] q = { a[3], a[4], a[5], a[6] };
             double[] t = Rotate(q, new[] { b[0], b[1], b[2] });
