@@ -1,4 +1,5 @@
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport;
 using VirtualController;
 
 namespace Robotics.Tests
@@ -31,6 +32,18 @@ namespace Robotics.Tests
             Assert.True(controller.Connected);
             Assert.True(controller.Initialized);
             Assert.Contains(_vc.Device.Sessions, s => s.Uid == controller.RCP.CID && s.User == "Default User" && s.Locale == "Local");
+
+            List<bool> changes = new List<bool>();
+            controller.ConnectionChanged += (c, connected) => changes.Add(connected);
+            List<Session> before = _vc.Device.Sessions.ToList();
+            Session first = before.Single(s => s.Uid == controller.RCP.CID);
+            Assert.True(controller.Connect());
+            Assert.True(VirtualControllerFixture.WaitFor(() => !_vc.Device.Sessions.Contains(first)));
+            Assert.Equal(system.ControllerName, controller.GetName());
+            Assert.DoesNotContain(false, changes);
+            _vc.Device.Sessions.Except(before).Single().Close();
+            Assert.True(VirtualControllerFixture.WaitFor(() => !controller.Connected));
+            Assert.Throws<CommunicationTimedOutException>(() => controller.GetName());
         }
 
         [Fact]

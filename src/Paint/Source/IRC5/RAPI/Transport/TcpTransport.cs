@@ -23,7 +23,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
 	/// reply:    &lt;seq&gt; &lt;hr, decimal&gt; &lt;result&gt;
 	/// event:    EVENT &lt;subscription id&gt; &lt;data&gt;
 	/// </code>
-	/// No reply within the timeout throws <see cref="CommunicationTimedOutException"/>.
+	/// No reply within the timeout, or the loss of the connection, throws <see cref="CommunicationTimedOutException"/>.
 	/// </summary>
 	internal class TcpTransport : ITransport
 	{
@@ -85,13 +85,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
 
 		public bool Connect()
 		{
+			TcpClient old = _client;
 			_client = new TcpClient();
+			if (old != null)
+				old.Close(); // its reader ends without reporting: the connection is replaced, not lost
 			_client.NoDelay = true;
 			_client.Connect(_host, _port);
 			NetworkStream stream = _client.GetStream();
 			_writer = new StreamWriter(stream, new UTF8Encoding(false));
 			_writer.NewLine = "\n";
-			Thread reader = new Thread(() => Read(new StreamReader(stream, Encoding.UTF8)));
+			TcpClient client = _client;
+			Thread reader = new Thread(() => Read(client, new StreamReader(stream, Encoding.UTF8)));
 			reader.IsBackground = true;
 			reader.Start();
 			RaiseConnectionChanged(true);
@@ -175,13 +179,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
 			}
 			bool answered = reply.Done.Wait(timeout);
 			_pending.TryRemove(seq, out reply);
-			if (!answered)
-				throw new CommunicationTimedOutException(op + " " + string.Join(" ", fields) + " to " + _host + " timed out");
+			if (!answered || reply.Result == null)
+				throw new CommunicationTimedOutException(op + " " + string.Join(" ", fields) + " to " + _host + (answered ? " lost the connection" : " timed out"));
 			result = reply.Result;
 			return reply.Hr;
 		}
 
-		private void Read(StreamReader reader)
+		private void Read(TcpClient client, StreamReader reader)
 		{
 			try
 			{
@@ -215,6 +219,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
 			{
 				Log.Exception(ex, Log.Severity.Warning);
 			}
+			client.Close();
+			if (client != _client)
+				return;
+			_writer = null;
+			foreach (PendingReply pending in _pending.Values)
+				pending.Done.Set();
 			RaiseConnectionChanged(false);
 		}
 
