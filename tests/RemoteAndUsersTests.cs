@@ -218,6 +218,10 @@ namespace Robotics.Tests
             }
             Assert.True(VirtualControllerFixture.WaitFor(() => received != null));
             Assert.Equal("ShowView;Paint;Größe", received);
+
+            int handles = Directory.GetFiles("/proc/self/fd").Length;
+            ((IDisposable)new FpCommand()).Dispose();
+            Assert.True(VirtualControllerFixture.WaitFor(() => Directory.GetFiles("/proc/self/fd").Length <= handles));
         }
 
         [Fact]

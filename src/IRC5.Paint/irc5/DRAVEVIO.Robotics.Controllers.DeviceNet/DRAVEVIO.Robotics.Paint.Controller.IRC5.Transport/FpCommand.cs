@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -26,6 +27,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
         private const int _receivePort = 9997;
         private bool _listen;
         static private FpCommand _instance;
+        private List<Socket> _sockets = new List<Socket>();
 
         private Handler<string> _onFpCommand;
 
@@ -67,12 +69,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
 
                 foreach (IPAddress ip in ipEntry.AddressList)
                 {
+                    Socket socket = null;
                     try
                     {
                         if (ip.AddressFamily != AddressFamily.InterNetwork)
                             continue;
 
-                        Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                         socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
                         IPEndPoint ep = new IPEndPoint(ip, _receivePort);
                         socket.Bind(ep);
@@ -83,11 +86,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
                         ayncReceive.EndPoint = ep;
 
                         socket.BeginReceiveFrom(ayncReceive.Buffer, 0, ayncReceive.Buffer.Length, SocketFlags.None, ref ayncReceive.EndPoint, new AsyncCallback(OnDataReceived), ayncReceive);
+                        _sockets.Add(socket);
 
 
                     }
                     catch (Exception e)
                     {
+                        if (socket != null)
+                            socket.Close();
                         Log.Exception(e);
                     }
                 }
@@ -169,6 +175,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
         void IDisposable.Dispose()
         {
             _listen = false;
+            foreach (Socket socket in _sockets)
+                socket.Close();
         }
 
         #endregion
