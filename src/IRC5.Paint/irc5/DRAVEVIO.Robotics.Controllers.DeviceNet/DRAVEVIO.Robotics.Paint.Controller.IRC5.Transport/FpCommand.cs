@@ -122,6 +122,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
         /// <value>The instance.</value>
         public static FpCommand Instance
         {
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
                 try
@@ -159,8 +160,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
                 string strMessage = Encoding.GetEncoding(1252).GetString(ayncReceive.Buffer, 0, length);
                 ThreadPool.QueueUserWorkItem(a =>
                 {
-                    if (_onFpCommand != null)
-                        _onFpCommand(strMessage);
+                    Handler<string> onFpCommand = _onFpCommand;
+                    if (onFpCommand != null)
+                        onFpCommand(strMessage);
                 });
             }
             catch (Exception e)
