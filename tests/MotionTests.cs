@@ -72,6 +72,9 @@ namespace Robotics.Tests
                 rob.Workobject = "wobjCar";
                 rob.CoordinateSystem = CoordinateSystem.Tool;
                 rob.JoggingMode = JoggingMode.Cartesian;
+                MechanicalUnit unknown = new MechanicalUnit(controller.Motion, "ROB_9", controller.RCP);
+                unknown.JoggingModeChanged += (u, m) => modes.Add(m);
+                unknown.JoggingMode = JoggingMode.Alignment;
 
                 Assert.Equal(new[] { "tool0", "gun" }, tools);
                 Assert.Equal(new[] { "wobj0", "wobjCar" }, wobjs);
@@ -112,7 +115,7 @@ namespace Robotics.Tests
             Assert.Equal(p[2], tcp.Translation.Z, 6);
             Assert.Equal(p[5], tcp.Rotation.qy, 6);
             Assert.Equal(p[1], rob.GetPosition(CoordinateSystem.World, "wobj0", "tool0").Translation.Y, 6);
-            Assert.Equal(0, rob.GetPosition(CoordinateSystem.Tool, "wobj0", "tool0").Translation.X, 6);
+            Assert.Equal(p[0], rob.GetPosition(CoordinateSystem.Tool, "wobj0", "tool0").Translation.X, 6);
 
             double[] joints = (double[])unit.Joints.Clone();
             joints[0] += 90;

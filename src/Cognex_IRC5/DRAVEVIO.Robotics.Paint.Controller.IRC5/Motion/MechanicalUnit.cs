@@ -191,9 +191,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                         throw new Exception("Unknown jog mode");
                 }
                 string sResult;
-                RCP.Set(Url, "JogMode", jogMode, out sResult);
+                uint res = RCP.Set(Url, "JogMode", jogMode, out sResult);
 
-                if (JoggingModeChanged != null)
+                if (res == 294912 && JoggingModeChanged != null) //0x00048000 = Servercode RapidValueUsed
                 {
                     try
                     {
@@ -550,6 +550,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                     localPars.Append("Wobj");
                     break;
                 case CoordinateSystem.Tool:
+                    localPars.Append("World");
                     break;
                 default:
                     localPars.Append("World");
