@@ -180,6 +180,10 @@ namespace Robotics.Tests
             Jogging jogging = motion.Jogging;
             MechanicalUnit rob = motion.GetMechanicalUnit("ROB_1");
             List<string> selected = new List<string>();
+            _vc.Device.Sessions.Single(s => s.Uid == controller.RCP.CID).Close();
+            Assert.True(VirtualControllerFixture.WaitFor(() => !controller.Connected));
+            Assert.ThrowsAny<Exception>(() => jogging.MechanicalUnitChanged += (j, name) => selected.Add("lost"));
+            Assert.True(controller.Connect() && controller.LoginDefaultUserAsLocal() == S_OK);
             jogging.MechanicalUnitChanged += (j, name) => selected.Add(name);
             Assert.True(motion.RequestMaster());
             Assert.Equal(S_OK, controller.Safety.SetMotorsOnStateUsingKeyLess());
@@ -188,6 +192,7 @@ namespace Robotics.Tests
                 jogging.MechanicalUnit = "ROB_1";
                 Assert.Equal("ROB_1", jogging.MechanicalUnit);
                 Assert.True(VirtualControllerFixture.WaitFor(() => selected.Count >= 2));
+                Assert.DoesNotContain("lost", selected);
                 Assert.Equal(_vc.Device.Part<MotionPart>().PollRate >> 1, jogging.PollRate);
                 double before = StandIn("ROB_1").Joints[0];
                 Transformation from = rob.CartesianPosition;

@@ -21,11 +21,11 @@ private event Handler<Jogging, string> m_MechanicalUnitChanged;
 public event Handler<Jogging, string> MechanicalUnitChanged {
 add {
 if (((this.m_MechanicalUnitChanged == null) || (this.m_MechanicalUnitChanged.GetInvocationList().Length < 1))) {
-this.m_MechanicalUnitChanged = ((Handler<Jogging, string>)(System.Delegate.Combine (this.m_MechanicalUnitChanged, value)));
 this.m_subscriptionMechanicalUnitChanged = new RobEventSubscription (this.Url, "MecModeChCo", "", new RobotEventHandler (this._MechanicalUnitChanged));
 if ((!this.RCP.Subscribe (this.m_subscriptionMechanicalUnitChanged))) {
 throw new RapFormatException ((this.GetType().ToString () + "::MechanicalUnitChanged{add}"), ExceptionType.Format, string.Empty);
 }
+this.m_MechanicalUnitChanged = ((Handler<Jogging, string>)(System.Delegate.Combine (this.m_MechanicalUnitChanged, value)));
 }
  else {
 this.m_MechanicalUnitChanged = ((Handler<Jogging, string>)(System.Delegate.Combine (this.m_MechanicalUnitChanged, value)));
