@@ -292,8 +292,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                     return;
             }
 
-            if (_masterChanged != null)
-                _masterChanged(this, mastership);
+            Handler<Motion, Mastership> masterChanged = _masterChanged;
+            if (masterChanged != null)
+                masterChanged(this, mastership);
         }
 
         #endregion
