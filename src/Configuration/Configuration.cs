@@ -147,7 +147,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
           Log.Msg(Log.Severity.Debug, this.GetType().ToString() + "::MasterChangedHandler(data='" + data.Data + "'): Unknown status");
           return;
       }
-      if (this._masterChanged != null) this._masterChanged.Invoke(this, eStatus);
+      Handler<Configuration, Mastership> masterChanged = this._masterChanged;
+      if (masterChanged != null) masterChanged.Invoke(this, eStatus);
     }
     #endregion
 
