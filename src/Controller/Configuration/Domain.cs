@@ -122,12 +122,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
       if (_content == null)
       {
         Log.Msg(Log.Severity.Debug, "Could not read content!");
+        try
+        {
+          FileSystemHelper.FileServices.DeleteFile(_tempFile.Path);
+        }
+        catch (System.Exception ex)
+        {
+          Log.Exception(ex);
+        }
         return;
       }
 
-      string config_cfg = Encryption.Decrypt(_content).Replace("\r", "").Replace("\\\n", "");
       // Delete written tempfile
       FileSystemHelper.FileServices.DeleteFile(_tempFile.Path);
+      string config_cfg = Encryption.Decrypt(_content).Replace("\r", "").Replace("\\\n", "");
       Match match = Regex.Match(config_cfg, @"\n(?<Name>[\w]+):\n");
       List<Type> lstTypes = new List<Type>();
       while (match.Success)
