@@ -244,6 +244,7 @@ namespace Robotics.Tests
             string original = module.Text;
             ulong cc;
             Assert.NotEqual(0x00048000u, module.Delete(new TextRange(17, 5, 17, 11), RobQueryMode.Try, out cc));
+            Assert.ThrowsAny<Exception>(() => module.Text = original.Replace("ENDMODULE", ""));
             Assert.Equal(original, module.Text);
         }
 

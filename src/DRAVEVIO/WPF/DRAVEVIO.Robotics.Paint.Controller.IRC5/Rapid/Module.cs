@@ -367,7 +367,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     string responds = String.Empty;
                     try
                     {
-                        this.RCP.Set(this.Url, SetProperty.Text.ToString(), fileName, out responds);
+                        if (this.RCP.Set(this.Url, SetProperty.Text.ToString(), fileName, out responds) != (uint)RAPIDErrors.RERR_OK)
+                            throw new Exception(this.GetType().ToString() + "::Text{set}: '" + responds + "' in module '" + this.Name + "'");
 
                         string pattern = @"-CC (?<CC>\d+)";
                         Match m = Regex.Match(responds, pattern);
@@ -380,11 +381,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     catch (Exception e)
                     {
                         Log.Exception(e);
+                        throw;
                     }
                 }
                 catch (Exception exc)
                 {
                     Log.Exception(exc);
+                    throw;
                 }
             }
         }                
@@ -547,6 +550,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             catch (Exception e)
             {
                 Log.Exception(e);
+                return null;
             }
 
             return new InstructionTemplate(instruction, template);
@@ -577,6 +581,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             catch (Exception e)
             {
                 Log.Exception(e);
+                return null;
             }
 
             return new InstructionTemplate(instruction, template);
@@ -738,7 +743,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if (mc.Count > 0)
                 noelts = int.Parse(mc[0].Value);
 
-            if (noelts == 0)
+            if (noelts <= 0)
                 return null;
 
             TextRange[] ranges = new TextRange[noelts];
@@ -2039,7 +2044,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             mark = "0";
 
             if (value == null || !value.StartsWith("-noelts,all,mark,cc"))
-                return ret;
+                return null;
 
             int index = value.IndexOf('\t');
             string flags = value.Substring(0, index);
