@@ -126,6 +126,7 @@ namespace Robotics.Tests
                     RobUIInstructions ui = controller.UIInstructions;
                     TpInstructionsEventArgs fk = Next(received, UIInstructionType.TPReadFK);
                     Assert.Equal("\"Paint now?\"", ui.GetValue(fk.Url + "/TPText"));
+                    Assert.Null(ui.SendTpInstructionsAnswer(new TPCompleteEventArgs(fk.Url, fk.Messages, "TPAnswer", "Yes", "TPAnswer", "2")));
                     Assert.Equal("", ui.SendTpInstructionsAnswer(new TPCompleteEventArgs(fk.Url, fk.Messages, "TPAnswer", "2")));
                     Assert.Equal(S_OK, ui.SetValue(fk.Url + "/TPAnswer", "1"));
                     Assert.Equal("1", ui.GetValue(fk.Url + "/TPAnswer"));

@@ -116,6 +116,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
             messages = messages.Remove(m.Index, m.Length);
 
             string[] list = messages.Split(',');
+            if (list.Length < 4)
+            {
+                throw new Exception("Invalid message in TP Instruction: " + data);
+            }
             string url = list[0];
             string type = list[1];
             string level = list[2];
@@ -243,6 +247,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
                 }
 
                 response = RCP.Set(_controller.Url + "/" + argUrl, setValueString, value, out receivedData);
+                if (response != ((uint)RCPResponses.Succeeded_272))
+                {
+                    break;
+                }
             }
 
             if (response == ((uint)RCPResponses.Succeeded_272))
