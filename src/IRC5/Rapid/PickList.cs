@@ -69,6 +69,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     Log.Msg(Log.Severity.CommDebug, this.GetType() +
                         "Instructions {get} returned error code : '" + rc + "'");
+                    return null;
                 }
                 for (int i = 0; i < tt.Length; i++)
                 {

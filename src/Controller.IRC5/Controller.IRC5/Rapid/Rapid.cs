@@ -588,6 +588,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     return ExecutionCycle.Once;
                 case "Forever":
                     return ExecutionCycle.Forever;
+                case "":
                 case "Undefined":
                     return ExecutionCycle.Undefined;
                 default:
