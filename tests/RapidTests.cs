@@ -64,6 +64,16 @@ namespace Robotics.Tests
             InstructionType paint = own[1];
             Assert.Equal(new[] { "layers", "fast" }, paint.Arguments.Select(a => a.Name));
             Assert.True(paint.Arguments[1].Optional);
+
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            System.Xml.XmlElement element = doc.CreateElement("Instruction");
+            Assert.True(own[2].SetXmlDefinition(doc, ref element));
+            Assert.Equal("double (x) : num", new InstructionType(element).GetDefinition());
+            doc.LoadXml("<I name=\"Gun\"><A name=\"On\" type=\"switch\" number=\"1\"><A name=\"Off\" type=\"switch\" number=\"1\"/></A></I>");
+            Assert.Equal(new[] { 1, 2 }, new InstructionType(doc.DocumentElement).Arguments.Select(a => a.Alternative));
+            doc.LoadXml("<I name=\"Gun\"><A name=\"On\" type=\"switch\"/></I>");
+            Assert.Throws<FormatException>(() => new InstructionType(doc.DocumentElement));
+            Assert.Null(new InstructionType((System.Xml.XmlNode)null).GetArgument("x"));
         }
 
         [Fact]

@@ -64,6 +64,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 // Add instruction name
                 m_strName = xmlNode.Attributes["name"].Value;
+                // Add return type of a function
+                if (xmlNode.Attributes["return"] != null)
+                    m_strReturnType = xmlNode.Attributes["return"].Value;
 
                 // Add mandatory items
                 try
@@ -84,6 +87,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                             argument.Optional = xmlElement.HasAttribute("optional") && xmlElement.GetAttribute("optional") == "true";
                             argument.Type = xmlElement.GetAttribute("type");
                             argument.Argument = Int32.Parse(xmlElement.GetAttribute("number"));
+                            instructionArgumentArrayList.Add(argument);
                             foreach (XmlNode nestedarg in currentnode.ChildNodes)
                             {
                                 xmlElement = nestedarg as XmlElement;
@@ -94,11 +98,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                                     extraalt.Optional = xmlElement.HasAttribute("optional") && xmlElement.Attributes["optional"].Value == "true";
                                     extraalt.Type = xmlElement.Attributes["type"].Value;
                                     extraalt.Argument = Int32.Parse(xmlElement.GetAttribute("number"));
+                                    // Nested arguments are alternatives of the argument, numbered after it
+                                    argument.Alternative = 1;
+                                    extraalt.Alternative = instructionArgumentArrayList[instructionArgumentArrayList.Count - 1].Alternative + 1;
+                                    instructionArgumentArrayList.Add(extraalt);
                                 }
 
 
                             }
-                            instructionArgumentArrayList.Add(argument);
                         }
                     }
 
@@ -112,8 +119,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    throw new FormatException(GetType().ToString() + "(xmlNode): invalid argument in '" + m_strName + "'", e);
                 }
             }
         }
@@ -165,6 +173,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 catch (Exception ex)
                 {
                     Log.Exception(ex);
+                    args = null;
                 }
 
                 m_Arguments = args;
@@ -190,7 +199,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <returns></returns>
         public InstructionArgumentType GetArgument(string name)
         {
-            foreach (InstructionArgumentType arg in Arguments)
+            foreach (InstructionArgumentType arg in Arguments ?? new InstructionArgumentType[0])
             {
                 if (arg.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
                     return arg;
@@ -259,18 +268,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public string GetDefinition()
         {
             string strDefinition = m_strName;
+            InstructionArgumentType[] arguments = Arguments ?? new InstructionArgumentType[0];
 
             if (m_strReturnType.Length > 0)
             {
                 strDefinition += " (";
             }
-            else if (Arguments.Length > 0)
+            else if (arguments.Length > 0)
             {
                 strDefinition += " ";
             }
 
             bool isFirst = true;
-            foreach (InstructionArgumentType argument in Arguments)
+            foreach (InstructionArgumentType argument in arguments)
             {
                 if (argument.Optional)
                 { // Optional arguments are printed with leading \ and no ","
