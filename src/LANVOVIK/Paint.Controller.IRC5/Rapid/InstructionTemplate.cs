@@ -49,7 +49,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             numargs = 0;
             selpar = 0;
             version = 0;
-            Match match = Regex.Match(str, @"\[(?<version>[\d+])] (?<selpar>[\d+]) {(?<numargs>[\d+])} {(?<mark>[\d+])} {(?<last>[\d+])} #");
+            Match match = Regex.Match(str, @"\[(?<version>\d+)] (?<selpar>\d+) {(?<numargs>\d+)} {(?<mark>\d+)} {(?<last>\d+)} #");
             if (match.Success)
             {
                 version = Int32.Parse(match.Groups["version"].Value);

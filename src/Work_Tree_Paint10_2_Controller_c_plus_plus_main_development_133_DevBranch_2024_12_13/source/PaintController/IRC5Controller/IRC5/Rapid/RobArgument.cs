@@ -45,10 +45,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
     private SymbolType GetSymbolType(string objType)
     {
-      FieldInfo[] fields = typeof (TcpCalibrationMode).GetFields();
+      FieldInfo[] fields = typeof (SymbolType).GetFields();
       foreach (FieldInfo fieldInfo in fields)
       {
-        if ((fieldInfo.Attributes & FieldAttributes.Static) != 0 && objType.ToLower().IndexOf(fieldInfo.Name) != -1)
+        if ((fieldInfo.Attributes & FieldAttributes.Static) != 0 && objType.IndexOf(fieldInfo.Name, StringComparison.OrdinalIgnoreCase) != -1)
           this._symbolType |= (SymbolType) Enum.Parse(typeof (SymbolType), fieldInfo.Name, true);
       }
       return this._symbolType;
