@@ -109,12 +109,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 return 0;
             else
             {
-                if (this.Line > other.Line) return 1;
+                if (this.Line == -1 && other.Line >= 0) return 1;
+                else if (other.Line == -1 && this.Line >= 0) return -1;
+                else if (this.Line > other.Line) return 1;
                 else if (this.Line == other.Line)
                 {
-                    if (this.Column == -1 && other.Column > 0)
+                    if (this.Column == -1 && other.Column >= 0)
                         return 1;
-                    else if (other.Column == -1 && this.Column > 0)
+                    else if (other.Column == -1 && this.Column >= 0)
                         return -1;
 
                     return this.Column.CompareTo(other.Column);

@@ -141,11 +141,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         public static bool operator ==(TextRange range1, TextRange range2)
         {
+            if ((object)range1 == null || (object)range2 == null)
+                return (object)range1 == (object)range2;
             return range1.Start == range2.Start && range1.End == range2.End;
         }
 
         public static bool operator !=(TextRange range1, TextRange range2)
         {
+            if ((object)range1 == null || (object)range2 == null)
+                return (object)range1 != (object)range2;
             return range1.Start != range2.Start || range1.End != range2.End;
         }
 
@@ -156,7 +160,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <returns>returns the hash code</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.ToString().GetHashCode();
         }
         #endregion
     }
