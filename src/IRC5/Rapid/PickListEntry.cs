@@ -45,7 +45,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public override bool Equals(object obj)
         {
             if (obj is PickListEntry)
-                return(obj as PickListEntry).PickListName.Equals(this.PickListName, StringComparison.OrdinalIgnoreCase);
+                return(obj as PickListEntry).PickListName.Equals(this.PickListName, StringComparison.OrdinalIgnoreCase)
+                    && (obj as PickListEntry).RapidName.Equals(this.RapidName, StringComparison.OrdinalIgnoreCase) && (obj as PickListEntry).Alt == this.Alt;
             else
                 return base.Equals(obj);
         }

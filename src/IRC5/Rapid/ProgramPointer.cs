@@ -26,11 +26,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         if (!RCP.Subscribe(m_robEventSubscription))
                         {
                             m_robEventSubscription = null;
+                            m_Changed -= value;
                         }
                     }
                     catch (Exception ex)
                     {
                         Log.Exception(ex);
+                        m_robEventSubscription = null;
+                        m_Changed -= value;
                     }
                 }
                 else
