@@ -89,7 +89,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      return this.ToString().GetHashCode();
     }
   }
 }
