@@ -1,6 +1,7 @@
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport;
 using VirtualController;
 
 namespace Robotics.Tests
@@ -171,6 +172,15 @@ namespace Robotics.Tests
             Assert.NotEqual(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/maxCount", "11"));
             Assert.Equal("10", module.GetVariable("maxCount").Value);
             Assert.Null(controller.Rapid.GetVariable("noSuchData"));
+
+            // a connection the controller dropped: no set is shown as done, each time-out is raised once
+            Controller lost = _vc.Connect();
+            int timeouts = 0;
+            lost.CommunicationTimedOut += (c, e) => Interlocked.Increment(ref timeouts);
+            _vc.Device.Sessions.Single(s => s.Uid == lost.RCP.CID).Close();
+            Assert.Throws<CommunicationTimedOutException>(() => lost.Rapid.SetValue("RAPID/T_ROB1/MainModule/counter", "5"));
+            Assert.Throws<CommunicationTimedOutException>(() => lost.Rapid.Tasks);
+            Assert.Equal(2, timeouts);
         }
 
         [Fact]

@@ -233,10 +233,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
                 {
                     CommunicationTimedOut(ex);
                 }
+                throw;
             }
-
-            result = string.Empty;
-            return 0;
         }
 
         #endregion
@@ -380,12 +378,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
                 // return our merged array
                 return lstMerged.ToArray();
             }
-            catch (CommunicationTimedOutException ex)
+            catch (CommunicationTimedOutException)
             {
-                if (CommunicationTimedOut != null)
-                {
-                    CommunicationTimedOut(ex);
-                }
+                // Get has raised CommunicationTimedOut already
                 throw;
             }
         }
