@@ -42,6 +42,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             catch (Exception exception)
             {
                 Log.Exception(exception);
+                throw;
             }
         }
 

@@ -55,6 +55,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             catch (Exception e)
             {
                 Log.Exception(e);
+                throw;
             }
         }
 

@@ -37,6 +37,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             catch (Exception e)
             {
                 Log.Exception(e);
+                throw;
             }
         }
 
