@@ -138,6 +138,10 @@ namespace Robotics.Tests
             Assert.Equal("800", record["z"].Value);
             record["z"].Value = "750";
             Assert.Equal("[500,0,750]", home.Value);
+            record.Value = record.Value;
+            Assert.Equal("[500, 0, 750]", record.Value);
+            record.Value = "[500,0]";
+            Assert.Equal("[500,0,750]", home.Value);
 
             RecordVariable gun = Variable.AsRecord(controller.Rapid, controller.Rapid.GetVariable("gun"));
             Assert.Equal("250", gun["tframe"]["trans"]["z"].Value);

@@ -92,7 +92,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
     public string Name => this.m_strName;
 
-    public int Elements => this.m_DataType.Count;
+    public int Elements => this.m_DataType == null ? 0 : this.m_DataType.Count;
 
     public RecordVariable this[string name]
     {
@@ -162,7 +162,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
           if ((int) text[index] == (int) ',' && !flag && num < 1)
           {
-            stringList.Add(text.Substring(0, index));
+            stringList.Add(text.Substring(0, index).Trim());
             text = text.Substring(index, text.Length - index);
             if ((int) text[0] == (int) ',')
               text = text.Substring(1);
@@ -179,7 +179,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
           if ((int) text[0] == (int) ',')
             text = text.Substring(1);
-          stringList.Add(text);
+          stringList.Add(text.Trim());
           text = string.Empty;
         }
       }
@@ -202,7 +202,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       else
       {
         List<string> stringList = RecordVariable.SplitValue(value);
-        for (int index = 0; index < this._items.Count; ++index)
+        for (int index = 0; index < this._items.Count && index < stringList.Count; ++index)
           this._items[index].SetValue(stringList[index]);
       }
     }
