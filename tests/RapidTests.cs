@@ -78,6 +78,7 @@ namespace Robotics.Tests
             Assert.True(speeds.IsArray);
             Assert.Equal(new[] { 3 }, speeds.Dimensions);
             Assert.Equal("Persistent", module.GetVariable("message").DefinitionType.ToString());
+            Assert.Contains(module.GetVariable("COUNTER"), new HashSet<Variable>(variables));
 
             List<Variable> nums = module.GetVariables(variables[0].RobSymbol, new TextPosition(12, 9), SymbolType.Data, false);
             Assert.Equal(new[] { "answer", "counter", "hidden", "layerCount", "maxCount", "reg1", "reg2", "speeds" }, nums.Select(v => v.Name));
@@ -122,6 +123,9 @@ namespace Robotics.Tests
             Variable speeds = MainModule(_vc.Connect()).GetVariable("speeds");
             Assert.Equal("[100,200,300]", speeds.Value);
             Assert.Equal("200", speeds[1].Value);
+            int[] second = { 1 };
+            Assert.Equal("200", speeds[second].Value);
+            Assert.Equal("200", speeds[second].Value);
             speeds[1].Value = "250";
             Assert.Equal("250", speeds[1].Value);
             Assert.Equal("[100,250,300]", speeds.Value);

@@ -21,6 +21,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 		private Task m_Task;
 		private bool m_bIsString;
 		private string m_Value;
+		private readonly object m_Lock = new object();
 
 
 
@@ -50,8 +51,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 		{
 			add
 			{
-				string s;
-				Monitor.Enter(s = this.m_Value);
+				object s;
+				Monitor.Enter(s = this.m_Lock);
 				try
 				{
 					if ((this.m_OnValueChangedHandler == null) || (this.m_OnValueChangedHandler.GetInvocationList().Length < 1))
@@ -90,7 +91,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 				return;
 			try
 			{
-				lock (m_Value)
+				lock (m_Lock)
 					m_Value = string.Empty;
 				Delegate[] d = this.m_OnValueChangedHandler.GetInvocationList();
 				foreach (Handler<Variable, string> handler in d)
@@ -159,7 +160,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 			{
 				try
 				{
-					lock (m_Value)
+					lock (m_Lock)
 					{
 						if ((m_Value.Length == 0) || (m_OnValueChangedHandler == null) || (m_OnValueChangedHandler.GetInvocationList().Length == 0) || _robSymbolDynamic.Type == RobSymbolType.Persistent)
 							m_Value = m_Task.Rapid.GetValue(_robSymbolDynamic.Url);
@@ -321,7 +322,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
 		public override int GetHashCode()
 		{
-			return Name.GetHashCode();
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(Name);
 		}
 
 		public override string ToString()
@@ -333,9 +334,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                for (int i = 0; i < index.Length; i++)
-                    index[i]++; // all arrays start in index 1
-                return new VariableArrayItem(this, m_Task, index);
+                int[] arIndices = (int[])index.Clone();
+                for (int i = 0; i < arIndices.Length; i++)
+                    arIndices[i]++; // all arrays start in index 1
+                return new VariableArrayItem(this, m_Task, arIndices);
             }
         }
 
