@@ -47,6 +47,9 @@ namespace Robotics.Tests
             DataType robtarget = rapid.GetDataType("RAPID/robtarget");
             Assert.Equal("robtarget", robtarget.Name);
             Assert.Equal("confdata", robtarget.GetTypeName(2));
+            System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+            System.Xml.XmlElement element = xml.CreateElement("DataType");
+            Assert.True(rapid.GetDataType("RAPID/nosuchtype").SetXmlDefinition(xml, ref element));
         }
 
         [Fact]
@@ -78,6 +81,7 @@ namespace Robotics.Tests
             Assert.True(speeds.IsArray);
             Assert.Equal(new[] { 3 }, speeds.Dimensions);
             Assert.Equal("Persistent", module.GetVariable("message").DefinitionType.ToString());
+            Assert.Equal("Variable", module.GetVariable("message").RobSymbol.GetType("VAR").ToString());
             Assert.Contains(module.GetVariable("COUNTER"), new HashSet<Variable>(variables));
 
             List<Variable> nums = module.GetVariables(variables[0].RobSymbol, new TextPosition(12, 9), SymbolType.Data, false);

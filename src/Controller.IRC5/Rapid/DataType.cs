@@ -158,7 +158,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 xmlElement.Attributes.Append(xmlAttribute);
             }
 
-            foreach (DataType.ItemInstance item in Items)
+            foreach (DataType.ItemInstance item in Items ?? new DataType.ItemInstance[0])
             {
                 try
                 {

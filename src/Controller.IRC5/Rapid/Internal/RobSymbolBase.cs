@@ -99,7 +99,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         /// <returns></returns>
         public RobSymbolType GetType(string type)
         {
-            switch (this._typeName)
+            switch (type)
             {
                 case "ATM":
                     return RobSymbolType.Atomic;

@@ -64,7 +64,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             int stringIdx = Int32.Parse(match.Groups["str_idx"].Value);
 
             StringBuilder sb = new StringBuilder();
-            sb.Append(url.Substring(url.LastIndexOf('/')).Replace("/", ""));
+            sb.Append(url.Substring(url.LastIndexOf('/') + 1));
             sb.Append(';');
             sb.Append(url.Replace("/" + rcp.Url, ""));
             string extra = result.Substring(result.IndexOf(';'));
