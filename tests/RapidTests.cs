@@ -1,6 +1,7 @@
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport;
 using VirtualController;
 
 namespace Robotics.Tests
@@ -46,6 +47,9 @@ namespace Robotics.Tests
             DataType robtarget = rapid.GetDataType("RAPID/robtarget");
             Assert.Equal("robtarget", robtarget.Name);
             Assert.Equal("confdata", robtarget.GetTypeName(2));
+            System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+            System.Xml.XmlElement element = xml.CreateElement("DataType");
+            Assert.True(rapid.GetDataType("RAPID/nosuchtype").SetXmlDefinition(xml, ref element));
         }
 
         [Fact]
@@ -87,6 +91,8 @@ namespace Robotics.Tests
             Assert.True(speeds.IsArray);
             Assert.Equal(new[] { 3 }, speeds.Dimensions);
             Assert.Equal("Persistent", module.GetVariable("message").DefinitionType.ToString());
+            Assert.Equal("Variable", module.GetVariable("message").RobSymbol.GetType("VAR").ToString());
+            Assert.Contains(module.GetVariable("COUNTER"), new HashSet<Variable>(variables));
 
             List<Variable> nums = module.GetVariables(variables[0].RobSymbol, new TextPosition(12, 9), SymbolType.Data, false);
             Assert.Equal(new[] { "answer", "counter", "hidden", "layerCount", "maxCount", "reg1", "reg2", "speeds" }, nums.Select(v => v.Name));
@@ -131,6 +137,9 @@ namespace Robotics.Tests
             Variable speeds = MainModule(_vc.Connect()).GetVariable("speeds");
             Assert.Equal("[100,200,300]", speeds.Value);
             Assert.Equal("200", speeds[1].Value);
+            int[] second = { 1 };
+            Assert.Equal("200", speeds[second].Value);
+            Assert.Equal("200", speeds[second].Value);
             speeds[1].Value = "250";
             Assert.Equal("250", speeds[1].Value);
             Assert.Equal("[100,250,300]", speeds.Value);
@@ -146,6 +155,10 @@ namespace Robotics.Tests
             Assert.Equal(3, record.Elements);
             Assert.Equal("800", record["z"].Value);
             record["z"].Value = "750";
+            Assert.Equal("[500,0,750]", home.Value);
+            record.Value = record.Value;
+            Assert.Equal("[500, 0, 750]", record.Value);
+            record.Value = "[500,0]";
             Assert.Equal("[500,0,750]", home.Value);
 
             RecordVariable gun = Variable.AsRecord(controller.Rapid, controller.Rapid.GetVariable("gun"));
@@ -181,6 +194,15 @@ namespace Robotics.Tests
             Assert.NotEqual(0x00048000u, controller.Rapid.SetValue("RAPID/T_ROB1/MainModule/maxCount", "11"));
             Assert.Equal("10", module.GetVariable("maxCount").Value);
             Assert.Null(controller.Rapid.GetVariable("noSuchData"));
+
+            // a connection the controller dropped: no set is shown as done, each time-out is raised once
+            Controller lost = _vc.Connect();
+            int timeouts = 0;
+            lost.CommunicationTimedOut += (c, e) => Interlocked.Increment(ref timeouts);
+            _vc.Device.Sessions.Single(s => s.Uid == lost.RCP.CID).Close();
+            Assert.Throws<CommunicationTimedOutException>(() => lost.Rapid.SetValue("RAPID/T_ROB1/MainModule/counter", "5"));
+            Assert.Throws<CommunicationTimedOutException>(() => lost.Rapid.Tasks);
+            Assert.Equal(2, timeouts);
         }
 
         [Fact]
