@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.SystemProperties;
 using VirtualController;
 
@@ -59,7 +60,11 @@ namespace Robotics.Tests
             Controller controller = _vc.Connect();
             ConcurrentQueue<ControllerState> states = new ConcurrentQueue<ControllerState>();
             ConcurrentQueue<RobSysEnergyState> energy = new ConcurrentQueue<RobSysEnergyState>();
+            ManualResetEventSlim held = new ManualResetEventSlim();
+            controller.RCP.Subscribe(new RobEventSubscription(controller.Url, "State", "", d => held.Wait()));
             controller.StateChanged += (c, s) => states.Enqueue(s);
+            Assert.Equal(ControllerState.MotorsOff, controller.State); // no event handled yet
+            held.Set();
             controller.EnergyStateChanged += s => energy.Enqueue(s);
             Assert.True(VirtualControllerFixture.WaitFor(() => states.Contains(ControllerState.MotorsOff)));
             Assert.True(VirtualControllerFixture.WaitFor(() => energy.Contains(RobSysEnergyState.RobSysEnergyStateNotPaused)));
@@ -78,7 +83,12 @@ namespace Robotics.Tests
         {
             Controller controller = _vc.Connect();
             ConcurrentQueue<AutoConditionRequest[]> changes = new ConcurrentQueue<AutoConditionRequest[]>();
+            ControllerMode before = controller.Mode;
+            ManualResetEventSlim held = new ManualResetEventSlim();
+            controller.RCP.Subscribe(new RobEventSubscription(controller.Url, "Mode", "", d => held.Wait()));
             controller.ModeChanged += (c, mode, conditions) => changes.Enqueue(conditions);
+            Assert.Equal(before, controller.Mode); // no event handled yet
+            held.Set();
             controller.SpeedRatio = 50;
             Assert.Equal(S_OK, controller.Safety.SetOPMode("Automatic"));
             Assert.True(VirtualControllerFixture.WaitFor(() => changes.Any(a => a != null && a.Length > 0)));

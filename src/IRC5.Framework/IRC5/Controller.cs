@@ -356,9 +356,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             {
                 if (_stateChanged == null || _stateChanged.GetInvocationList().Length < 1)
                 {
+                    _state = State;
                     _stateChanged += value;
                     _subsrciptionControllerState = new RobEventSubscription(Url, "State", "", _ControllerStateChanged);
-                    _state = State;
                     RCP.Subscribe(_subsrciptionControllerState);
                 }
                 else
@@ -518,9 +518,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             {
                 if (_modeChanged == null || _modeChanged.GetInvocationList().Length < 1)
                 {
+                    _mode = Mode;
                     _modeChanged += value;
                     _subsrciptionControllerMode = new RobEventSubscription(Url, "Mode", "", _ControllerModeChanged);
-                    _mode = Mode;
                     RCP.Subscribe(_subsrciptionControllerMode);
                 }
                 else
