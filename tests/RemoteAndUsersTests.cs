@@ -113,6 +113,8 @@ namespace Robotics.Tests
             Assert.Contains(controller.UAS.UasGrants, g => g.Name == "UAS_ADMINISTRATE");
             Assert.True(controller.UAS.CheckUserGrant("UAS_RAPID_EXECUTE"));
             Assert.False(controller.UAS.CheckUserGrant("UAS_CFG_WRITE"));
+            Assert.Equal(S_OK, controller.UAS.LogoffUser());
+            Assert.Throws<Exception>(() => controller.UAS.CheckUserGrant("UAS_RAPID_EXECUTE"));
         }
 
         [Fact]

@@ -312,7 +312,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
             }
             else
             {
-                return string.Empty;
+                throw new Exception(string.Format("Get UASGrants FAILED! , result={0}", uasGrantsResponse));
             }
         }
 
@@ -326,7 +326,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
             }
             else
             {
-                return string.Empty;
+                throw new Exception(string.Format("Get UserGrants FAILED! , result={0}", uasGrantsResponse));
             }
         }
 
