@@ -187,6 +187,8 @@ namespace Robotics.Tests
             Assert.Equal(1, status.Drive);
             Assert.Equal(RobScorchViolationType.RobScorchViolationTypeSTS, status.ViolationType);
             Assert.Equal(last.Tool, status.Tool);
+            Assert.Equal(last.Number, status.InstanceId);
+            Assert.Equal(Part.Drives[1].Current.Tool, controller.Safety.GetSafetyViolationStatus(1, false).Tool);
             Assert.Equal(last.AxisSpeeds, status.SpeedLimits);
             Assert.Equal(last.TcpSpeeds, status.ControllerTCPSpeed);
             Assert.Equal(new[] { false, true, false }, status.Stops);

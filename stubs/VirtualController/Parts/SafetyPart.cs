@@ -18,7 +18,7 @@ namespace VirtualController
         public int Number;
         public string Type = "none";
         public int InstanceId;
-        public int Tool;
+        public int Tool = -1; // -1: no tool
         public string Stops = "";
         public string ToolPositionViolated = "";
         public string ToolPositionWarning = "";
@@ -106,7 +106,7 @@ namespace VirtualController
                 Last = new SafetyViolation
                 {
                     AxisSpeeds = new[] { 250.0, 180.5 }, Speeds = new[] { 1500.0 }, TcpSpeeds = new[] { 1623.4 },
-                    FtPositionSpeeds = new[] { 0.0 }, FtOrientationSpeeds = new[] { 0.0 }, Number = 3, Type = "sts",
+                    FtPositionSpeeds = new[] { 0.0 }, FtOrientationSpeeds = new[] { 0.0 }, Number = 12, Type = "sts",
                     InstanceId = 2, Tool = 1, Stops = "010", ToolPositionViolated = "00", ToolPositionWarning = "10",
                     JointsViolated = "000000", ToolSpeedViolated = "1", ToolSpeedWarning = "1",
                     AxisRangeViolated = "000000", AxisRangeWarning = "000000"
