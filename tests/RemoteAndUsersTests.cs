@@ -198,6 +198,9 @@ namespace Robotics.Tests
             byte[] message = ipc.Messages(slot).Last();
             Assert.Equal(472, message.Length);
             Assert.Equal("string;\"hello\"", IpcPart.Text(message));
+            queue.Send("say \"hi\"");
+            Assert.Equal("string;\"say \"\"hi\"\"\"", IpcPart.Text(ipc.Messages(slot).Last()));
+            Assert.Throws<ArgumentException>(() => queue.Send(new string('x', 440)));
         }
 
         [Fact]

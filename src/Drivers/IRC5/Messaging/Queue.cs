@@ -26,7 +26,7 @@ byte[] data;
 IPCHeader hdr;
 int msglen;
 MemoryBuilder buf;
-data = Encoding.GetEncoding (1252).GetBytes (String.Concat (new string[] {"string;\"", message, "\""}));
+data = Encoding.GetEncoding (1252).GetBytes (String.Concat (new string[] {"string;\"", message.Replace ("\"", "\"\""), "\""}));
 hdr = new IPCHeader ();
 hdr.msg_type = (byte)1;
 hdr.service = (byte)4;
@@ -34,6 +34,8 @@ hdr.dipc_cmd = (byte)0;
 hdr.slotId = ((uint)(this.m_SlotID));
 hdr.uas_uid = this.RCP.CID;
 hdr.ipc_msg_len = ((uint)(msglen = 444));
+if (data.Length > msglen)
+throw new ArgumentException ("message longer than " + msglen + " bytes", "message");
 buf = new MemoryBuilder (4096);
 buf.Append (MemoryConverter.ToBytes (hdr));
 buf.Append (data);
