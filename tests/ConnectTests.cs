@@ -50,6 +50,9 @@ namespace Robotics.Tests
             Controller controller = _vc.Connect();
             string path = controller.TranslatePath("%HOME%/readme.txt");
             Assert.Equal("/hd0a/PaintSys/HOME/readme.txt", path);
+            Assert.Equal(path, controller.TranslatePath("Home:/readme.txt"));
+            Assert.Equal("../readme.txt", controller.TranslatePath("../readme.txt"));
+            Assert.Equal("/hd0a/PaintSys/HOME/50%.txt", controller.TranslatePath("%HOME%/50%.txt"));
             Assert.Equal(File.ReadAllBytes(_vc.Device.Disk(path)), controller.FileServices.GetBytes(path));
             Assert.Contains(controller.StorageDevices, d => d.Name == "hd0a" && d.Enabled && !d.ReadOnly);
         }

@@ -70,13 +70,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
             }
             // if path starts with HOME:, replace it by %HOME%.
             if (path.StartsWith("HOME:", StringComparison.OrdinalIgnoreCase))
-                path = path.Replace("HOME:", "%HOME%");
+                path = path.Replace("HOME:", "%HOME%", StringComparison.OrdinalIgnoreCase);
 
             int tmpPost;
 
             while ((tmpPost = path.IndexOf(".."))!= -1)
             {
-                int tmpPre = path.LastIndexOf("/", tmpPost - 2);
+                int tmpPre = tmpPost < 2 ? -1 : path.LastIndexOf("/", tmpPost - 2);
 
                 if (tmpPre != -1)
                 {
@@ -92,6 +92,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
             while ((tmpPre1 = path.IndexOf('%')) != -1)
             {
                 tmpPost = path.IndexOf('%', tmpPre1 + 1);
+                if (tmpPost == -1)
+                    break;
                 string variable = path.Substring(tmpPre1 + 1, tmpPost - tmpPre1 - 1);
                 path = path.Replace("%" + variable + "%", GetEnvironmentVariable(variable));
             } // end while
