@@ -481,7 +481,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             else
                 ret.AutoConditionEvents = null;
 
-            switch (data[0])
+            switch (data != null ? data[0] : value)
             {
                 case "AUTO":
                     ret.ControllerMode = ControllerMode.Automatic;
@@ -585,10 +585,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
                 Match m;
                 m = Regex.Match(result, @"-time_t (?<Time>[\d]+)");
+                if (m.Success)
                 {
                     long time_t = long.Parse(m.Groups["Time"].Value);
                     return new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(time_t);
                 }
+                throw new System.Exception(GetType().ToString() + "Time failed.");
             }
             set
             {
