@@ -33,6 +33,7 @@ namespace Robotics.Tests
             Controller controller = _vc.Connect();
             Assert.Equal("6.15.03.00", controller.Version);
             Assert.Contains(controller.Options, o => o.Description == "Axis 7 drive");
+            Assert.Equal("Axis 7 drive", controller.Options.Single(o => o.Description == "Drive System IRB 5500").Children.Single().Description);
             Assert.Equal("Axis 7 drive", controller.OptionsDriveModule.Single().Children.Single().Description);
             Assert.Equal("PaintWare 6.15", controller.OptionsAdditional.Single().Description);
             Assert.True(Controller.HasOption(controller.Options, "paintware"));

@@ -101,6 +101,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         m_Description = element.Attribute("descr").Value;
 
         List<Option> lst = new List<Option>();
+
+        foreach (XElement s in element.Elements("SubOption"))
+        {
+            lst.Add(new Option(s));
+        }
+
         m_Children = lst.ToArray();
     }
 
