@@ -26,6 +26,9 @@ namespace Robotics.Tests
             Assert.Equal(system.Release, info.ReleaseFolder);
             Assert.Equal(6, info.Major);
             Assert.Equal(15, info.Minor);
+            ControllerInfo[] sorted = { new ControllerInfo(info.Host, info.GUID, info.ControllerName, info.ControllerID, 6, 15, info.Port), info };
+            Array.Sort(sorted);
+            Assert.Same(info, sorted[1]);
 
             Controller controller = Controller.Create(info);
             Assert.True(controller.Connected);

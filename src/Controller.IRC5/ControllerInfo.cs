@@ -183,6 +183,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             this.GUID = guid;
             this.ControllerName = controllerName;
             this.ControllerID = controllerID;
+            this.SystemName = String.Empty;
             this.Major = major;
             this.Minor = minor;
             this.Port = port;
