@@ -163,6 +163,11 @@ namespace Robotics.Tests
                 Assert.Equal("Paint tables", controller.UAS.GetApplicationGrantDescription("PaintTables"));
                 controller.SetLanguage(controller.Languages.Single(l => l.Name == "de"));
                 Assert.Equal("Lacktabellen", controller.UAS.GetApplicationGrantDescription("PaintTables"));
+                Controller other = _vc.Connect();
+                other.SetLanguage(other.Languages.Single(l => l.Name == "en"));
+                Assert.Equal("Paint tables", other.UAS.GetApplicationGrantDescription("PaintTables"));
+                Assert.Equal("Lacktabellen", controller.UAS.GetApplicationGrantDescription("PaintTables"));
+                Assert.Equal(string.Empty, new DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS.Internal.Registry(controller.FileSystem).GetText("UAS_NO_SUCH_TEXT"));
             }
             finally
             {

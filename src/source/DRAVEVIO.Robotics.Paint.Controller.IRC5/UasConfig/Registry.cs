@@ -10,7 +10,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS.Internal
 {
     internal class Registry
     {
-        static Texts _texts;
+        Texts _texts;
         FileSystemHelper _fileSystemHelper;
 
         internal Registry(FileSystemHelper fileSystemHelper)
@@ -123,11 +123,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS.Internal
         /// <returns>The text corresponding to the resource ID.</returns>
         public string GetText(string resourceID)
         {
-            if (_dicTexts.Count == 0)
-                LoadContent();
-            string str = string.Empty;
-            _dicTexts.TryGetValue(resourceID, out str);
-            return str;
+            lock (_dicTexts)
+            {
+                if (_dicTexts.Count == 0)
+                    LoadContent();
+                string str;
+                if (!_dicTexts.TryGetValue(resourceID, out str))
+                    str = string.Empty;
+                return str;
+            }
         }
 
         /// <summary>
