@@ -44,6 +44,7 @@ namespace Robotics.Tests
             var registry = controller.Devices.Registry;
             Assert.Equal("DEV_DRIVE_MODULE", registry.GetDevice("DRIVE_MODULE_1").ResourceID);
             Assert.Equal("Drive module", registry.GetText("DEV_DRIVE_MODULE"));
+            Assert.Equal(string.Empty, registry.GetText("DEV_NO_SUCH_TEXT"));
             try
             {
                 controller.SetLanguage(controller.Languages.Single(l => l.Name == "de"));

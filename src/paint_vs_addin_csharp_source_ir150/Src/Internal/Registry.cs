@@ -7,8 +7,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Devices.Internal
 {
 	internal class Registry
 	{
-		private static DevicesStructure _devicesStructures;
-		private static Texts _texts;
+		private DevicesStructure _devicesStructures;
+		private Texts _texts;
 
 		internal Registry(FileSystemHelper fileSystemHelper)
 		{
@@ -266,13 +266,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Devices.Internal
 
 		public string GetText(string resourceID)
 		{
-			if (m_dicTexts.Count == 0)
+			lock (m_dicTexts)
 			{
-				LoadContent();
+				if (m_dicTexts.Count == 0)
+				{
+					LoadContent();
+				}
+				string text;
+				if (!m_dicTexts.TryGetValue(resourceID, out text))
+				{
+					text = string.Empty;
+				}
+				return text;
 			}
-			string text = string.Empty;
-			m_dicTexts.TryGetValue(resourceID, out text);
-			return text;
 		}
 
 		internal void SetLanguage(Language language)
