@@ -445,6 +445,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         /*	here is the reason for using this Resutl code, The core would throw InvalidOPerationEx     */
         /* This code is used when Operation throws InvalidOperationException, system can't do that operation, */
         /* e.g. setting VCObject.Ownership while the RapidObject's is true */
-        public const uint COR_E_INVALIDOPERATION = 0x08013150;
+        public const uint COR_E_INVALIDOPERATION = 0x80131509;
     }
 }
