@@ -27,6 +27,9 @@ namespace Robotics.Tests
             Assert.Equal(system.Release, info.ReleaseFolder);
             Assert.Equal(6, info.Major);
             Assert.Equal(15, info.Minor);
+            ControllerInfo[] sorted = { new ControllerInfo(info.Host, info.GUID, info.ControllerName, info.ControllerID, 6, 15, info.Port), info };
+            Array.Sort(sorted);
+            Assert.Same(info, sorted[1]);
 
             Controller controller = Controller.Create(info);
             Assert.True(controller.Connected);
@@ -63,6 +66,9 @@ namespace Robotics.Tests
             Controller controller = _vc.Connect();
             string path = controller.TranslatePath("%HOME%/readme.txt");
             Assert.Equal("/hd0a/PaintSys/HOME/readme.txt", path);
+            Assert.Equal(path, controller.TranslatePath("Home:/readme.txt"));
+            Assert.Equal("../readme.txt", controller.TranslatePath("../readme.txt"));
+            Assert.Equal("/hd0a/PaintSys/HOME/50%.txt", controller.TranslatePath("%HOME%/50%.txt"));
             Assert.Equal(File.ReadAllBytes(_vc.Device.Disk(path)), controller.FileServices.GetBytes(path));
             Assert.Contains(controller.StorageDevices, d => d.Name == "hd0a" && d.Enabled && !d.ReadOnly);
         }

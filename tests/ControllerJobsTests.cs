@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.SystemProperties;
 using VirtualController;
 
@@ -32,6 +33,7 @@ namespace Robotics.Tests
             Controller controller = _vc.Connect();
             Assert.Equal("6.15.03.00", controller.Version);
             Assert.Contains(controller.Options, o => o.Description == "Axis 7 drive");
+            Assert.Equal("Axis 7 drive", controller.Options.Single(o => o.Description == "Drive System IRB 5500").Children.Single().Description);
             Assert.Equal("Axis 7 drive", controller.OptionsDriveModule.Single().Children.Single().Description);
             Assert.Equal("PaintWare 6.15", controller.OptionsAdditional.Single().Description);
             Assert.True(Controller.HasOption(controller.Options, "paintware"));
@@ -59,7 +61,11 @@ namespace Robotics.Tests
             Controller controller = _vc.Connect();
             ConcurrentQueue<ControllerState> states = new ConcurrentQueue<ControllerState>();
             ConcurrentQueue<RobSysEnergyState> energy = new ConcurrentQueue<RobSysEnergyState>();
+            ManualResetEventSlim held = new ManualResetEventSlim();
+            controller.RCP.Subscribe(new RobEventSubscription(controller.Url, "State", "", d => held.Wait()));
             controller.StateChanged += (c, s) => states.Enqueue(s);
+            Assert.Equal(ControllerState.MotorsOff, controller.State); // no event handled yet
+            held.Set();
             controller.EnergyStateChanged += s => energy.Enqueue(s);
             Assert.True(VirtualControllerFixture.WaitFor(() => states.Contains(ControllerState.MotorsOff)));
             Assert.True(VirtualControllerFixture.WaitFor(() => energy.Contains(RobSysEnergyState.RobSysEnergyStateNotPaused)));
@@ -78,7 +84,12 @@ namespace Robotics.Tests
         {
             Controller controller = _vc.Connect();
             ConcurrentQueue<AutoConditionRequest[]> changes = new ConcurrentQueue<AutoConditionRequest[]>();
+            ControllerMode before = controller.Mode;
+            ManualResetEventSlim held = new ManualResetEventSlim();
+            controller.RCP.Subscribe(new RobEventSubscription(controller.Url, "Mode", "", d => held.Wait()));
             controller.ModeChanged += (c, mode, conditions) => changes.Enqueue(conditions);
+            Assert.Equal(before, controller.Mode); // no event handled yet
+            held.Set();
             controller.SpeedRatio = 50;
             Assert.Equal(S_OK, controller.Safety.SetOPMode("Automatic"));
             Assert.True(VirtualControllerFixture.WaitFor(() => changes.Any(a => a != null && a.Length > 0)));

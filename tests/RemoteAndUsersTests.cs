@@ -113,6 +113,8 @@ namespace Robotics.Tests
             Assert.Contains(controller.UAS.UasGrants, g => g.Name == "UAS_ADMINISTRATE");
             Assert.True(controller.UAS.CheckUserGrant("UAS_RAPID_EXECUTE"));
             Assert.False(controller.UAS.CheckUserGrant("UAS_CFG_WRITE"));
+            Assert.Equal(S_OK, controller.UAS.LogoffUser());
+            Assert.Throws<Exception>(() => controller.UAS.CheckUserGrant("UAS_RAPID_EXECUTE"));
         }
 
         [Fact]
@@ -161,6 +163,11 @@ namespace Robotics.Tests
                 Assert.Equal("Paint tables", controller.UAS.GetApplicationGrantDescription("PaintTables"));
                 controller.SetLanguage(controller.Languages.Single(l => l.Name == "de"));
                 Assert.Equal("Lacktabellen", controller.UAS.GetApplicationGrantDescription("PaintTables"));
+                Controller other = _vc.Connect();
+                other.SetLanguage(other.Languages.Single(l => l.Name == "en"));
+                Assert.Equal("Paint tables", other.UAS.GetApplicationGrantDescription("PaintTables"));
+                Assert.Equal("Lacktabellen", controller.UAS.GetApplicationGrantDescription("PaintTables"));
+                Assert.Equal(string.Empty, new DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS.Internal.Registry(controller.FileSystem).GetText("UAS_NO_SUCH_TEXT"));
             }
             finally
             {
@@ -196,6 +203,9 @@ namespace Robotics.Tests
             byte[] message = ipc.Messages(slot).Last();
             Assert.Equal(472, message.Length);
             Assert.Equal("string;\"hello\"", IpcPart.Text(message));
+            queue.Send("say \"hi\"");
+            Assert.Equal("string;\"say \"\"hi\"\"\"", IpcPart.Text(ipc.Messages(slot).Last()));
+            Assert.Throws<ArgumentException>(() => queue.Send(new string('x', 440)));
         }
 
         [Fact]

@@ -356,9 +356,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             {
                 if (_stateChanged == null || _stateChanged.GetInvocationList().Length < 1)
                 {
+                    _state = State;
                     _stateChanged += value;
                     _subsrciptionControllerState = new RobEventSubscription(Url, "State", "", _ControllerStateChanged);
-                    _state = State;
                     RCP.Subscribe(_subsrciptionControllerState);
                 }
                 else
@@ -481,7 +481,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             else
                 ret.AutoConditionEvents = null;
 
-            switch (data[0])
+            switch (data != null ? data[0] : value)
             {
                 case "AUTO":
                     ret.ControllerMode = ControllerMode.Automatic;
@@ -518,9 +518,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             {
                 if (_modeChanged == null || _modeChanged.GetInvocationList().Length < 1)
                 {
+                    _mode = Mode;
                     _modeChanged += value;
                     _subsrciptionControllerMode = new RobEventSubscription(Url, "Mode", "", _ControllerModeChanged);
-                    _mode = Mode;
                     RCP.Subscribe(_subsrciptionControllerMode);
                 }
                 else
@@ -585,10 +585,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
                 Match m;
                 m = Regex.Match(result, @"-time_t (?<Time>[\d]+)");
+                if (m.Success)
                 {
                     long time_t = long.Parse(m.Groups["Time"].Value);
                     return new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(time_t);
                 }
+                throw new System.Exception(GetType().ToString() + "Time failed.");
             }
             set
             {
