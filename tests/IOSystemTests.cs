@@ -2,6 +2,7 @@ using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem.Internal;
 using DRAVEVIO.Robotics.Paint;
+using System.Globalization;
 using VirtualController;
 
 namespace Robotics.Tests
@@ -60,7 +61,10 @@ namespace Robotics.Tests
             IOSystem io = _vc.Connect().IOSystem;
             IOSignal lamp = io.GetSignal("doLamp"), flow = io.GetSignal("aoFlow"), color = io.GetSignal("goColor");
             lamp.Value = 1;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             flow.Value = 12.5;
+            CultureInfo.CurrentCulture = culture;
             color.Value = 200;
             Assert.Equal(1, lamp.Value);
             Assert.Equal(12.5, flow.Value);

@@ -171,7 +171,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 options.Append(" -PulseNo ");
                 options.Append(0);
                 options.Append(" -Value ");
-                options.Append(value.ToString());
+                options.Append(value.ToString(CultureInfo.InvariantCulture));
 
                 RCP.Set(Url, "Write", options.ToString(), out result);
 
