@@ -429,7 +429,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 var xDocument = XDocument.Parse("<root>" + signalConfigurationString + "</root>");
                 var xList = xDocument.Descendants("SignalBits");
                 var signalBits = xList.Select(d => new { SignalBitsValue = int.Parse(d.Value, CultureInfo.InvariantCulture) }).FirstOrDefault();
-                numberOfSignalBits = signalBits.SignalBitsValue;
+                numberOfSignalBits = signalBits == null ? 0 : signalBits.SignalBitsValue;
             }
 
             return numberOfSignalBits;
