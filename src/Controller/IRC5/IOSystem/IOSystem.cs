@@ -292,7 +292,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     {
                         string signalName = name.Substring(0, name.IndexOf(';'));
                         // Return the signal from common repository (m_lstSignals) or otherwise create it.
-                        IOSignal signal = m_lstSignals.FirstOrDefault(x => x.Name.Equals(signalName, StringComparison.OrdinalIgnoreCase));
+                        IOSignal signal;
+                        lock (m_lstSignals)
+                        {
+                            signal = m_lstSignals.FirstOrDefault(x => x.Name.Equals(signalName, StringComparison.OrdinalIgnoreCase));
+                        }
                         if (signal == null)
                         {
                             signal = new IOSignal(this, name, RCP);
