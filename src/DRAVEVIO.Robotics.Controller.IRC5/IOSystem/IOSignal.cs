@@ -341,17 +341,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
 
         private void IOSignal_Changed(RobotEventData sender)
         {
-            if (_valueChanged != null)
+            Handler<IOSignal, double> valueChanged = _valueChanged;
+            if (valueChanged != null)
             {
-                _valueChanged(this, _value);
+                valueChanged(this, _value);
             }
         }
 
         private void FireValueChanged(RobotEventData robotEventData)
         {
-            if (_changed != null)
+            Handler<RobotEventData> changed = _changed;
+            if (changed != null)
             {
-                _changed(robotEventData);
+                changed(robotEventData);
             }
         }
 

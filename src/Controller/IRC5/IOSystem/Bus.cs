@@ -256,9 +256,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             {
                 UnpackProperties(robotEventData.Data);
 
-                if (_changed != null)
+                Handler<Bus> changed = _changed;
+                if (changed != null)
                 {
-                    _changed(this);
+                    changed(this);
                 }
             }
         }

@@ -238,9 +238,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             {
                 UnpackProperties(robotEventData.Data);
 
-                if (_changed != null)
+                Handler<Unit> changed = _changed;
+                if (changed != null)
                 {
-                    _changed(this);
+                    changed(this);
                 }
             }
         }
