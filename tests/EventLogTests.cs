@@ -25,8 +25,11 @@ namespace Robotics.Tests
         public void MessagesAreReadWithTitlesTextsAndParameters()
         {
             Controller controller = _vc.Connect();
-            controller.Safety.SetOPMode("Automatic");
-            controller.Safety.SetOPMode("Manual");
+            for (int i = 0; i < 6; i++)
+            {
+                controller.Safety.SetOPMode("Automatic");
+                controller.Safety.SetOPMode("Manual");
+            }
             List<ElogEntry> written = _vc.Device.Part<ElogPart>().Entries.FindAll(e => e.Domain == ElogPart.Operational);
             ElogEntry auto = written[written.Count - 2];
 
@@ -48,6 +51,8 @@ namespace Robotics.Tests
 
             Message[] fromAuto = domain.GetMessages(auto.Sequence, 2, false);
             Assert.Equal(new[] { "Operating mode changed to AUTO", "Operating mode changed to MANR" }, fromAuto.Select(m => m.Title));
+            // oldest first, over as many answers as the log needs
+            Assert.Equal(written.Select(e => e.Sequence), domain.GetMessages(written[0].Sequence, 0, false).Select(m => m.SequenceNumber));
         }
 
         [Fact]

@@ -92,9 +92,12 @@ namespace VirtualController
             return null;
         }
 
+        /// <summary>The most entries that one Log answer holds: an answer that leaves some out says it is not complete.</summary>
+        public const int Batch = 10;
+
         /// <summary>
         /// The entries of a domain as Log answers them: FIFO those after the sequence number, oldest first; LIFO those
-        /// before it (-1: all), newest first; at most max (0: all). Every answer is complete.
+        /// before it (-1: all), newest first; at most max (0: all), and at most Batch in one answer.
         /// </summary>
         private static string Log(List<ElogEntry> entries, int sequence, string mode, int max)
         {
@@ -108,7 +111,10 @@ namespace VirtualController
             }
             if (max > 0 && found.Count > max)
                 found.RemoveRange(max, found.Count - max);
-            StringBuilder reply = new StringBuilder("-NoMess,Complete " + found.Count + ",1 ");
+            int complete = found.Count > Batch ? 0 : 1;
+            if (complete == 0)
+                found.RemoveRange(Batch, found.Count - Batch);
+            StringBuilder reply = new StringBuilder("-NoMess,Complete " + found.Count + "," + complete + " ");
             foreach (ElogEntry e in found)
             {
                 reply.AppendFormat("\t-SQN {0} -Domain {1} -Type \"{2}\" -Number {3} -TargetName \"{4}\" -TimeStamp {5}",

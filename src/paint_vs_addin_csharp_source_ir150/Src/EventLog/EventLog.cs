@@ -381,7 +381,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 					}
 					else
 					{
-						curSQN--;
+						curSQN++;
 					}
 				}
 			}
