@@ -51,8 +51,8 @@ namespace Robotics.Tests
 
             Message[] fromAuto = domain.GetMessages(auto.Sequence, 2, false);
             Assert.Equal(new[] { "Operating mode changed to AUTO", "Operating mode changed to MANR" }, fromAuto.Select(m => m.Title));
-            // oldest first, over as many answers as the log needs
-            Assert.Equal(written.Select(e => e.Sequence), domain.GetMessages(written[0].Sequence, 0, false).Select(m => m.SequenceNumber));
+            // a count below 1 gets all, oldest first, over as many answers as the log needs
+            Assert.Equal(written.Select(e => e.Sequence), domain.GetMessages(written[0].Sequence, -1, false).Select(m => m.SequenceNumber));
         }
 
         [Fact]

@@ -350,7 +350,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 							Message message = new Message(registry, lines[i]);
 							curSQN = message.SequenceNumber - 1;
 
-							if (count == 0 || uniqueMessages.Count < count)
+							if (count <= 0 || uniqueMessages.Count < count)
 							{
 								uniqueMessages.Add(message);
 							}
