@@ -245,7 +245,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 					Message[] messages = GetMessages(RCP, Registry, Url + "/0", -1, "LIFO", 1);
 					if (messages.Length > 0)
 					{
-						m_SQN = messages[0].SequenceNumber;
+						lock (_lockGet)
+						{
+							m_SQN = messages[0].SequenceNumber;
+						}
 					}
 					m_subsriptionNewMessage = new RobEventSubscription(Url, "ChangeCount", "", new RobotEventHandler(EventNewMessage));
 					RCP.Subscribe(m_subsriptionNewMessage);
@@ -288,6 +291,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 				semCount++;
 			}
 			foreach (Message message in messages)
+				lock (_lockGet)
 				{
 					if (message.SequenceNumber > m_SQN && _newMessage != null)
 					{
