@@ -53,6 +53,7 @@ namespace Robotics.Tests
             Assert.Equal(new[] { "Operating mode changed to AUTO", "Operating mode changed to MANR" }, fromAuto.Select(m => m.Title));
             // a count below 1 gets all, oldest first, over as many answers as the log needs
             Assert.Equal(written.Select(e => e.Sequence), domain.GetMessages(written[0].Sequence, -1, false).Select(m => m.SequenceNumber));
+            Assert.Equal("", controller.EventLog.Registry.GetDescription(new MessageData { Domain = 1, Number = 18 }));
         }
 
         [Fact]

@@ -213,6 +213,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
                 if (m_dicMessages == null || !m_dicMessages.ContainsKey(m.Number))
                 {
                     Log.Msg(Log.Severity.Warning, this.GetType().ToString() + "::GetDescription(messageData='Domain=" + m.Domain + ", Number=" + m.Number + "')");
+                    return string.Empty;
                 }
 
                 Message message = null;
