@@ -209,37 +209,40 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
             {
                 LoadContent();
 
-                //Test if number successfully matches number on the robot.
-                if (m_dicMessages == null || !m_dicMessages.ContainsKey(m.Number))
+                lock (m_dicMessages)
                 {
-                    Log.Msg(Log.Severity.Warning, this.GetType().ToString() + "::GetDescription(messageData='Domain=" + m.Domain + ", Number=" + m.Number + "')");
-                    return string.Empty;
-                }
+                    //Test if number successfully matches number on the robot.
+                    if (m_dicMessages == null || !m_dicMessages.ContainsKey(m.Number))
+                    {
+                        Log.Msg(Log.Severity.Warning, this.GetType().ToString() + "::GetDescription(messageData='Domain=" + m.Domain + ", Number=" + m.Number + "')");
+                        return string.Empty;
+                    }
 
-                Message message = null;
+                    Message message = null;
 
-                try
-                {
-                    message = m_dicMessages[m.Number];
-                }
+                    try
+                    {
+                        message = m_dicMessages[m.Number];
+                    }
 
-                catch (Exception e)
-                {
-                    Log.Msg(Log.Severity.Error, "Failed to get message from dictionary");
-                    throw e;
-                }
-                string messageDescription = string.Empty;
-                try
-                {
-                    messageDescription = message.GetDescription(m);
-                }
+                    catch (Exception e)
+                    {
+                        Log.Msg(Log.Severity.Error, "Failed to get message from dictionary");
+                        throw e;
+                    }
+                    string messageDescription = string.Empty;
+                    try
+                    {
+                        messageDescription = message.GetDescription(m);
+                    }
 
-                catch (Exception e)
-                {
-                    Log.Msg(Log.Severity.Error, string.Format("seq:{0}, domain:{1}, number:{2}, target: '{3}' . ", m.SequenceNumber, m.Domain, m.Number, m.Target));
-                    throw e;
+                    catch (Exception e)
+                    {
+                        Log.Msg(Log.Severity.Error, string.Format("seq:{0}, domain:{1}, number:{2}, target: '{3}' . ", m.SequenceNumber, m.Domain, m.Number, m.Target));
+                        throw e;
+                    }
+                    return messageDescription;
                 }
-                return messageDescription;
             }
             catch (Exception e)
             {
@@ -257,14 +260,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
         {
             LoadContent();
 
-            //Test if number successfully matches number on the robot.
-            if (!m_dicMessages.ContainsKey(messageData.Number))
+            lock (m_dicMessages)
             {
-                Log.Msg(Log.Severity.Warning, this.GetType().ToString() + "::GetAction(messageData='Domain=" + messageData.Domain + ", Number=" + messageData.Number + "')");
-                return string.Empty;
-            }
+                //Test if number successfully matches number on the robot.
+                if (!m_dicMessages.ContainsKey(messageData.Number))
+                {
+                    Log.Msg(Log.Severity.Warning, this.GetType().ToString() + "::GetAction(messageData='Domain=" + messageData.Domain + ", Number=" + messageData.Number + "')");
+                    return string.Empty;
+                }
 
-            return m_dicMessages[messageData.Number].GetAction(messageData);
+                return m_dicMessages[messageData.Number].GetAction(messageData);
+            }
         }
         #endregion
         internal void SetLanguage(Language language)

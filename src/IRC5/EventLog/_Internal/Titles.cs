@@ -70,20 +70,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
                     //Load titles from registry                
                     GetTitles();
                 }
-            }
 
-            //Get Title            
-            Title result = null;
-            if (_titles.ContainsKey(messageData.Domain))
-            {
-                Dictionary<int, Title> dictionary = _titles[messageData.Domain];
-                if (dictionary.ContainsKey(messageData.Number))
+                //Get Title            
+                Title result = null;
+                if (_titles.ContainsKey(messageData.Domain))
                 {
-                    result = dictionary[messageData.Number];
+                    Dictionary<int, Title> dictionary = _titles[messageData.Domain];
+                    if (dictionary.ContainsKey(messageData.Number))
+                    {
+                        result = dictionary[messageData.Number];
+                    }
                 }
-            }
 
-            return result;
+                return result;
+            }
         }
 
         internal void SetLanguage(Language language)

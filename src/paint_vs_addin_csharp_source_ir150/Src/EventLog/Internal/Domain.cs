@@ -48,7 +48,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
 			{
 				if (m_lstDomains.Count > 0)
 				{
-					return m_lstDomains;
+					return new System.Collections.Generic.List<Domain>(m_lstDomains);
 				}
 
 				System.Collections.Generic.List<Domain> list = new System.Collections.Generic.List<Domain>();
@@ -71,7 +71,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
 					stream.Close();
 				}
 				m_lstDomains.AddRange(list);
-				return m_lstDomains;
+				return new System.Collections.Generic.List<Domain>(m_lstDomains);
 			}
 		}
 
