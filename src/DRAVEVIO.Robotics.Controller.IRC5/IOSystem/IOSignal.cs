@@ -171,7 +171,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 options.Append(" -PulseNo ");
                 options.Append(0);
                 options.Append(" -Value ");
-                options.Append(value.ToString());
+                options.Append(value.ToString(CultureInfo.InvariantCulture));
 
                 RCP.Set(Url, "Write", options.ToString(), out result);
 
@@ -341,17 +341,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
 
         private void IOSignal_Changed(RobotEventData sender)
         {
-            if (_valueChanged != null)
+            Handler<IOSignal, double> valueChanged = _valueChanged;
+            if (valueChanged != null)
             {
-                _valueChanged(this, _value);
+                valueChanged(this, _value);
             }
         }
 
         private void FireValueChanged(RobotEventData robotEventData)
         {
-            if (_changed != null)
+            Handler<RobotEventData> changed = _changed;
+            if (changed != null)
             {
-                _changed(robotEventData);
+                changed(robotEventData);
             }
         }
 
@@ -429,7 +431,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 var xDocument = XDocument.Parse("<root>" + signalConfigurationString + "</root>");
                 var xList = xDocument.Descendants("SignalBits");
                 var signalBits = xList.Select(d => new { SignalBitsValue = int.Parse(d.Value, CultureInfo.InvariantCulture) }).FirstOrDefault();
-                numberOfSignalBits = signalBits.SignalBitsValue;
+                numberOfSignalBits = signalBits == null ? 0 : signalBits.SignalBitsValue;
             }
 
             return numberOfSignalBits;
