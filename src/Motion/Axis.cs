@@ -59,11 +59,11 @@ string arguments = string.Empty;
 string response = string.Empty;
 if (this.Offset < 0) {
 Log.Msg (Log.Severity.Error, "SyncRevCounter. Bad axis");
-return 3221521417;
+return RobReturnCodes.SYS_CTRL_E_INVALIDARG;
 }
 arguments = string.Format ("-Axis {0} -SyncType {1}", this.Offset.ToString (), syncType);
 uint error = this.RCP.Set (this.Url, "SyncRevCounter", arguments, out response);
-if (error != 294912) {
+if (error != RobReturnCodes.SYS_CTRL_S_OK) {
 throw new Exception (this.GetType () + "Failed to sync revolution counter!");
 }
 return error;

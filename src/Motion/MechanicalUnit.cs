@@ -193,7 +193,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                 string sResult;
                 uint res = RCP.Set(Url, "JogMode", jogMode, out sResult);
 
-                if (res == 294912 && JoggingModeChanged != null) //0x00048000 = Servercode RapidValueUsed
+                if (res == RobReturnCodes.SYS_CTRL_S_OK && JoggingModeChanged != null)
                 {
                     try
                     {
@@ -217,7 +217,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
 
                 string sResult;
                 uint res = RCP.Get(Url, "CoordSystem", "", out sResult);
-                if (res == 294912) //0x00048000 = Servercode RapidValueUsed
+                if (res == RobReturnCodes.SYS_CTRL_S_OK)
                 {
 
                     switch (sResult)
@@ -268,7 +268,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                         
                 }
                 uint res = RCP.Set(Url, "CoordSystem", coordString, out sResult);
-                if (res == 294912) //0x00048000 = Servercode RapidValueUsed
+                if (res == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     _coordinateSystem = value;
                     if (_coordinateSystemChanged != null)
@@ -318,7 +318,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
 
                 string result;
                 uint res = RCP.Get(Url, "Tool", "", out result);
-                if (res == 294912) //0x00048000 = Servercode RapidValueUsed
+                if (res == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     _tool = result;
                 }
@@ -333,7 +333,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
             {
                 string result;
                 uint res = RCP.Set(Url, "Tool", value, out result);
-                if (res == 294912) //0x00048000 = Servercode RapidValueUsed
+                if (res == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     _tool = value;
                     if (_toolChanged != null)
@@ -369,7 +369,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
 
                 string result;
                 uint res = RCP.Get(Url, "WObj", "", out result);
-                if (res == 294912) //0x00048000 = Servercode RapidValueUsed
+                if (res == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     _workobject = result;
                 
@@ -385,7 +385,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
             {
                 string result;
                 uint res = RCP.Set(Url, "WObj", value, out result);
-                if (res == 294912) //0x00048000 = Servercode RapidValueUsed
+                if (res == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     _workobject = value;
                     if (_workObjectChanged != null)
@@ -676,7 +676,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
         {     
             string result;
             uint res = RCP.Get(Url, "JointTargetAllways", "", out result);
-            if (res == 294912 || res == 299010) //0x00048000 = Servercode RapidValueUsed
+            if (res == RobReturnCodes.SYS_CTRL_S_OK || res == RobReturnCodes.SYS_CTRL_S_MECSTA_NOT_READY)
             {                       
                 UnpackGetJointValues(result, out robTypeJoints);
             }
@@ -716,7 +716,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
 
             uint res = RCP.Set(Url, "ClearSMBData", pars, out result);
 
-            if(res != 294912) //0x00048000 = Servercode RapidValueUsed
+            if(res != RobReturnCodes.SYS_CTRL_S_OK)
             {
                 throw new Exception(GetType() + "Failed to set ClearSMBData!");
             }
@@ -740,7 +740,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
 
             uint res = RCP.Set(Url, "SMBData", pars, out result);
 
-            if (res != 294912) //0x00048000 = Servercode RapidValueUsed
+            if (res != RobReturnCodes.SYS_CTRL_S_OK)
             {
                 throw new Exception(GetType() + "Failed to set SMBData!");
             }
