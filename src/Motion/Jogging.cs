@@ -21,7 +21,7 @@ private event Handler<Jogging, string> m_MechanicalUnitChanged;
 public event Handler<Jogging, string> MechanicalUnitChanged {
 add {
 if (((this.m_MechanicalUnitChanged == null) || (this.m_MechanicalUnitChanged.GetInvocationList().Length < 1))) {
-this.m_subscriptionMechanicalUnitChanged = new RobEventSubscription (this.Url, "MecModeChCo", "", new RobotEventHandler (this._MechanicalUnitChanged));
+this.m_subscriptionMechanicalUnitChanged = new RobEventSubscription (this.Url, "MecModeChCo", "", new RobotEventHandler (this.MechanicalUnitChangedHandler));
 if ((!this.RCP.Subscribe (this.m_subscriptionMechanicalUnitChanged))) {
 throw new RapFormatException ((this.GetType().ToString () + "::MechanicalUnitChanged{add}"), ExceptionType.Format, string.Empty);
 }
@@ -43,7 +43,7 @@ this.m_subscriptionMechanicalUnitChanged = null;
 }
 
 
-private void _MechanicalUnitChanged(RobotEventData msg)
+private void MechanicalUnitChangedHandler(RobotEventData msg)
 {
 if ((msg == null)) {
 return;
@@ -65,7 +65,7 @@ private void SubscribeJoggingDataChanged()
 if ((this.m_subscriptionJoggingData != null)) {
 return;
 }
-this.m_subscriptionJoggingData = new RobEventSubscription (this.Url, "ChangeCount", "JoggingParam", new RobotEventHandler (this.StateHandler));
+this.m_subscriptionJoggingData = new RobEventSubscription (this.Url, "ChangeCount", "JoggingParam", new RobotEventHandler (this.JoggingDataChangedHandler));
 this.RCP.Subscribe (this.m_subscriptionJoggingData);
 }
 
@@ -78,7 +78,7 @@ this.RCP.Unsubscribe (this.m_subscriptionJoggingData);
 this.m_subscriptionJoggingData = null;
 }
 
-private void StateHandler(RobotEventData msg)
+private void JoggingDataChangedHandler(RobotEventData msg)
 {
 if ((msg == null)) {
 return;
