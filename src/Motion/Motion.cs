@@ -78,8 +78,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
 
           _jogging = new System.Lazy<Jogging>(() =>
           {
-              Jogging j = new Jogging(this);
-              return j;
+              return new Jogging(this);
           }, true);
 
         }
