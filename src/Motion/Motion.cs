@@ -422,9 +422,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                 string[] unpack = data.Split(" \t".ToCharArray());
                 state = (int)DRAVEVIO.Robotics.Paint.Convert.Convert.ToDouble(unpack[1]);
 
-                string[] arState1 = new string[unpack.Length - 2];
-                Array.Copy(unpack, 2, arState1, 0, unpack.Length - 2);
-                string testRes = arState1[1];
+                string[] resultTokens = new string[unpack.Length - 2];
+                Array.Copy(unpack, 2, resultTokens, 0, unpack.Length - 2);
+                string testRes = resultTokens[1];
 
                 if (testRes.Equals("ok", StringComparison.InvariantCultureIgnoreCase))
                     testResult = CBCTestResult.OK;
@@ -437,7 +437,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
                 else
                     testResult = CBCTestResult.Invalid;
 
-                string stat = arState1[3];
+                string stat = resultTokens[3];
 
                 if (stat.Equals("ok", StringComparison.InvariantCultureIgnoreCase))
                     status = CBCStatus.OK;
