@@ -11,8 +11,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
 {
     public class Safety
     {
-        private const uint E_OK = 294912u;
-        private const uint SYS_CTRL_E_UAS_REJECT = 3221521429u;
+        private const uint E_OK = RobReturnCodes.SYS_CTRL_S_OK;
+        private const uint SYS_CTRL_E_UAS_REJECT = RobReturnCodes.SYS_CTRL_E_UAS_REJECT;
 
         private Controller _controller;
         private RobScorchSafetyMode _safetyMode;

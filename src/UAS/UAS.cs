@@ -14,7 +14,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
     public class UAS : RobotClient
     {
         #region member variables
-        private const uint NO_ERROR = 294912;
+        private const uint NO_ERROR = RobReturnCodes.SYS_CTRL_S_OK;
 
         private Controller _controller;
 
