@@ -75,9 +75,9 @@ namespace Robotics.Tests
         {
             Safety safety = _vc.Connect().Safety;
             Assert.Equal(S_OK, safety.SetSafetyMode(RobScorchSafetyMode.ScorchSafetyModeCommissioningMode));
-            Assert.Equal(RobScorchSafetyMode.ScorchSafetyModeCommissioningMode, safety.GetSafeyModeStatus());
+            Assert.Equal(RobScorchSafetyMode.ScorchSafetyModeCommissioningMode, safety.GetSafetyModeStatus());
             Assert.Equal(S_OK, safety.SetSafetyMode(RobScorchSafetyMode.ScorchSafetyModeActiveMode));
-            Assert.Equal(RobScorchSafetyMode.ScorchSafetyModeActiveMode, safety.GetSafeyModeStatus());
+            Assert.Equal(RobScorchSafetyMode.ScorchSafetyModeActiveMode, safety.GetSafetyModeStatus());
         }
 
         [Fact]
@@ -90,7 +90,7 @@ namespace Robotics.Tests
             safety.SetSafetyMode(RobScorchSafetyMode.ScorchSafetyModeServiceMode);
             Assert.True(VirtualControllerFixture.WaitFor(() => { lock (modes) return modes.Contains(RobScorchSafetyMode.ScorchSafetyModeServiceMode); }));
             safety.SetSafetyMode(RobScorchSafetyMode.ScorchSafetyModeActiveMode);
-            Assert.True(VirtualControllerFixture.WaitFor(() => safety.GetSafeyModeStatus() == RobScorchSafetyMode.ScorchSafetyModeActiveMode));
+            Assert.True(VirtualControllerFixture.WaitFor(() => safety.GetSafetyModeStatus() == RobScorchSafetyMode.ScorchSafetyModeActiveMode));
             safety.SafetyModeStatusChanged -= handler;
         }
 

@@ -230,7 +230,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
             catch (Exception ex) { Log.Exception(ex); throw; }
         }
 
-        internal RobScorchSafetyMode GetSafeyModeStatus()
+        internal RobScorchSafetyMode GetSafetyModeStatus()
         {
             if (_subscriptionSafetyModeStatus != null)
             {
@@ -248,7 +248,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
 
                 if (eRc == E_OK)
                 {
-                    _safetyMode = UnpackGetSafeyModeStatus(result);
+                    _safetyMode = UnpackSafetyModeStatus(result);
                     return _safetyMode;
                 }
                 else
@@ -283,7 +283,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
                     _safetyModeStatusChanged += value;
 
                     // execute the event exactly once on subscription (like the rapid subscription has nothing to give back)
-                    value(_controller, GetSafeyModeStatus());
+                    value(_controller, GetSafetyModeStatus());
                 }
             }
 
@@ -299,7 +299,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
             }
         }
 
-        private RobScorchSafetyMode UnpackGetSafeyModeStatus(string result)
+        private RobScorchSafetyMode UnpackSafetyModeStatus(string result)
         {
             Match m = Regex.Match(result, @"-modestat (?<MODESTATUS>\w*.*)");
 
@@ -326,7 +326,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Safety
 
             try
             {
-                _safetyMode = UnpackGetSafeyModeStatus(data.Data);
+                _safetyMode = UnpackSafetyModeStatus(data.Data);
                 FireSafetyModeStatusChanged(_safetyMode);
 
             }
