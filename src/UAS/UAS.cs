@@ -681,7 +681,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
                 {
                     xmlDoc.LoadXml(applicationGrantsConfig);
                     XmlNamespaceManager nameSpaceManager = new XmlNamespaceManager(xmlDoc.NameTable);
-                    nameSpaceManager.AddNamespace("ns", ((XmlElement)xmlDoc.DocumentElement).NamespaceURI);
+                    nameSpaceManager.AddNamespace("ns", xmlDoc.DocumentElement.NamespaceURI);
                     foreach (XmlElement node in xmlDoc.SelectNodes("/ns:UAS_ApplicationGrants/ns:ApplicationGrants/ns:ApplicationGrant", nameSpaceManager))
                     {
                         appGrants.Add(new ApplicationGrantConfig(node));
