@@ -519,7 +519,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
             sb.Append("-name \"");
             sb.Append(name);
             sb.Append("\" -pwd \"");
-            sb.Append(_encrypt(pwd));
+            sb.Append(EncryptPassword(pwd));
             sb.Append("\" -locale ");
             if (local)
             {
@@ -538,7 +538,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
             sb.Append("\"");
 
             rConResult = RCP.Set(Url + "/", "LogonUser", sb.ToString(), out result);
-            string logArgs = sb.ToString().Replace("-pwd \"" + _encrypt(pwd) + "\"", "-pwd \"***\"");
+            string logArgs = sb.ToString().Replace("-pwd \"" + EncryptPassword(pwd) + "\"", "-pwd \"***\"");
             if (rConResult == NO_ERROR)
             {
                 Log.Msg(Log.Severity.Trace, string.Format("{0} {1} {2} {3}", (Url + "/"), "LogonUser", logArgs, result));
@@ -578,7 +578,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UAS
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        internal static string _encrypt(string text)
+        internal static string EncryptPassword(string text)
         {
             char[] rand_arr = { (char)1, (char)2, (char)3 };
             int end_char = text.Length;
