@@ -120,9 +120,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
             {
                 throw new Exception("Invalid message in TP Instruction: " + data);
             }
-            string url = list[0];
+            string instruction = list[0];
             string type = list[1];
-            string level = list[2];
+            string url = list[2];
             string execLevel = list[3];
 
             #region Collect Arguments
@@ -131,13 +131,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
 
             if (type == "SEND")
             {
-                argsDict = GetTpSendArgs(url, level);
+                argsDict = GetTpSendArgs(instruction, url);
             }
             #endregion
 
             if (_onTpInstructions != null)
             {
-                _onTpInstructions(this, new TpInstructionsEventArgs(url, type, execLevel, level, msg, argsDict));
+                _onTpInstructions(this, new TpInstructionsEventArgs(instruction, type, execLevel, url, msg, argsDict));
             }
         }
        
@@ -279,9 +279,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
                 return;
             }
 
-            string url = tmpArr[0];
+            string instruction = tmpArr[0];
             string type = tmpArr[1];
-            string level = tmpArr[2];
+            string url = tmpArr[2];
             string execLevel = tmpArr[3];
             string msg = tmpArr[4].Substring(1, tmpArr[4].LastIndexOf('"') - 1);
             var argsList = new Dictionary<string, string>();
@@ -289,13 +289,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
             #region Collec Arguments
             if (type == "SEND")
             {
-                argsList = GetTpSendArgs(url, level);
+                argsList = GetTpSendArgs(instruction, url);
             }
             #endregion
 
             if (_onTpInstructions != null)
             {
-                _onTpInstructions(this, new TpInstructionsEventArgs(url, type, execLevel, level, msg, argsList));
+                _onTpInstructions(this, new TpInstructionsEventArgs(instruction, type, execLevel, url, msg, argsList));
             }
         }
 
