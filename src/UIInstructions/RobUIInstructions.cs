@@ -469,23 +469,23 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
 
             try
             {
-                string xx = GetValue(url + "/WRAP");
-                wrap = bool.Parse(xx);
+                string value = GetValue(url + "/WRAP");
+                wrap = bool.Parse(value);
                 int t = 1;
-                xx = "DUMMY";
-                while (!xx.Equals(string.Empty))
+                value = "DUMMY";
+                while (!value.Equals(string.Empty))
                 {
                     string key = "MSGARRAY{" + t + "}";
 
-                    xx = GetValue(url + "/" + key);
-                    switch (xx)
+                    value = GetValue(url + "/" + key);
+                    switch (value)
                     {
                         case null:
-                            xx = string.Empty;
+                            value = string.Empty;
                             break;
                         default:
-                            xx = xx.Substring(1, xx.Length - 2);
-                            msgs.Add(xx);
+                            value = value.Substring(1, value.Length - 2);
+                            msgs.Add(value);
                             t++;
                             break;
                     }
