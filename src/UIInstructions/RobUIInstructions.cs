@@ -273,17 +273,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
         /// </example>
         public void ParseNotifications(string data)
         {
-            string[] tmpArr = data.Split(',');
-            if (tmpArr.Length < 5)
+            string[] fields = data.Split(',');
+            if (fields.Length < 5)
             {
                 return;
             }
 
-            string instruction = tmpArr[0];
-            string type = tmpArr[1];
-            string url = tmpArr[2];
-            string execLevel = tmpArr[3];
-            string msg = tmpArr[4].Substring(1, tmpArr[4].LastIndexOf('"') - 1);
+            string instruction = fields[0];
+            string type = fields[1];
+            string url = fields[2];
+            string execLevel = fields[3];
+            string msg = fields[4].Substring(1, fields[4].LastIndexOf('"') - 1);
             var argsList = new Dictionary<string, string>();
 
             #region Collec Arguments
