@@ -28,11 +28,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
         /// <summary>
         /// Decomposes the TP instruction for easier view on the UI side
         /// </summary>
-        /// <param name="eventsArgs"></param>
+        /// <param name="data"></param>
         /// <returns></returns>
-        private string UnpackUiInstructionEvent(string eventsArgs)
+        private string UnpackUiInstructionEvent(string data)
         {
-            OnTpInstructionReceived(eventsArgs);
+            OnTpInstructionReceived(data);
             return string.Empty;
         }
 
@@ -286,7 +286,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
             string msg = fields[4].Substring(1, fields[4].LastIndexOf('"') - 1);
             var argsList = new Dictionary<string, string>();
 
-            #region Collec Arguments
+            #region Collect Arguments
             if (type == "SEND")
             {
                 argsList = GetTpSendArgs(instruction, url);
