@@ -28,11 +28,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
         /// <summary>
         /// Decomposes the TP instruction for easier view on the UI side
         /// </summary>
-        /// <param name="eventsArgs"></param>
+        /// <param name="data"></param>
         /// <returns></returns>
-        private string UnpackUiInstructionEvent(string eventsArgs)
+        private string UnpackUiInstructionEvent(string data)
         {
-            OnTpInstructionReceived(eventsArgs);
+            OnTpInstructionReceived(data);
             return string.Empty;
         }
 
@@ -120,9 +120,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
             {
                 throw new Exception("Invalid message in TP Instruction: " + data);
             }
-            string url = list[0];
+            string instruction = list[0];
             string type = list[1];
-            string level = list[2];
+            string url = list[2];
             string execLevel = list[3];
 
             #region Collect Arguments
@@ -131,13 +131,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
 
             if (type == "SEND")
             {
-                argsDict = GetTpSendArgs(url, level);
+                argsDict = GetTpSendArgs(instruction, url);
             }
             #endregion
 
             if (_onTpInstructions != null)
             {
-                _onTpInstructions(this, new TpInstructionsEventArgs(url, type, execLevel, level, msg, argsDict));
+                _onTpInstructions(this, new TpInstructionsEventArgs(instruction, type, execLevel, url, msg, argsDict));
             }
         }
        
@@ -273,29 +273,29 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
         /// </example>
         public void ParseNotifications(string data)
         {
-            string[] tmpArr = data.Split(',');
-            if (tmpArr.Length < 5)
+            string[] fields = data.Split(',');
+            if (fields.Length < 5)
             {
                 return;
             }
 
-            string url = tmpArr[0];
-            string type = tmpArr[1];
-            string level = tmpArr[2];
-            string execLevel = tmpArr[3];
-            string msg = tmpArr[4].Substring(1, tmpArr[4].LastIndexOf('"') - 1);
+            string instruction = fields[0];
+            string type = fields[1];
+            string url = fields[2];
+            string execLevel = fields[3];
+            string msg = fields[4].Substring(1, fields[4].LastIndexOf('"') - 1);
             var argsList = new Dictionary<string, string>();
 
-            #region Collec Arguments
+            #region Collect Arguments
             if (type == "SEND")
             {
-                argsList = GetTpSendArgs(url, level);
+                argsList = GetTpSendArgs(instruction, url);
             }
             #endregion
 
             if (_onTpInstructions != null)
             {
-                _onTpInstructions(this, new TpInstructionsEventArgs(url, type, execLevel, level, msg, argsList));
+                _onTpInstructions(this, new TpInstructionsEventArgs(instruction, type, execLevel, url, msg, argsList));
             }
         }
 
@@ -469,23 +469,23 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.UIInstructions
 
             try
             {
-                string xx = GetValue(url + "/WRAP");
-                wrap = bool.Parse(xx);
+                string value = GetValue(url + "/WRAP");
+                wrap = bool.Parse(value);
                 int t = 1;
-                xx = "DUMMY";
-                while (!xx.Equals(string.Empty))
+                value = "DUMMY";
+                while (!value.Equals(string.Empty))
                 {
                     string key = "MSGARRAY{" + t + "}";
 
-                    xx = GetValue(url + "/" + key);
-                    switch (xx)
+                    value = GetValue(url + "/" + key);
+                    switch (value)
                     {
                         case null:
-                            xx = string.Empty;
+                            value = string.Empty;
                             break;
                         default:
-                            xx = xx.Substring(1, xx.Length - 2);
-                            msgs.Add(xx);
+                            value = value.Substring(1, value.Length - 2);
+                            msgs.Add(value);
                             t++;
                             break;
                     }
