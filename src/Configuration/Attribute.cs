@@ -123,7 +123,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
       instanceArg.Append("\"");
       instanceArg.Append(" -Number 1");
       uint e = RCP.Get(Url, "Attribute", instanceArg.ToString(), out result);
-      if (e != 294912u)
+      if (e != RobReturnCodes.SYS_CTRL_S_OK)
       {
         Log.Msg(Log.Severity.Debug, this.GetType().ToString() + "::GetValue::('" + key + "') Attribute, " + instanceArg.ToString());
         foreach (Entry entry in this.m_Entries)
