@@ -135,8 +135,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
         }
         return string.Empty;
       }
-      result = result.Substring(result.IndexOf(' ') + 1);
-      return result;
+      return result.Substring(result.IndexOf(' ') + 1);
     }
 
     /// <summary>
@@ -211,8 +210,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
       instanceArg.Append(" -Value \"");
       instanceArg.Append(value);
       instanceArg.Append("\"");
-      uint result = RCP.Set(Url, "Attribute", instanceArg.ToString(), out eString);
-      return result;
+      return RCP.Set(Url, "Attribute", instanceArg.ToString(), out eString);
     }
 
     /// <summary>
