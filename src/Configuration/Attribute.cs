@@ -167,16 +167,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
     {
       get 
       {
-        string n = "name";
+        string key = "name";
         foreach(Entry entry in this.m_Entries)
         {
-          if (entry.Key.Equals(n, StringComparison.OrdinalIgnoreCase))
+          if (entry.Key.Equals(key, StringComparison.OrdinalIgnoreCase))
           {
-            n = entry.Key;
+            key = entry.Key;
             break;
           }
         }
-        return GetValue(n); 
+        return GetValue(key); 
       }
     }
 
