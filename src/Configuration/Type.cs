@@ -26,22 +26,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
       this.m_Name = typeMatch.Groups["Name"].Value;
       List<Attribute> attributes = new List<Attribute>();
       int pos = typeMatch.Index + typeMatch.Length;
-      int iType = pos;
+      int tokenStart = pos;
       string token = NextToken(text, ref pos);
       while (!token.EndsWith(":") && pos < text.Length)
       {
         if (token.StartsWith("-"))
         {
-          pos = iType;
+          pos = tokenStart;
           Attribute hAttribute = new Attribute(this, text, ref pos);
           attributes.Add(hAttribute);
         }
-        iType = pos;
+        tokenStart = pos;
         token = NextToken(text, ref pos);
       }
       if (pos < text.Length && token.EndsWith(":"))
       {
-        pos = iType;
+        pos = tokenStart;
       }
       this.m_Attributes = attributes.ToArray();
     }
