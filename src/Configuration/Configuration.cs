@@ -49,9 +49,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
               Log.Exception(ex);
               throw;
             }
-            foreach (string discr in children)
+            foreach (string child in children)
             {
-              Match m = Regex.Match(discr, "(?<Name>[\\w]+);CfgD");
+              Match m = Regex.Match(child, "(?<Name>[\\w]+);CfgD");
               if (m.Success)
               {
                 Domain domain = new Domain(this, m.Groups["Name"].Value);
