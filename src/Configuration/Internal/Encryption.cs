@@ -5,7 +5,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
 {
   internal class Encryption
   {
-    private static int cryt_getencoding(byte[] buffer)
+    private static int crypt_getencoding(byte[] buffer)
     {
       if (buffer == null)
         return 3;
@@ -27,7 +27,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
       crypted = false;
       seed = 0;
       read = 0;
-      int encoding = cryt_getencoding(buffer);
+      int encoding = crypt_getencoding(buffer);
       if (encoding != 3 && encoding != -1) return true; // if not encrypted
       uint[] inverted_expected_signature = new uint[] {
         172, 203, 223, 156, 153, 152, 223, 153, 150, 147, 154, 223, 229
