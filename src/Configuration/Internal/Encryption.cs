@@ -65,7 +65,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
       cfg_encrypted(buffer, out seed, out crypted, out read);
       if (!crypted)
         return Encoding.GetEncoding(1252).GetString(buffer, 0, buffer.Length);
-      ulong temp = seed;
+      ulong key = seed;
       byte b;
       for (iter = read; (iter < buffer.Length - 1); iter++)
       {
@@ -99,11 +99,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
                 break;
             }
           }
-          temp *= 147;
-          temp += 147;
-          byte cwba = (byte)((byte)(temp >> 3) & 255);
-          byte cbag = (byte)((byte)(temp >> 17) & 255);
-          b = (byte)(b ^ cwba ^ cbag);
+          key *= 147;
+          key += 147;
+          byte mask1 = (byte)((byte)(key >> 3) & 255);
+          byte mask2 = (byte)((byte)(key >> 17) & 255);
+          b = (byte)(b ^ mask1 ^ mask2);
           sb.Append((char)b);
         }
       }
