@@ -89,10 +89,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
                 b = 0;
                 break;
               case 3:
-                b = (byte)10;
+                b = 10;
                 break;
               case 4:
-                b = (byte)13;
+                b = 13;
                 break;
               case 5:
                 b = 26;
