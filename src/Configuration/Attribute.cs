@@ -123,7 +123,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
       instanceArg.Append("\"");
       instanceArg.Append(" -Number 1");
       uint e = RCP.Get(Url, "Attribute", instanceArg.ToString(), out result);
-      if (e != 294912u)
+      if (e != RobReturnCodes.SYS_CTRL_S_OK)
       {
         Log.Msg(Log.Severity.Debug, this.GetType().ToString() + "::GetValue::('" + key + "') Attribute, " + instanceArg.ToString());
         foreach (Entry entry in this.m_Entries)
@@ -135,8 +135,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
         }
         return string.Empty;
       }
-      result = result.Substring(result.IndexOf(' ') + 1);
-      return result;
+      return result.Substring(result.IndexOf(' ') + 1);
     }
 
     /// <summary>
@@ -168,16 +167,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
     {
       get 
       {
-        string n = "name";
+        string key = "name";
         foreach(Entry entry in this.m_Entries)
         {
-          if (entry.Key.Equals(n, StringComparison.OrdinalIgnoreCase))
+          if (entry.Key.Equals(key, StringComparison.OrdinalIgnoreCase))
           {
-            n = entry.Key;
+            key = entry.Key;
             break;
           }
         }
-        return GetValue(n); 
+        return GetValue(key); 
       }
     }
 
@@ -211,8 +210,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration
       instanceArg.Append(" -Value \"");
       instanceArg.Append(value);
       instanceArg.Append("\"");
-      uint result = RCP.Set(Url, "Attribute", instanceArg.ToString(), out eString);
-      return result;
+      return RCP.Set(Url, "Attribute", instanceArg.ToString(), out eString);
     }
 
     /// <summary>

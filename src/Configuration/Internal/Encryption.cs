@@ -5,7 +5,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
 {
   internal class Encryption
   {
-    private static int cryt_getencoding(byte[] buffer)
+    private static int crypt_getencoding(byte[] buffer)
     {
       if (buffer == null)
         return 3;
@@ -27,7 +27,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
       crypted = false;
       seed = 0;
       read = 0;
-      int encoding = cryt_getencoding(buffer);
+      int encoding = crypt_getencoding(buffer);
       if (encoding != 3 && encoding != -1) return true; // if not encrypted
       uint[] inverted_expected_signature = new uint[] {
         172, 203, 223, 156, 153, 152, 223, 153, 150, 147, 154, 223, 229
@@ -65,7 +65,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
       cfg_encrypted(buffer, out seed, out crypted, out read);
       if (!crypted)
         return Encoding.GetEncoding(1252).GetString(buffer, 0, buffer.Length);
-      ulong temp = seed;
+      ulong key = seed;
       byte b;
       for (iter = read; (iter < buffer.Length - 1); iter++)
       {
@@ -89,21 +89,21 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Configuration.Internal
                 b = 0;
                 break;
               case 3:
-                b = (byte)10;
+                b = 10;
                 break;
               case 4:
-                b = (byte)13;
+                b = 13;
                 break;
               case 5:
                 b = 26;
                 break;
             }
           }
-          temp *= 147;
-          temp += 147;
-          byte cwba = (byte)((byte)(temp >> 3) & 255);
-          byte cbag = (byte)((byte)(temp >> 17) & 255);
-          b = (byte)(b ^ cwba ^ cbag);
+          key *= 147;
+          key += 147;
+          byte mask1 = (byte)((byte)(key >> 3) & 255);
+          byte mask2 = (byte)((byte)(key >> 17) & 255);
+          b = (byte)(b ^ mask1 ^ mask2);
           sb.Append((char)b);
         }
       }
