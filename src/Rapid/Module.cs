@@ -1111,7 +1111,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public uint ValidateData(string url, string dataType, string value, out string result)
         {
             result = string.Empty;
-            uint res = 3221553151u;
+            uint res = RobReturnCodes.SYS_CTRL_E_UNEXPECTED;
             try
             {
                 res = this.RCP.Get(url, GetProperty.ValidateData.ToString(), dataType + " " + value, out result);
@@ -1914,7 +1914,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 Log.Exception(e);
             }
-            return 3221553150u;
+            return RobReturnCodes.SYS_CTRL_E_FAIL;
         }
 
         /// <summary>
