@@ -789,9 +789,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
 
             string responds;
-            uint status = this.RCP.Set(this.Url, SetProperty.Modpos.ToString(), args.ToString(), out responds);
-
-            return status;
+            return this.RCP.Set(this.Url, SetProperty.Modpos.ToString(), args.ToString(), out responds);
         }
 
         /// <summary>
@@ -1225,8 +1223,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <returns>The get object.</returns>
         internal RobObject GetObject(TextPosition position, Destination destination)
         {
-            string buffer = string.Empty;
-            string responds = buffer;
+            string responds = string.Empty;
 
             StringBuilder args = new StringBuilder();
             args.Append("-Pos ");
@@ -1795,8 +1792,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             args.Append(range.End.ToString());
             
             string responds;
-            uint ret = this.RCP.Set(this.Url, SetProperty.CopyToBuffer.ToString(), args.ToString(), out responds);
-            return ret;
+            return this.RCP.Set(this.Url, SetProperty.CopyToBuffer.ToString(), args.ToString(), out responds);
         }
 
         /// <summary>

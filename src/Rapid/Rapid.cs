@@ -520,8 +520,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             set
             {
                 string CommandValue, tmp;
-                HoldToRunCommand Key = value;
-                switch (Key)
+                switch (value)
                 {
                     case HoldToRunCommand.Pressed:
                         CommandValue = "-cmd pressed";

@@ -67,7 +67,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public override bool Equals(object obj)
     {
       RobObject robObject = obj as RobObject;
-      return !(robObject == (RobObject) null) && this.TextRange.Equals((object) robObject.TextRange) && this.ObjectType == robObject.ObjectType;
+      return !(robObject == null) && this.TextRange.Equals(robObject.TextRange) && this.ObjectType == robObject.ObjectType;
     }
   }
 }
