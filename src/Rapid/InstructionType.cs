@@ -72,7 +72,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 try
                 {
                     XmlElement xmlElement;
-                    InstructionArgumentType argument, extraalt;
+                    InstructionArgumentType argument, alternative;
                     List<InstructionArgumentType> instructionArgumentArrayList;
 
                     instructionArgumentArrayList = new List<InstructionArgumentType>();
@@ -93,15 +93,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                                 xmlElement = nestedarg as XmlElement;
                                 if (xmlElement != null)
                                 {
-                                    extraalt = new InstructionArgumentType();
-                                    extraalt.Name = xmlElement.Attributes["name"].Value;
-                                    extraalt.Optional = xmlElement.HasAttribute("optional") && xmlElement.Attributes["optional"].Value == "true";
-                                    extraalt.Type = xmlElement.Attributes["type"].Value;
-                                    extraalt.Argument = Int32.Parse(xmlElement.GetAttribute("number"));
+                                    alternative = new InstructionArgumentType();
+                                    alternative.Name = xmlElement.Attributes["name"].Value;
+                                    alternative.Optional = xmlElement.HasAttribute("optional") && xmlElement.Attributes["optional"].Value == "true";
+                                    alternative.Type = xmlElement.Attributes["type"].Value;
+                                    alternative.Argument = Int32.Parse(xmlElement.GetAttribute("number"));
                                     // Nested arguments are alternatives of the argument, numbered after it
                                     argument.Alternative = 1;
-                                    extraalt.Alternative = instructionArgumentArrayList[instructionArgumentArrayList.Count - 1].Alternative + 1;
-                                    instructionArgumentArrayList.Add(extraalt);
+                                    alternative.Alternative = instructionArgumentArrayList[instructionArgumentArrayList.Count - 1].Alternative + 1;
+                                    instructionArgumentArrayList.Add(alternative);
                                 }
 
 

@@ -1661,12 +1661,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 throw new Exception(this.GetType().ToString() + "::UnpackSearchText(value='" + value + "')");
             }
 
-            TextPosition text = new TextPosition();            
-            text.Line = int.Parse(m.Groups["line"].Value);
-            text.Column = int.Parse(m.Groups["column"].Value);
+            TextPosition position = new TextPosition();            
+            position.Line = int.Parse(m.Groups["line"].Value);
+            position.Column = int.Parse(m.Groups["column"].Value);
             int changeCount = int.Parse(m.Groups["cc"].Value);
             
-            return text;
+            return position;
         }
 
         /// <summary>
@@ -2014,13 +2014,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     break;
 
                 string noelts;
-                string mark2, cc;
-                List<DataTypeObject> dtList = UnpackPreferableDataTypes(responds, out noelts, out mark2, out cc);
+                string allText, markText;
+                List<DataTypeObject> dtList = UnpackPreferableDataTypes(responds, out noelts, out allText, out markText);
 
                 if (dtList != null)
                 {
                     mark += int.Parse(noelts);
-                    all = int.Parse(mark2) == 1;
+                    all = int.Parse(allText) == 1;
                     ret.AddRange( dtList );
                 }
                 else

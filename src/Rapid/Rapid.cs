@@ -189,10 +189,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     if (task.Motion)
                     {
-                        foreach (InstructionType instrution in task.GetInstructionTypes())
+                        foreach (InstructionType instruction in task.GetInstructionTypes())
                         {
-                            if (!_dictInstructions.ContainsKey(instrution.Name.ToLower()))
-                                _dictInstructions.Add(instrution.Name.ToLower(), instrution);
+                            if (!_dictInstructions.ContainsKey(instruction.Name.ToLower()))
+                                _dictInstructions.Add(instruction.Name.ToLower(), instruction);
                         }
                     }
                 }
