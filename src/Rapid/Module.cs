@@ -800,14 +800,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             List<Variable> toRetVariables;
 
-            SymbolType symType = SymbolType.Data;
-
             toRetVariables = new List<Variable>();
 
             StringBuilder args = new StringBuilder();
             args.Append("-Output 15");
             args.Append(" -SymTyp ");
-            args.Append((int)symType);
+            args.Append((int)SymbolType.Data);
 
             List<Internal.RobSymbolBase> symbols = Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
             int local = 0;
