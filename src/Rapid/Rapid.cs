@@ -603,7 +603,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 if ((m_ExecutionCycleChanged == null) || (m_ExecutionCycleChanged.GetInvocationList().Length < 1))//if this is the first event subscriber
                 {
                     m_ExecutionCycleChanged += value;
-                    m_subscriptionExecutionCycle = new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobEventSubscription(Url, "Cycle", "", new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventHandler(_ExecutionCycleChanged));
+                    m_subscriptionExecutionCycle = new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobEventSubscription(Url, "Cycle", "", new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventHandler(ExecutionCycleChangedHandler));
                     RCP.Subscribe(m_subscriptionExecutionCycle);
                 }
                 else
@@ -621,7 +621,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         private DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobEventSubscription m_subscriptionExecutionCycle;
-        private void _ExecutionCycleChanged(DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventData data)
+        private void ExecutionCycleChangedHandler(DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventData data)
         {
             ExecutionCycle cycle = UnpackExecutionCycle(data.Data);
             if (m_ExecutionCycleChanged != null)
