@@ -789,9 +789,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
 
             string responds;
-            uint status = this.RCP.Set(this.Url, SetProperty.Modpos.ToString(), args.ToString(), out responds);
-
-            return status;
+            return this.RCP.Set(this.Url, SetProperty.Modpos.ToString(), args.ToString(), out responds);
         }
 
         /// <summary>
@@ -802,14 +800,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             List<Variable> toRetVariables;
 
-            SymbolType symType = SymbolType.Data;
-
             toRetVariables = new List<Variable>();
 
             StringBuilder args = new StringBuilder();
             args.Append("-Output 15");
             args.Append(" -SymTyp ");
-            args.Append((int)symType);
+            args.Append((int)SymbolType.Data);
 
             List<Internal.RobSymbolBase> symbols = Internal.RobSymbolHelper.SearchSymbolsBody(this.RCP, this.Url, args.ToString());
             int local = 0;
@@ -1111,7 +1107,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public uint ValidateData(string url, string dataType, string value, out string result)
         {
             result = string.Empty;
-            uint res = 3221553151u;
+            uint res = RobReturnCodes.SYS_CTRL_E_UNEXPECTED;
             try
             {
                 res = this.RCP.Get(url, GetProperty.ValidateData.ToString(), dataType + " " + value, out result);
@@ -1225,8 +1221,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <returns>The get object.</returns>
         internal RobObject GetObject(TextPosition position, Destination destination)
         {
-            string buffer = string.Empty;
-            string responds = buffer;
+            string responds = string.Empty;
 
             StringBuilder args = new StringBuilder();
             args.Append("-Pos ");
@@ -1664,12 +1659,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 throw new Exception(this.GetType().ToString() + "::UnpackSearchText(value='" + value + "')");
             }
 
-            TextPosition text = new TextPosition();            
-            text.Line = int.Parse(m.Groups["line"].Value);
-            text.Column = int.Parse(m.Groups["column"].Value);
+            TextPosition position = new TextPosition();            
+            position.Line = int.Parse(m.Groups["line"].Value);
+            position.Column = int.Parse(m.Groups["column"].Value);
             int changeCount = int.Parse(m.Groups["cc"].Value);
             
-            return text;
+            return position;
         }
 
         /// <summary>
@@ -1795,8 +1790,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             args.Append(range.End.ToString());
             
             string responds;
-            uint ret = this.RCP.Set(this.Url, SetProperty.CopyToBuffer.ToString(), args.ToString(), out responds);
-            return ret;
+            return this.RCP.Set(this.Url, SetProperty.CopyToBuffer.ToString(), args.ToString(), out responds);
         }
 
         /// <summary>
@@ -1914,7 +1908,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 Log.Exception(e);
             }
-            return 3221553150u;
+            return RobReturnCodes.SYS_CTRL_E_FAIL;
         }
 
         /// <summary>
@@ -2018,13 +2012,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     break;
 
                 string noelts;
-                string mark2, cc;
-                List<DataTypeObject> dtList = UnpackPreferableDataTypes(responds, out noelts, out mark2, out cc);
+                string allText, markText;
+                List<DataTypeObject> dtList = UnpackPreferableDataTypes(responds, out noelts, out allText, out markText);
 
                 if (dtList != null)
                 {
                     mark += int.Parse(noelts);
-                    all = int.Parse(mark2) == 1;
+                    all = int.Parse(allText) == 1;
                     ret.AddRange( dtList );
                 }
                 else

@@ -189,10 +189,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     if (task.Motion)
                     {
-                        foreach (InstructionType instrution in task.GetInstructionTypes())
+                        foreach (InstructionType instruction in task.GetInstructionTypes())
                         {
-                            if (!_dictInstructions.ContainsKey(instrution.Name.ToLower()))
-                                _dictInstructions.Add(instrution.Name.ToLower(), instrution);
+                            if (!_dictInstructions.ContainsKey(instruction.Name.ToLower()))
+                                _dictInstructions.Add(instruction.Name.ToLower(), instruction);
                         }
                     }
                 }
@@ -272,7 +272,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 DRAVEVIO.Robotics.Paint.Logging.Log.Exception(ex);
             }
 
-            if (status == 294912) // OK
+            if (status == RobReturnCodes.SYS_CTRL_OK)
                 return values;
             else
                 return string.Empty;
@@ -520,8 +520,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             set
             {
                 string CommandValue, tmp;
-                HoldToRunCommand Key = value;
-                switch (Key)
+                switch (value)
                 {
                     case HoldToRunCommand.Pressed:
                         CommandValue = "-cmd pressed";
@@ -604,7 +603,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 if ((m_ExecutionCycleChanged == null) || (m_ExecutionCycleChanged.GetInvocationList().Length < 1))//if this is the first event subscriber
                 {
                     m_ExecutionCycleChanged += value;
-                    m_subscriptionExecutionCycle = new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobEventSubscription(Url, "Cycle", "", new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventHandler(_ExecutionCycleChanged));
+                    m_subscriptionExecutionCycle = new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobEventSubscription(Url, "Cycle", "", new DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventHandler(ExecutionCycleChangedHandler));
                     RCP.Subscribe(m_subscriptionExecutionCycle);
                 }
                 else
@@ -622,7 +621,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         private DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobEventSubscription m_subscriptionExecutionCycle;
-        private void _ExecutionCycleChanged(DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventData data)
+        private void ExecutionCycleChangedHandler(DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotEventData data)
         {
             ExecutionCycle cycle = UnpackExecutionCycle(data.Data);
             if (m_ExecutionCycleChanged != null)
