@@ -125,7 +125,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     result = RCP.Set(Url, "State", "-S unblk", out blocked);
                 }
 
-                if (result == 294912)
+                if (result == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     _blocked = value;
                 }
@@ -184,7 +184,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         {
             string data;
             uint result = RCP.Get(Url, "Read", "-Mode Valu", out data);
-            if (result == 294912)
+            if (result == RobReturnCodes.SYS_CTRL_S_OK)
             {
                 UnpackRead(data);
             }
@@ -411,7 +411,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     this.Name);
 
                 uint response = RCP.Get(signalContext, "Value", string.Empty, out result);
-                if (response == 294912)
+                if (response == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     maxValue = double.Parse(result, CultureInfo.InvariantCulture);
                 }
@@ -426,7 +426,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             uint responseCode = RCP.Get(this.Url, "Config", "-ConfType 1", out signalConfigurationString);
 
             var numberOfSignalBits = 0;
-            if (responseCode == 294912 || responseCode == 0)
+            if (responseCode == RobReturnCodes.SYS_CTRL_S_OK || responseCode == RobReturnCodes.S_OK)
             {
                 var xDocument = XDocument.Parse("<root>" + signalConfigurationString + "</root>");
                 var xList = xDocument.Descendants("SignalBits");
@@ -453,7 +453,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             uint response = RCP.Get(signalContext, "Value", string.Empty, out result);
 
             double minValue = 0.0;
-            if (response == 294912)
+            if (response == RobReturnCodes.SYS_CTRL_S_OK)
             {
                 minValue = double.Parse(result, CultureInfo.InvariantCulture);
             }

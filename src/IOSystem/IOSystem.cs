@@ -243,7 +243,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     {
                         string signalName;
                         uint retVal = this.RCP.Get(mmcDomain.Url + string.Format(urlPostfix, signalNames[i]), "Value", "", out signalName);
-                        if (retVal == 0x00048000)
+                        if (retVal == RobReturnCodes.SYS_CTRL_S_OK)
                         {
                             signalNames[i] = signalName;
                         }
