@@ -73,9 +73,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 }
             }
 
-            var isBlocked = signalInformations[2];
+            var blockedState = signalInformations[2];
 
-            switch (isBlocked)
+            switch (blockedState)
             {
                 case "b":
                     _blocked = true;
@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     break;
             }
 
-            _value = _value = signalInformations[9].ToDouble();
+            _value = signalInformations[9].ToDouble();
             Unit = signalInformations[10];
             AccessLevel = (IOAccessLevel)(Enum.Parse(typeof(IOAccessLevel), signalInformations[11], false));
         }
@@ -114,15 +114,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             get { return _blocked; }
             set
             {
-                string blocked;
+                string response;
                 var result = default(uint);
                 if (value)
                 {
-                    result = RCP.Set(Url, "State", "-S blk", out blocked);
+                    result = RCP.Set(Url, "State", "-S blk", out response);
                 }
                 else
                 {
-                    result = RCP.Set(Url, "State", "-S unblk", out blocked);
+                    result = RCP.Set(Url, "State", "-S unblk", out response);
                 }
 
                 if (result == RobReturnCodes.SYS_CTRL_S_OK)
@@ -336,7 +336,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 Log.Exception(e, Log.Severity.Error);
             }
 
-            FireValueChanged(robotEventData);
+            FireChanged(robotEventData);
         }
 
         private void IOSignal_Changed(RobotEventData sender)
@@ -348,7 +348,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             }
         }
 
-        private void FireValueChanged(RobotEventData robotEventData)
+        private void FireChanged(RobotEventData robotEventData)
         {
             Handler<RobotEventData> changed = _changed;
             if (changed != null)
