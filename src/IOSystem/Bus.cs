@@ -142,8 +142,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     if (_units.Count == 0)
                     {
                         List<Unit> units = new List<Unit>();
-                        string[] childs = RCP.GetChildren(Url);
-                        foreach (string child in childs)
+                        string[] children = RCP.GetChildren(Url);
+                        foreach (string child in children)
                         {
                             string[] items = child.Split(new char[] { ';' });
                             if (items.Length == 2)
@@ -194,7 +194,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         #endregion
 
         #region « LogicalState »
-        private RobIOBusLogicalState _lLogicalState;
+        private RobIOBusLogicalState _logicalState;
 
         /// <summary>
         /// Gets the current logical state of the bus.
@@ -207,11 +207,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 {
                     GetProperties();
                 }
-                return _lLogicalState;
+                return _logicalState;
             }
             private set
             {
-                _lLogicalState = value;
+                _logicalState = value;
             }
         }
         #endregion
