@@ -21,8 +21,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         {
             String args = String.Format("-Mark {0} -Data {1} -Mask {2}", start.ToString(), data.ToString(), mask.ToString());
             string response;
-            uint result = RCP.Set(this.Url, "InputData", args, out response);
-            return result;
+            return RCP.Set(this.Url, "InputData", args, out response);
 
         }
         #endregion
@@ -30,8 +29,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         #region « ReadInputData »
         internal string[] ReadInputData(int offset, int count)
         {
-            var responses = RCP.GetArray(this.Url, "InputData", String.Empty, offset, count);
-            return responses;
+            return RCP.GetArray(this.Url, "InputData", String.Empty, offset, count);
         }
         
 
@@ -52,7 +50,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         {
             string attrs = string.Format("-ConfType {0}", (int)robIOConfigurationType);
             string response = String.Empty;
-            uint result = RCP.Get(Url, "Config", attrs, out response);
+            RCP.Get(Url, "Config", attrs, out response);
             return response;
         }
 
