@@ -3,8 +3,6 @@ using System;
 
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem.Internal;
 
-using mesg = DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem;
-using RCPNIO = DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem.Internal;
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
 {
     [Flags]

@@ -1,6 +1,5 @@
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem.Internal;
 
-using mesg = DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem.Internal
 {
