@@ -42,7 +42,7 @@ add
 this.m_OnReadFK += value;
 if ((this.m_SubscriptionCount++ == 0))
 {
-this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this._Handler));
+this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this.HandleTPInstruction));
 this.m_subscription.Filter = false;
 this.RCP.Subscribe(this.m_subscription);
 }
@@ -65,7 +65,7 @@ add
 this.m_OnReadNum += value;
 if ((this.m_SubscriptionCount++ == 0))
 {
-this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this._Handler));
+this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this.HandleTPInstruction));
 this.m_subscription.Filter = false;
 this.RCP.Subscribe(this.m_subscription);
 }
@@ -88,7 +88,7 @@ add
 this.m_OnMessage += value;
 if ((this.m_SubscriptionCount++ == 0))
 {
-this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this._Handler));
+this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this.HandleTPInstruction));
 this.m_subscription.Filter = false;
 this.RCP.Subscribe(this.m_subscription);
 }
@@ -111,7 +111,7 @@ add
 this.m_OnClear += value;
 if ((this.m_SubscriptionCount++ == 0))
 {
-this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this._Handler));
+this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this.HandleTPInstruction));
 this.m_subscription.Filter = false;
 this.RCP.Subscribe(this.m_subscription);
 }
@@ -134,7 +134,7 @@ add
 this.m_OnAbort += value;
 if ((this.m_SubscriptionCount++ == 0))
 {
-this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this._Handler));
+this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this.HandleTPInstruction));
 this.m_subscription.Filter = false;
 this.RCP.Subscribe(this.m_subscription);
 }
@@ -157,7 +157,7 @@ add
 this.m_OnShow += value;
 if ((this.m_SubscriptionCount++ == 0))
 {
-this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this._Handler));
+this.m_subscription = new RobEventSubscription(this.Url, "Value", "", new RobotEventHandler(this.HandleTPInstruction));
 this.m_subscription.Filter = false;
 this.RCP.Subscribe(this.m_subscription);
 }
@@ -173,7 +173,7 @@ this.m_subscription = null;
 }
 }
 
-private void _Handler(RobotEventData data)
+private void HandleTPInstruction(RobotEventData data)
 {
 string[] inst;
 string msg;
@@ -279,7 +279,7 @@ this.m_OnMessage(this, msg);
 }
 return;
 }
-Log.Msg(Log.Severity.Error, (this.GetType().ToString() + ("::_Handler(...): Unknown type \'" + (inst[0] + "\'"))));
+Log.Msg(Log.Severity.Error, (this.GetType().ToString() + ("::HandleTPInstruction(...): Unknown type \'" + (inst[0] + "\'"))));
 }
 
 public void SendTPAnswer(OperatorIOEventArgs request, double value)
