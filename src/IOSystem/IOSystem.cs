@@ -474,20 +474,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         private string[] SearchSignals(SignalSearchProperties prop, SignalSearchProperties prop2, bool extended)
         {
             StringBuilder sarg;
-            int n;
+            int value;
             try
             {
                 sarg = new StringBuilder();
 
-                n = (int)prop.Method;
+                value = (int)prop.Method;
                 sarg.Append("-Method ");
-                sarg.Append(n.ToString());
-                n = prop.Inverted ? 1 : 0;
+                sarg.Append(value.ToString());
+                value = prop.Inverted ? 1 : 0;
                 sarg.Append(" -Invert ");
-                sarg.Append(n.ToString());
-                n = extended ? 1 : 0;
+                sarg.Append(value.ToString());
+                value = extended ? 1 : 0;
                 sarg.Append(" -Ex ");
-                sarg.Append(n.ToString());
+                sarg.Append(value.ToString());
                 if ((prop.Method & SignalSearchMethod.Name) > 0)
                 {
                     sarg.Append(" -Name ");
@@ -515,20 +515,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 }
                 if ((prop.Method & SignalSearchMethod.Blocked) > 0)
                 {
-                    n = prop.Blocked ? 1 : 0;
+                    value = prop.Blocked ? 1 : 0;
                     sarg.Append(" -Blocked ");
-                    sarg.Append(n);
+                    sarg.Append(value);
                 }
 
-                n = (int)prop2.Method;
+                value = (int)prop2.Method;
                 sarg.Append(" -Method2 ");
-                sarg.Append(n.ToString());
-                n = prop2.Inverted ? 1 : 0;
+                sarg.Append(value.ToString());
+                value = prop2.Inverted ? 1 : 0;
                 sarg.Append(" -Invert2 ");
-                sarg.Append(n.ToString());
-                n = extended ? 1 : 0;
+                sarg.Append(value.ToString());
+                value = extended ? 1 : 0;
                 sarg.Append(" -Ex2 ");
-                sarg.Append(n.ToString());
+                sarg.Append(value.ToString());
                 if ((prop2.Method & SignalSearchMethod.Name) > 0)
                 {
                     sarg.Append(" -Name2 ");
@@ -556,9 +556,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 }
                 if ((prop2.Method & SignalSearchMethod.Blocked) > 0)
                 {
-                    n = prop2.Blocked ? 1 : 0;
+                    value = prop2.Blocked ? 1 : 0;
                     sarg.Append(" -Blocked2 ");
-                    sarg.Append(n);
+                    sarg.Append(value);
                 }
 
                 // Send the search request to the controller and return the list of signals
