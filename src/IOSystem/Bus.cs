@@ -57,8 +57,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             if (properties.StartsWith(pattern, StringComparison.OrdinalIgnoreCase))
             {
                 int idx = properties.IndexOf(pattern) + pattern.Length;
-                string temp = properties.Substring(idx, properties.Length - idx);
-                string[] items = temp.Split(new char[] { '/' });
+                string valueText = properties.Substring(idx, properties.Length - idx);
+                string[] items = valueText.Split(new char[] { '/' });
                 if (items != null && items.Length == 2)
                 {
                     string serviceState = items[0].Trim();

@@ -62,8 +62,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
 
 
                 int idx = properties.IndexOf(pattern) + pattern.Length;
-                string temp = properties.Substring(idx, properties.Length - idx);
-                string[] items = temp.Split(new char[] { '/' });
+                string valueText = properties.Substring(idx, properties.Length - idx);
+                string[] items = valueText.Split(new char[] { '/' });
                 if (items != null && items.Length > 1)
                 {
                     string serviceState = items[0].Trim();
