@@ -73,9 +73,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 }
             }
 
-            var isBlocked = signalInformations[2];
+            var blockedState = signalInformations[2];
 
-            switch (isBlocked)
+            switch (blockedState)
             {
                 case "b":
                     _blocked = true;
@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     break;
             }
 
-            _value = _value = signalInformations[9].ToDouble();
+            _value = signalInformations[9].ToDouble();
             Unit = signalInformations[10];
             AccessLevel = (IOAccessLevel)(Enum.Parse(typeof(IOAccessLevel), signalInformations[11], false));
         }
@@ -114,18 +114,18 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             get { return _blocked; }
             set
             {
-                string blocked;
+                string response;
                 var result = default(uint);
                 if (value)
                 {
-                    result = RCP.Set(Url, "State", "-S blk", out blocked);
+                    result = RCP.Set(Url, "State", "-S blk", out response);
                 }
                 else
                 {
-                    result = RCP.Set(Url, "State", "-S unblk", out blocked);
+                    result = RCP.Set(Url, "State", "-S unblk", out response);
                 }
 
-                if (result == 294912)
+                if (result == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     _blocked = value;
                 }
@@ -184,7 +184,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
         {
             string data;
             uint result = RCP.Get(Url, "Read", "-Mode Valu", out data);
-            if (result == 294912)
+            if (result == RobReturnCodes.SYS_CTRL_S_OK)
             {
                 UnpackRead(data);
             }
@@ -336,7 +336,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                 Log.Exception(e, Log.Severity.Error);
             }
 
-            FireValueChanged(robotEventData);
+            FireChanged(robotEventData);
         }
 
         private void IOSignal_Changed(RobotEventData sender)
@@ -348,7 +348,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             }
         }
 
-        private void FireValueChanged(RobotEventData robotEventData)
+        private void FireChanged(RobotEventData robotEventData)
         {
             Handler<RobotEventData> changed = _changed;
             if (changed != null)
@@ -411,7 +411,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
                     this.Name);
 
                 uint response = RCP.Get(signalContext, "Value", string.Empty, out result);
-                if (response == 294912)
+                if (response == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     maxValue = double.Parse(result, CultureInfo.InvariantCulture);
                 }
@@ -426,7 +426,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             uint responseCode = RCP.Get(this.Url, "Config", "-ConfType 1", out signalConfigurationString);
 
             var numberOfSignalBits = 0;
-            if (responseCode == 294912 || responseCode == 0)
+            if (responseCode == RobReturnCodes.SYS_CTRL_S_OK || responseCode == RobReturnCodes.S_OK)
             {
                 var xDocument = XDocument.Parse("<root>" + signalConfigurationString + "</root>");
                 var xList = xDocument.Descendants("SignalBits");
@@ -453,7 +453,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.IOSystem
             uint response = RCP.Get(signalContext, "Value", string.Empty, out result);
 
             double minValue = 0.0;
-            if (response == 294912)
+            if (response == RobReturnCodes.SYS_CTRL_S_OK)
             {
                 minValue = double.Parse(result, CultureInfo.InvariantCulture);
             }
