@@ -155,7 +155,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 		private List<Domain> _domains;
 		private Controller _controller;
 		private int m_SQN;
-		private RobEventSubscription m_subsriptionNewMessage;
+		private RobEventSubscription m_subscriptionNewMessage;
 
 		internal FileSystemHelper FileSystemHelper
 		{
@@ -250,8 +250,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 							m_SQN = messages[0].SequenceNumber;
 						}
 					}
-					m_subsriptionNewMessage = new RobEventSubscription(Url, "ChangeCount", "", new RobotEventHandler(EventNewMessage));
-					RCP.Subscribe(m_subsriptionNewMessage);
+					m_subscriptionNewMessage = new RobEventSubscription(Url, "ChangeCount", "", new RobotEventHandler(EventNewMessage));
+					RCP.Subscribe(m_subscriptionNewMessage);
 				}
 				else
 				{
@@ -263,8 +263,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 				_newMessage -= value;
 				if (_newMessage == null || _newMessage.GetInvocationList().Length < 1)
 				{
-					RCP.Unsubscribe(m_subsriptionNewMessage);
-					m_subsriptionNewMessage = null;
+					RCP.Unsubscribe(m_subscriptionNewMessage);
+					m_subscriptionNewMessage = null;
 				}
 			}
 		}
