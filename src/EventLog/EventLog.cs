@@ -177,7 +177,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 			
 			try
 			{
-				_registry = new Lazy<Registry>(() => { Registry registry = new Registry(FileSystemHelper); return registry; }, true);
+				_registry = new Lazy<Registry>(() => new Registry(FileSystemHelper), true);
 			}
 			catch
 			{

@@ -287,9 +287,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
                 }
 
                 // unescape 
-                var unescaped = UnescapeXml(formattedContent.ToString());
-
-                return unescaped;
+                return UnescapeXml(formattedContent.ToString());
             }
 
             catch (Exception e)
