@@ -115,7 +115,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
                 }
 
                 Dictionary<int, Message> dictMessages = new Dictionary<int, Message>();
-                int dictMessagesKey = -1;
+                int domain = -1;
 
                 Stream stream = null; //null-allowd
                 string filepath = string.Empty;
@@ -145,32 +145,32 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
                     {
                         try
                         {
-                            XmlReader doc = XmlReader.Create(stream2, xmlReaderSettings);
+                            XmlReader xmlReader = XmlReader.Create(stream2, xmlReaderSettings);
 
                             //read each node
                             bool nodeAlreadyRead = false;
-                            while (nodeAlreadyRead || (doc.Read()))
+                            while (nodeAlreadyRead || (xmlReader.Read()))
                             {
                                 nodeAlreadyRead = false;
-                                if (doc.NodeType == XmlNodeType.Element)
+                                if (xmlReader.NodeType == XmlNodeType.Element)
                                 {
-                                    switch (doc.Name)
+                                    switch (xmlReader.Name)
                                     {
                                         case "Message":
-                                            if (dictMessagesKey == -1)
+                                            if (domain == -1)
                                             {
                                                 break;
                                             }
                                             nodeAlreadyRead = true;
 
                                             //create new Message
-                                            Message message1 = new Message(dictMessagesKey, doc);
+                                            Message message = new Message(domain, xmlReader);
 
                                             //add message to tmp dictionary
-                                            dictMessages.Add(message1.Number, message1);
+                                            dictMessages.Add(message.Number, message);
                                             break;
                                         case "Domain":
-                                            dictMessagesKey = int.Parse(doc.GetAttribute("domainNo"));
+                                            domain = int.Parse(xmlReader.GetAttribute("domainNo"));
                                             break;
                                     }
                                 }
