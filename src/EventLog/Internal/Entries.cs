@@ -201,9 +201,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
         /// <summary>
         /// Gets the description of the <see cref="Message"/> with <see cref="MessageData"/>.
         /// </summary>
-        /// <param name="m">The events MessageData.</param>
+        /// <param name="messageData">The events MessageData.</param>
         /// <returns>The description of the Message as a string.</returns>
-        public string GetDescription(MessageData m)
+        public string GetDescription(MessageData messageData)
         {
             try
             {
@@ -212,9 +212,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
                 lock (m_dicMessages)
                 {
                     //Test if number successfully matches number on the robot.
-                    if (m_dicMessages == null || !m_dicMessages.ContainsKey(m.Number))
+                    if (m_dicMessages == null || !m_dicMessages.ContainsKey(messageData.Number))
                     {
-                        Log.Msg(Log.Severity.Warning, this.GetType().ToString() + "::GetDescription(messageData='Domain=" + m.Domain + ", Number=" + m.Number + "')");
+                        Log.Msg(Log.Severity.Warning, this.GetType().ToString() + "::GetDescription(messageData='Domain=" + messageData.Domain + ", Number=" + messageData.Number + "')");
                         return string.Empty;
                     }
 
@@ -222,7 +222,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
 
                     try
                     {
-                        message = m_dicMessages[m.Number];
+                        message = m_dicMessages[messageData.Number];
                     }
 
                     catch (Exception e)
@@ -233,12 +233,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog.Internal
                     string messageDescription = string.Empty;
                     try
                     {
-                        messageDescription = message.GetDescription(m);
+                        messageDescription = message.GetDescription(messageData);
                     }
 
                     catch (Exception e)
                     {
-                        Log.Msg(Log.Severity.Error, string.Format("seq:{0}, domain:{1}, number:{2}, target: '{3}' . ", m.SequenceNumber, m.Domain, m.Number, m.Target));
+                        Log.Msg(Log.Severity.Error, string.Format("seq:{0}, domain:{1}, number:{2}, target: '{3}' . ", messageData.SequenceNumber, messageData.Domain, messageData.Number, messageData.Target));
                         throw e;
                     }
                     return messageDescription;
