@@ -34,17 +34,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
         /// <para/>-SQN: Sequence number</param>
         internal Message(Internal.Registry registry, string message)
         {
-            var a = message.IndexOf("-SQN ") + "-SQN ".Length;
-            var b = message.IndexOf(' ', a);
-            this.m_MessageData.SequenceNumber = int.Parse(message.Substring(a, b - a));
+            var start = message.IndexOf("-SQN ") + "-SQN ".Length;
+            var end = message.IndexOf(' ', start);
+            this.m_MessageData.SequenceNumber = int.Parse(message.Substring(start, end - start));
 
-            a = b + 1 + "-Domain ".Length;
-            b = message.IndexOf(' ', a);
-            this.m_MessageData.Domain = int.Parse(message.Substring(a, b - a));
+            start = end + 1 + "-Domain ".Length;
+            end = message.IndexOf(' ', start);
+            this.m_MessageData.Domain = int.Parse(message.Substring(start, end - start));
 
-            a = b + 1 + "-Type \"".Length;
-            b = message.IndexOf('"', a);
-            switch (message.Substring(a, b - a))
+            start = end + 1 + "-Type \"".Length;
+            end = message.IndexOf('"', start);
+            switch (message.Substring(start, end - start))
             {
                 case "State Change":
                     this.m_MessageData.Type = EventType.Information;
@@ -56,48 +56,48 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
                     this.m_MessageData.Type = EventType.Warning;
                     break;
                 default:
-                    throw new ArgumentException(this.GetType().ToString(), message.Substring(a + "-Domain ".Length));
+                    throw new ArgumentException(this.GetType().ToString(), message.Substring(start + "-Domain ".Length));
             }
 
-            b++;
-            a = b + 1 + "-Number ".Length;
-            b = message.IndexOf(' ', a);
-            this.m_MessageData.Number = int.Parse(message.Substring(a, b - a));
+            end++;
+            start = end + 1 + "-Number ".Length;
+            end = message.IndexOf(' ', start);
+            this.m_MessageData.Number = int.Parse(message.Substring(start, end - start));
 
-            a = b + 1 + "-TargetName \"".Length;
-            b = message.IndexOf('"', a);
-            if (b - a > 0)
+            start = end + 1 + "-TargetName \"".Length;
+            end = message.IndexOf('"', start);
+            if (end - start > 0)
             {
-                this.m_MessageData.Target = message.Substring(a, b - a);
+                this.m_MessageData.Target = message.Substring(start, end - start);
             }
 
-            b++;
-            a = b + 1 + "-TimeStamp ".Length;
-            b = message.IndexOf(' ', a);
-            if (b < 0)
+            end++;
+            start = end + 1 + "-TimeStamp ".Length;
+            end = message.IndexOf(' ', start);
+            if (end < 0)
             {
-                this.m_MessageData.Time = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(long.Parse(message.Substring(a)));
+                this.m_MessageData.Time = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(long.Parse(message.Substring(start)));
             }
             else
             {
-                this.m_MessageData.Time = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(long.Parse(message.Substring(a, b - a)));
+                this.m_MessageData.Time = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(long.Parse(message.Substring(start, end - start)));
             }
 
             m_MessageData.Params = null;
             m_MessageData.txt = message;
 
-            if (b > 0)
+            if (end > 0)
             {
-                a = message.IndexOf("-Params ");
-                if (a > 0)
+                start = message.IndexOf("-Params ");
+                if (start > 0)
                 {
-                    string s = message.Substring(a + "-Params ".Length).Trim(new char[] { ' ' });
+                    string paramsText = message.Substring(start + "-Params ".Length).Trim(new char[] { ' ' });
 
                     // Replace "," by \a (alert, signal) which is a character not used
                     // to prevent confusion with e.g.: "Ergo,nomic Transducer","Valve"
-                    string s2 = s.Replace("\",\"", "\a").Trim(new char[] { '\"' });
+                    string separatedParams = paramsText.Replace("\",\"", "\a").Trim(new char[] { '\"' });
 
-                    string[] items = s2.Split('\a');
+                    string[] items = separatedParams.Split('\a');
 
                     m_MessageData.Params = new string[items.Length];
                     for (int i = 0; i < items.Length; i++)
