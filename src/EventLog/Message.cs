@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
             }
 
             m_MessageData.Params = null;
-            m_MessageData.txt = message;
+            m_MessageData.Text = message;
 
             if (end > 0)
             {

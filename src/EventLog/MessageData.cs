@@ -21,7 +21,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.EventLog
 
         public DateTime Time;
 
-        public string txt;
+        public string Text;
     }
     
 }
