@@ -358,8 +358,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 {
                     _state = State;
                     _stateChanged += value;
-                    _subsrciptionControllerState = new RobEventSubscription(Url, "State", "", _ControllerStateChanged);
-                    RCP.Subscribe(_subsrciptionControllerState);
+                    _subscriptionControllerState = new RobEventSubscription(Url, "State", "", _ControllerStateChanged);
+                    RCP.Subscribe(_subscriptionControllerState);
                 }
                 else
                     _stateChanged += value;
@@ -371,16 +371,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 _stateChanged -= value;
                 if (_stateChanged == null || _stateChanged.GetInvocationList().Length < 1)
                 {
-                    if (_subsrciptionControllerState != null)
+                    if (_subscriptionControllerState != null)
                     {
-                        RCP.Unsubscribe(_subsrciptionControllerState);
-                        _subsrciptionControllerState.Clear();
-                        _subsrciptionControllerState = null;
+                        RCP.Unsubscribe(_subscriptionControllerState);
+                        _subscriptionControllerState.Clear();
+                        _subscriptionControllerState = null;
                     }
                 }
             }
         }
-        private RobEventSubscription _subsrciptionControllerState;
+        private RobEventSubscription _subscriptionControllerState;
         private ControllerState _state;
         private event Handler<Controller, ControllerState> _stateChanged;
         private void _ControllerStateChanged(RobotEventData data)
@@ -520,8 +520,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 {
                     _mode = Mode;
                     _modeChanged += value;
-                    _subsrciptionControllerMode = new RobEventSubscription(Url, "Mode", "", _ControllerModeChanged);
-                    RCP.Subscribe(_subsrciptionControllerMode);
+                    _subscriptionControllerMode = new RobEventSubscription(Url, "Mode", "", _ControllerModeChanged);
+                    RCP.Subscribe(_subscriptionControllerMode);
                 }
                 else
                     _modeChanged += value;
@@ -535,13 +535,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 _modeChanged -= value;
                 if (_modeChanged == null || _modeChanged.GetInvocationList().Length < 1)
                 {
-                    RCP.Unsubscribe(_subsrciptionControllerMode);
-                    _subsrciptionControllerMode.Clear();
-                    _subsrciptionControllerMode = null;
+                    RCP.Unsubscribe(_subscriptionControllerMode);
+                    _subscriptionControllerMode.Clear();
+                    _subscriptionControllerMode = null;
                 }
             }
         }
-        private RobEventSubscription _subsrciptionControllerMode;
+        private RobEventSubscription _subscriptionControllerMode;
         private ControllerMode _mode;
         private event Handler<Controller, ControllerMode, AutoConditionRequest[]> _modeChanged;
         private void _ControllerModeChanged(RobotEventData data)
@@ -1460,8 +1460,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 if (_backupEvent == null || _backupEvent.GetInvocationList().Length < 1)
                 {
                     _backupEvent += value;
-                    _subsriptionBackupState = new RobEventSubscription(Url + "/", "BackupSub", "", _ControllerBackupEvent);
-                    RCP.Subscribe(_subsriptionBackupState);
+                    _subscriptionBackupState = new RobEventSubscription(Url + "/", "BackupSub", "", _ControllerBackupEvent);
+                    RCP.Subscribe(_subscriptionBackupState);
                 }
                 else
                     _backupEvent += value;
@@ -1471,17 +1471,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 _backupEvent -= value;
                 if (_backupEvent == null || _backupEvent.GetInvocationList().Length < 1)
                 {
-                    if (_subsriptionBackupState != null)
+                    if (_subscriptionBackupState != null)
                     {
-                        RCP.Unsubscribe(_subsriptionBackupState);
-                        _subsriptionBackupState.Clear();
-                        _subsriptionBackupState = null;
+                        RCP.Unsubscribe(_subscriptionBackupState);
+                        _subscriptionBackupState.Clear();
+                        _subscriptionBackupState = null;
                     }
                 }
             }
         }
 
-        private RobEventSubscription _subsriptionBackupState;
+        private RobEventSubscription _subscriptionBackupState;
         private event Handler<Controller, BackupResult> _backupEvent;
         private void _ControllerBackupEvent(RobotEventData data)
         {
@@ -1532,8 +1532,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 if (_remoteRequest == null || _remoteRequest.GetInvocationList().Length < 1)
                 {
                     _remoteRequest += value;
-                    _subsriptionRemoteRequest = new RobEventSubscription(Url, "RMMPRequest", "", _MasterRequestPendingHandler);
-                    RCP.Subscribe(_subsriptionRemoteRequest);
+                    _subscriptionRemoteRequest = new RobEventSubscription(Url, "RMMPRequest", "", _MasterRequestPendingHandler);
+                    RCP.Subscribe(_subscriptionRemoteRequest);
                 }
                 else
                     _remoteRequest += value;
@@ -1544,12 +1544,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
                 if (_remoteRequest == null || _remoteRequest.GetInvocationList().Length < 1)
                 {
-                    RCP.Unsubscribe(_subsriptionRemoteRequest);
-                    _subsriptionRemoteRequest = null;
+                    RCP.Unsubscribe(_subscriptionRemoteRequest);
+                    _subscriptionRemoteRequest = null;
                 }
             }
         }
-        private RobEventSubscription _subsriptionRemoteRequest;
+        private RobEventSubscription _subscriptionRemoteRequest;
         private event Handler<Controller, RemoteRequest> _remoteRequest;
         private void _MasterRequestPendingHandler(RobotEventData data)
         {
@@ -1617,8 +1617,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 if (_remoteState == null || _remoteState.GetInvocationList().Length < 1)
                 {
                     _remoteState += value;
-                    _subsriptionRemoteState = new RobEventSubscription(Url, "RMMPStateUid", "", _RequestStateChangedHandler);
-                    RCP.Subscribe(_subsriptionRemoteState);
+                    _subscriptionRemoteState = new RobEventSubscription(Url, "RMMPStateUid", "", _RequestStateChangedHandler);
+                    RCP.Subscribe(_subscriptionRemoteState);
                 }
                 else
                     _remoteState += value;
@@ -1628,12 +1628,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 _remoteState -= value;
                 if (_remoteState == null || _remoteState.GetInvocationList().Length < 1)
                 {
-                    RCP.Unsubscribe(_subsriptionRemoteState);
-                    _subsriptionRemoteState = null;
+                    RCP.Unsubscribe(_subscriptionRemoteState);
+                    _subscriptionRemoteState = null;
                 }
             }
         }
-        private RobEventSubscription _subsriptionRemoteState;
+        private RobEventSubscription _subscriptionRemoteState;
         private event Handler<Controller, RemoteRequest> _remoteState;
         private void _RequestStateChangedHandler(RobotEventData data)
         {
