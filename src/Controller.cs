@@ -51,7 +51,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         private bool _initialized;
 
 
-        private event Handler<ITransport, bool> _handler;
+        private event Handler<ITransport, bool> _connectionChangedHandler;
 
         public event Handler<Controller, CommunicationTimedOutException> CommunicationTimedOut
         {
@@ -160,9 +160,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             {
                 ThreadPool.QueueUserWorkItem(delegate(object x)
                 {
-                    _handler = new Handler<ITransport, bool>(RCP_ConnectionChanged);
+                    _connectionChangedHandler = new Handler<ITransport, bool>(RCP_ConnectionChanged);
                     if (RCP != null)
-                        RCP.AddConnectionChanged(_handler);
+                        RCP.AddConnectionChanged(_connectionChangedHandler);
                 });
             }
             catch
