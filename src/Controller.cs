@@ -1681,7 +1681,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             sb.Append(path);
             sb.Append("\"");
             hr = RCP.Set(Url, "SystemDiagnostics", sb.ToString(), out result);
-            return hr == 294912 || hr == 0;
+            return hr == S_OK || hr == 0;
         }
         public bool GetDiagnosticsInfoStatusFinished()
         {
@@ -1690,7 +1690,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             if (result.StartsWith("-pstatus ", StringComparison.OrdinalIgnoreCase))
             {
                 uint pstatus = uint.Parse(result.Substring("-pstatus ".Length));
-                return pstatus != 294914;
+                return pstatus != RobReturnCodes.SYS_CTRL_S_PENDING;
             }
             return true;
         }
