@@ -1040,7 +1040,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
         private string GetControllerLanguage()
         {
-            return FileSystem.GetLanugage() != null ? FileSystem.GetLanugage().Name : GetEnvironmentVariable("LANGUAGE") ?? "en";
+            return FileSystem.GetLanguage() != null ? FileSystem.GetLanguage().Name : GetEnvironmentVariable("LANGUAGE") ?? "en";
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
 
         private RobotCommunicationProtocol _rcp;
 
-		private Language _lanugage;
+		private Language _language;
         #endregion
 
         #region Constructors
@@ -30,12 +30,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
 
         internal void SetLanguage(Language language)
         {
-            _lanugage = language;
+            _language = language;
         }
 
-		internal Language GetLanugage()
+		internal Language GetLanguage()
 		{
-			return _lanugage;
+			return _language;
 		}
         #region Properties
         public RobotCommunicationProtocol RCP { get { return _rcp; } }
@@ -64,9 +64,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
         public string TranslatePath(string path)
         {
             //Translations zu Language
-            if (_lanugage != null)
+            if (_language != null)
             {
-                path = path.Replace("%LANGUAGE%", _lanugage.Name);
+                path = path.Replace("%LANGUAGE%", _language.Name);
             }
             // if path starts with HOME:, replace it by %HOME%.
             if (path.StartsWith("HOME:", StringComparison.OrdinalIgnoreCase))
