@@ -54,7 +54,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
                 return this.lstEnvironmentVariables[variable];
             }
             string value = null;
-            if (this._rcp.Get("/" + RCP.Host + "/DHROOT", "EnvironmentVar", variable, out value) == 294912)
+            if (this._rcp.Get("/" + RCP.Host + "/DHROOT", "EnvironmentVar", variable, out value) == RobReturnCodes.SYS_CTRL_S_OK)
             {
                 this.lstEnvironmentVariables.Add(variable, value);
             }

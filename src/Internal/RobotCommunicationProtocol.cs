@@ -486,7 +486,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
 
         private void TraceError(uint code, string command)
         {
-            if (code == 0x048000)
+            if (code == RobReturnCodes.SYS_CTRL_S_OK)
                 return;
 
             string strCode = code.ToString("x");

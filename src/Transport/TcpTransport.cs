@@ -135,7 +135,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
 		public bool Subscribe(RobEventSubscription eventSubscription)
 		{
 			string id;
-			return Request(DefaultTimeout, out id, eventSubscription, "SUB", eventSubscription.Url, eventSubscription.Property, eventSubscription.Argument) == 0x00048000;
+			return Request(DefaultTimeout, out id, eventSubscription, "SUB", eventSubscription.Url, eventSubscription.Property, eventSubscription.Argument) == RobReturnCodes.SYS_CTRL_S_OK;
 		}
 
 		public void Unsubscribe(RobEventSubscription eventSubscription)
@@ -205,7 +205,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
 					{
 						reply.Hr = uint.Parse(parts[1]);
 						reply.Result = Uri.UnescapeDataString(parts[2]);
-						if (reply.Subscription != null && reply.Hr == 0x00048000)
+						if (reply.Subscription != null && reply.Hr == RobReturnCodes.SYS_CTRL_S_OK)
 						{
 							// registered before the next line is read: the current value follows at once
 							reply.Subscription.GUID = uint.Parse(reply.Result);
