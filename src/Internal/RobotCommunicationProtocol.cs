@@ -296,16 +296,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
                 int noelts = 0;
                 int index = 0;
 
-                bool bUntilLast;
+                bool bLast;
 
-                int intMore = 1;
+                int intAll = 1;
                 int mark = offset;
 
                 hr = 0;
 
                 do
                 {
-                    bUntilLast = true;
+                    bLast = true;
                     StringBuilder sb = new StringBuilder();
                     sb.Append("-mark ");
                     sb.Append(mark);
@@ -332,7 +332,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
                                 // update number of elements available
                                 noelts = Int32.Parse(info[0].Trim('\t'));
 
-                                intMore = Int32.Parse(info[1].Trim('\t'));
+                                intAll = Int32.Parse(info[1].Trim('\t'));
 
                                 // make sure next round will start where the data should
                                 mark = Int32.Parse(info[2].Trim('\t'));
@@ -340,9 +340,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
                                 // cc not used
                                 Int32.Parse(info[3].Trim('\t'));
 
-                                if (intMore == 0)
+                                if (intAll == 0)
                                 {
-                                    bUntilLast = false;
+                                    bLast = false;
                                 }
 
                                 // allocate exactly as much space as currently known
@@ -373,7 +373,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
                     }
                 }
                 // continue as long as the reply asks for more
-                while (!bUntilLast);
+                while (!bLast);
 
                 // return our merged array
                 return lstMerged.ToArray();
