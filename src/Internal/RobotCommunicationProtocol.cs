@@ -138,8 +138,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
             try
             {
                 uint hr = _transport.Get(url, property, arguments, out result);
-                string prettyResult = result;
-                TraceError(hr, url, property, arguments, prettyResult);
+                TraceError(hr, url, property, arguments, result);
                 return hr;
             }
             catch (CommunicationTimedOutException ex)
