@@ -8,7 +8,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
     /// </summary>
     public class RapFormatException : Exception
     {
-        internal RapFormatException(string message, ExceptionType exeptionType, string context)
+        internal RapFormatException(string message, ExceptionType exceptionType, string context)
             : base(message)
         {
             Log.Msg(Log.Severity.Error, message + " - Format error on : " + (context));
