@@ -16,7 +16,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
     public class FpCommand : IDisposable
     {
 
-        internal struct AyncReceive
+        internal struct AsyncReceive
         {
             public System.Net.Sockets.Socket Socket;
             public byte[] Buffer;
@@ -80,12 +80,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
                         IPEndPoint ep = new IPEndPoint(ip, _receivePort);
                         socket.Bind(ep);
 
-                        AyncReceive ayncReceive = new AyncReceive();
-                        ayncReceive.Socket = socket;
-                        ayncReceive.Buffer = new byte[1500];
-                        ayncReceive.EndPoint = ep;
+                        AsyncReceive asyncReceive = new AsyncReceive();
+                        asyncReceive.Socket = socket;
+                        asyncReceive.Buffer = new byte[1500];
+                        asyncReceive.EndPoint = ep;
 
-                        socket.BeginReceiveFrom(ayncReceive.Buffer, 0, ayncReceive.Buffer.Length, SocketFlags.None, ref ayncReceive.EndPoint, new AsyncCallback(OnDataReceived), ayncReceive);
+                        socket.BeginReceiveFrom(asyncReceive.Buffer, 0, asyncReceive.Buffer.Length, SocketFlags.None, ref asyncReceive.EndPoint, new AsyncCallback(OnDataReceived), asyncReceive);
                         _sockets.Add(socket);
 
 
@@ -151,13 +151,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
             if (!_listen)
                 return;
 
-            AyncReceive ayncReceive = (AyncReceive)ar.AsyncState;
+            AsyncReceive asyncReceive = (AsyncReceive)ar.AsyncState;
 
             int length;
             try
             {
-                length = ayncReceive.Socket.EndReceiveFrom(ar, ref ayncReceive.EndPoint);
-                string strMessage = Encoding.GetEncoding(1252).GetString(ayncReceive.Buffer, 0, length);
+                length = asyncReceive.Socket.EndReceiveFrom(ar, ref asyncReceive.EndPoint);
+                string strMessage = Encoding.GetEncoding(1252).GetString(asyncReceive.Buffer, 0, length);
                 ThreadPool.QueueUserWorkItem(a =>
                 {
                     Handler<string> onFpCommand = _onFpCommand;
@@ -169,7 +169,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport
             {
                 Log.Exception(e);
             }
-            ayncReceive.Socket.BeginReceiveFrom(ayncReceive.Buffer, 0, ayncReceive.Buffer.Length, SocketFlags.None, ref ayncReceive.EndPoint, new AsyncCallback(OnDataReceived), ayncReceive);
+            asyncReceive.Socket.BeginReceiveFrom(asyncReceive.Buffer, 0, asyncReceive.Buffer.Length, SocketFlags.None, ref asyncReceive.EndPoint, new AsyncCallback(OnDataReceived), asyncReceive);
         }
 
         #region IDisposable Members
