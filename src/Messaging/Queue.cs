@@ -31,7 +31,7 @@ hdr = new IPCHeader ();
 hdr.msg_type = (short)IPCMessageType.send;
 hdr.service = (byte)IPCService.Send;
 hdr.dipc_cmd = (byte)0;
-hdr.slotId = ((uint)(this.m_SlotID));
+hdr.slotId = this.m_SlotID;
 hdr.uas_uid = this.RCP.CID;
 hdr.ipc_msg_len = ((uint)(msglen = 444));
 if (data.Length > msglen)
