@@ -43,6 +43,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Messaging
         }
         #endregion
         #endregion
-        private const int IPC_MAXMSGSIZE = 444;
+        internal const int IPC_MAXMSGSIZE = 444;
     }
 }

@@ -33,7 +33,7 @@ hdr.service = (byte)IPCService.Send;
 hdr.dipc_cmd = (byte)0;
 hdr.slotId = this.m_SlotID;
 hdr.uas_uid = this.RCP.CID;
-hdr.ipc_msg_len = ((uint)(msglen = 444));
+hdr.ipc_msg_len = ((uint)(msglen = IPC.IPC_MAXMSGSIZE));
 if (data.Length > msglen)
 throw new ArgumentException ("message longer than " + msglen + " bytes", "message");
 buf = new MemoryBuilder (4096);
