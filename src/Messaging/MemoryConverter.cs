@@ -15,7 +15,7 @@ int index;
 FieldInfo[] fields1;
 int idx;
 short val;
-ushort val_ubyte;
+ushort val_ushort;
 int val_int;
 uint val_uint;
 type = target.GetType ();
@@ -48,9 +48,9 @@ result [index + 1] = (byte)(val & 255L);
 index += 2;
 }
  else if (fields1[idx].FieldType == typeof(ushort)) {
-val_ubyte = (ushort)(fields1[idx].GetValue (target));
-result [index] = (byte)((val_ubyte & 65280L) >> 8);
-result [index + 1] = (byte)(val_ubyte & 255L);
+val_ushort = (ushort)(fields1[idx].GetValue (target));
+result [index] = (byte)((val_ushort & 65280L) >> 8);
+result [index + 1] = (byte)(val_ushort & 255L);
 index += 2;
 }
  else if (fields1[idx].FieldType == typeof(int)) {
