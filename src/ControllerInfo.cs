@@ -86,7 +86,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 throw new Exception("No netscan message");
             }
 
-            StringDictionary s = new StringDictionary();
+            StringDictionary fields = new StringDictionary();
             string[] data = value.Split(';');
             for (int i = 3; i < data.Length; i++)
             {
@@ -94,81 +94,81 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
                 if (index != -1)
                 {
                     string key = data[i].Substring(0, index);
-                    string value2 = data[i].Substring(index + 1);
-                    if (key.Length > 0 && !s.ContainsKey(key))
+                    string fieldValue = data[i].Substring(index + 1);
+                    if (key.Length > 0 && !fields.ContainsKey(key))
                     {
-                        s.Add(key, value2);
+                        fields.Add(key, fieldValue);
                     }
                 }
             }
 
-            if(s.ContainsKey("1"))
+            if(fields.ContainsKey("1"))
             {
-                this.ControllerName = s["1"];
+                this.ControllerName = fields["1"];
             }
             else
             {
                 this.ControllerName = String.Empty;
             }
-           if (s.ContainsKey("2"))
+           if (fields.ContainsKey("2"))
             {
-                this.ControllerID = s["2"];
+                this.ControllerID = fields["2"];
             }
             else
             {
                 this.ControllerID = String.Empty;
             }
-            if (s.ContainsKey("3"))
+            if (fields.ContainsKey("3"))
             {
-                this.SystemName = s["3"];
+                this.SystemName = fields["3"];
             }
             else
             {
                 this.SystemName = String.Empty;
             }
-            if (s.ContainsKey("4"))
+            if (fields.ContainsKey("4"))
             {
-                this.GUID = s["4"];
+                this.GUID = fields["4"];
             }
             else
             {
                 this.GUID = String.Empty;
             }
-            if (s.ContainsKey("5"))
+            if (fields.ContainsKey("5"))
             {
-                this.ReleaseFolder = s["5"];
+                this.ReleaseFolder = fields["5"];
             }
             else
             {
                 this.ReleaseFolder = String.Empty;
             }
-            if (s.ContainsKey("7"))
+            if (fields.ContainsKey("7"))
             {
-                this.Major = int.Parse(s["7"]);
+                this.Major = int.Parse(fields["7"]);
             }
             else
             {
                 this.Major = 0;
             }
-            if (s.ContainsKey("8"))
+            if (fields.ContainsKey("8"))
             {
-                this.Minor = int.Parse(s["8"]);
+                this.Minor = int.Parse(fields["8"]);
             }
             else
             {
                 this.Minor = 0;
             }
-            if (s.ContainsKey("9"))
+            if (fields.ContainsKey("9"))
             {
-                this.MAC = s["9"];
+                this.MAC = fields["9"];
             }
             else
             {
                 this.MAC = String.Empty;
             }
-            if (s.ContainsKey("b"))
+            if (fields.ContainsKey("b"))
             {
-                this.Port = int.Parse(s["b"]);
+                this.Port = int.Parse(fields["b"]);
             }
             else
             {
