@@ -129,13 +129,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.SystemProperties
         {
             m_lstMedia = new List<Media>();
             m_lstDriveModules = new List<DriveModule>();
-            XmlNode xmlNode;
             foreach (XmlNode node in xmlNodeList)
             {
-                xmlNode = node;
-                if ( (xmlNode.Name.Equals("SystemProperties", StringComparison.OrdinalIgnoreCase)) && (xmlNode.HasChildNodes) )
+                if ( (node.Name.Equals("SystemProperties", StringComparison.OrdinalIgnoreCase)) && (node.HasChildNodes) )
                 {
-                    foreach (XmlNode node2 in xmlNode.ChildNodes)
+                    foreach (XmlNode node2 in node.ChildNodes)
                     {
                         if (node2.NodeType == XmlNodeType.Element)
                         {
