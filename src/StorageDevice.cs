@@ -79,14 +79,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         /// <param name="val">der File-Directory als Xml-String</param>
         internal StorageDevice(string val)
         {
-            string[] s = val.Split(';');
-            m_Path = s[0].TrimEnd('/');
-            m_Type = (StorageType)Enum.Parse(typeof(StorageType), s[1], true);
-            if (s[2].Trim(' ').Equals("1"))
+            string[] fields = val.Split(';');
+            m_Path = fields[0].TrimEnd('/');
+            m_Type = (StorageType)Enum.Parse(typeof(StorageType), fields[1], true);
+            if (fields[2].Trim(' ').Equals("1"))
                 m_Enabled = true;
             else
                 m_Enabled = false;
-            if (s[3].Trim(' ').Equals("1"))
+            if (fields[3].Trim(' ').Equals("1"))
                 m_ReadOnly = true;
             else
                 m_ReadOnly = false;
