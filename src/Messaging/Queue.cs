@@ -28,12 +28,12 @@ int msglen;
 MemoryBuilder buf;
 data = Encoding.GetEncoding (1252).GetBytes (String.Concat (new string[] {"string;\"", message.Replace ("\"", "\"\""), "\""}));
 hdr = new IPCHeader ();
-hdr.msg_type = (byte)1;
-hdr.service = (byte)4;
+hdr.msg_type = (short)IPCMessageType.send;
+hdr.service = (byte)IPCService.Send;
 hdr.dipc_cmd = (byte)0;
-hdr.slotId = ((uint)(this.m_SlotID));
+hdr.slotId = this.m_SlotID;
 hdr.uas_uid = this.RCP.CID;
-hdr.ipc_msg_len = ((uint)(msglen = 444));
+hdr.ipc_msg_len = ((uint)(msglen = IPC.IPC_MAXMSGSIZE));
 if (data.Length > msglen)
 throw new ArgumentException ("message longer than " + msglen + " bytes", "message");
 buf = new MemoryBuilder (4096);
