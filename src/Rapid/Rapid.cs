@@ -272,7 +272,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 DRAVEVIO.Robotics.Paint.Logging.Log.Exception(ex);
             }
 
-            if (status == RobReturnCodes.SYS_CTRL_OK)
+            if (status == RobReturnCodes.SYS_CTRL_S_OK)
                 return values;
             else
                 return string.Empty;
