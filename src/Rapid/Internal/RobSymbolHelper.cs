@@ -61,7 +61,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             {
                 throw new Exception("DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RapidSymbolHelper::UnpackSymbolProperties(...): Unknown format (1)");
             }
-            int stringIdx = Int32.Parse(match.Groups["str_idx"].Value);
+            int version = Int32.Parse(match.Groups["str_idx"].Value);
 
             StringBuilder sb = new StringBuilder();
             sb.Append(url.Substring(url.LastIndexOf('/') + 1));
@@ -71,7 +71,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             sb.Append(extra);
             int i = 0;
 
-            symProp = RobSymbolFactory.Create(sb.ToString().Split(';'), stringIdx, ref i);
+            symProp = RobSymbolFactory.Create(sb.ToString().Split(';'), version, ref i);
             if (symProp is Record || symProp is RecordComponent || symProp is Atomic)
                 SymbolPropertiesCache.Add(url, symProp);
 
@@ -108,13 +108,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                         throw new RapFormatException("RapidSymbolHelper::SearchSymbols(...)", ExceptionType.Format, returnValue);
                     }
                 }
-                int idxStr = Int32.Parse(match.Groups["str_idx"].Value);
+                int version = Int32.Parse(match.Groups["str_idx"].Value);
                 returnValue = returnValue.Substring(returnValue.IndexOf(';', returnValue.IndexOf('#')) + 1);
                 last = match.Groups["Last"].Value.Equals("0") ? false : true;
                 string[] elements = returnValue.Split(';');
                 for (int i = 0; i < elements.Length - 1; )
                 {
-                    result.Add(RobSymbolFactory.Create(elements, idxStr, ref i));
+                    result.Add(RobSymbolFactory.Create(elements, version, ref i));
                     mark++;
                 }
             } while (!last);
