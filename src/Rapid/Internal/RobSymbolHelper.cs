@@ -129,12 +129,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         /// <param name="url">the url to find symbols 'under'</param>
         /// <param name="type">the type of the symbols to search for</param>
         /// <returns>A List of RobSymbolBase objects, or an empty list</returns>
-        public static List<RobSymbolBase> SeachSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl)
+        public static List<RobSymbolBase> SearchSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl)
         {
-            return SeachSymbols(rcp, url, type, robSearchMethod, contextUrl, SymbolType.Data, RobSymbolSearchOutput.All, string.Empty);
+            return SearchSymbols(rcp, url, type, robSearchMethod, contextUrl, SymbolType.Data, RobSymbolSearchOutput.All, string.Empty);
         }
 
-        public static List<RobSymbolBase> SeachSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl, SymbolType symbolType, RobSymbolSearchOutput robSymbolSearchOutput, string additionalOptions)
+        public static List<RobSymbolBase> SearchSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl, SymbolType symbolType, RobSymbolSearchOutput robSymbolSearchOutput, string additionalOptions)
         {
             StringBuilder sb = new StringBuilder();
             if (robSearchMethod != RobSymbolSearchMethod.Undefined)
