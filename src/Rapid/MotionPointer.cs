@@ -1,5 +1,6 @@
 using System;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
 
 
@@ -109,7 +110,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     Log.Exception(ex);
                 }
-                if (rc == 294912u)
+                if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
                     PositionData = UnpackPPPositionData(data);
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.Contracts;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Logging;
 
@@ -61,7 +62,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 }
                 
                 string[] tt = this.RCP.GetArray(this.Url, "Pallet", "-Pallet " + _index.ToString(), 0, -1,out rc); 
-                if (rc == 294912u)
+                if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
                     instructions = new PickListEntry[tt.Length];
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
@@ -121,7 +122,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     Log.Exception(ex);
                 }
-                if (rc == 294912u)
+                if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
                     PositionData = UnpackPPPositionData(rmdata);
                 }

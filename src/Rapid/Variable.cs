@@ -427,7 +427,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             //  Send the request and wait for the response.
             uint retCode = RCP.Get(urlBuilder.ToString(), "SymbolDecl", resUrl, out strSymbolDecl);
-            if (retCode != 294912u)
+            if (retCode != (uint)RAPIDErrors.RERR_OK)
             {
                 Log.Msg(Log.Severity.Error, this.GetType().ToString() + "GetSymbolDecl:: ReturnCode=" + retCode.ToString());
                 return new SymbolDecl();
