@@ -99,13 +99,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       get
       {
         if (this._items == null)
-          return (RecordVariable) null;
+          return null;
         foreach (RecordVariable recordVariable in this._items)
         {
           if (recordVariable.Name.ToLower() == name.ToLower())
             return recordVariable;
         }
-        return (RecordVariable) null;
+        return null;
       }
     }
 
@@ -114,8 +114,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       get
       {
         if (this._items == null)
-          return (RecordVariable) null;
-        return index < this._items.Count && index >= 0 ? this._items[index] : (RecordVariable) null;
+          return null;
+        return index < this._items.Count && index >= 0 ? this._items[index] : null;
       }
     }
 
@@ -148,7 +148,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public static List<string> SplitValue(string text)
     {
       List<string> stringList = new List<string>();
-      if (text.Length < 2 || (int) text[0] != (int) '[' || (int) text[text.Length - 1] != (int) ']')
+      if (text.Length < 2 || text[0] != '[' || text[text.Length - 1] != ']')
       {
         stringList.Add(text);
         return stringList;
@@ -160,24 +160,24 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         bool flag = false;
         for (int index = 0; index < text.Length; ++index)
         {
-          if ((int) text[index] == (int) ',' && !flag && num < 1)
+          if (text[index] == ',' && !flag && num < 1)
           {
             stringList.Add(text.Substring(0, index).Trim());
             text = text.Substring(index, text.Length - index);
-            if ((int) text[0] == (int) ',')
+            if (text[0] == ',')
               text = text.Substring(1);
             index = -1;
           }
-          else if ((int) text[index] == (int) '[' && !flag)
+          else if (text[index] == '[' && !flag)
             ++num;
-          else if ((int) text[index] == (int) ']' && !flag)
+          else if (text[index] == ']' && !flag)
             --num;
-          else if ((int) text[index] == (int) '"')
+          else if (text[index] == '"')
             flag = !flag;
         }
         if (text.Length > 0)
         {
-          if ((int) text[0] == (int) ',')
+          if (text[0] == ',')
             text = text.Substring(1);
           stringList.Add(text.Trim());
           text = string.Empty;
