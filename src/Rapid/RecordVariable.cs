@@ -26,8 +26,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       }
       try
       {
-        int num = this.m_DataType == null ? 0 : this.m_DataType.Count;
-        for (int index = 0; index < num; ++index)
+        int count = this.m_DataType == null ? 0 : this.m_DataType.Count;
+        for (int index = 0; index < count; ++index)
         {
           string key = this.m_DataType[index];
           if (!string.IsNullOrEmpty(key))
@@ -47,8 +47,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       }
       try
       {
-        string strValue = owner.Value;
-        this.SetValue(strValue);
+        this.SetValue(owner.Value);
       }
       catch (Exception ex)
       {
@@ -74,8 +73,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       }
       try
       {
-        int num = this.m_DataType == null ? 0 : this.m_DataType.Count;
-        for (int index = 0; index < num; ++index)
+        int count = this.m_DataType == null ? 0 : this.m_DataType.Count;
+        for (int index = 0; index < count; ++index)
         {
           string key = this.m_DataType[index];
           RecordVariable recordVariable = new RecordVariable(rapid, topReference, key, this.m_DataType[key].Name);
@@ -156,11 +155,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       text = text.Substring(1, text.Length - 2);
       while (text.Length > 0)
       {
-        int num = 0;
-        bool flag = false;
+        int depth = 0;
+        bool inQuotes = false;
         for (int index = 0; index < text.Length; ++index)
         {
-          if (text[index] == ',' && !flag && num < 1)
+          if (text[index] == ',' && !inQuotes && depth < 1)
           {
             stringList.Add(text.Substring(0, index).Trim());
             text = text.Substring(index, text.Length - index);
@@ -168,12 +167,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
               text = text.Substring(1);
             index = -1;
           }
-          else if (text[index] == '[' && !flag)
-            ++num;
-          else if (text[index] == ']' && !flag)
-            --num;
+          else if (text[index] == '[' && !inQuotes)
+            ++depth;
+          else if (text[index] == ']' && !inQuotes)
+            --depth;
           else if (text[index] == '"')
-            flag = !flag;
+            inQuotes = !inQuotes;
         }
         if (text.Length > 0)
         {
