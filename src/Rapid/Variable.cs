@@ -358,13 +358,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                if ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase).Type == RobSymbolType.Variable) 
+                if (RobSymbol.Type == RobSymbolType.Variable) 
                 {
-                    return ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase) as Robotics.Paint.Controller.IRC5.Rapid.Internal.Variable).ReadOnly > 0;
+                    return (RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.Variable).ReadOnly > 0;
                 }
-                if ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase).Type == RobSymbolType.Persistent)
+                if (RobSymbol.Type == RobSymbolType.Persistent)
                 {
-                    return ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase) as Robotics.Paint.Controller.IRC5.Rapid.Internal.Persistent).ReadOnly > 0;
+                    return (RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.Persistent).ReadOnly > 0;
                 }
                 return false;
             }
