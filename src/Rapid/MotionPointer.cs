@@ -76,8 +76,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 try
                 {
-                    ExecutionPointer.PPPositionData data = UnpackPPPositionData(msg.Data);
-                    PositionData = data;
+                    PositionData = UnpackPPPositionData(msg.Data);
                     this.m_Changed?.Invoke(this);
 
                 }

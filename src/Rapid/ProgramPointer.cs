@@ -75,8 +75,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 try
                 {
-                    ExecutionPointer.PPPositionData data = UnpackPPPositionData(msg.Data);
-                    PositionData = data;
+                    PositionData = UnpackPPPositionData(msg.Data);
                     if (m_Changed != null)
                     {
                         foreach (var handler in m_Changed.GetInvocationList())
@@ -243,9 +242,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             buf.Append(" -Module ");
             buf.Append(module);
             var data = String.Empty;
-            UInt32 rc = RCP.Set(Url, "PP", buf.ToString(), out data);
-
-            return rc;
+            return RCP.Set(Url, "PP", buf.ToString(), out data);
         }
 
         /// <summary>
@@ -273,9 +270,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             buf.Append("-Routine ");
             buf.Append(routine);
             var data = String.Empty;
-            UInt32 rc = RCP.Set(Url, "PP", buf.ToString(), out data);
-
-            return rc;
+            return RCP.Set(Url, "PP", buf.ToString(), out data);
         }
 
         /// <summary>
@@ -303,9 +298,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             buf.Append("-RoutineURL ");
             buf.Append(url);
             var data = String.Empty;
-            UInt32 rc = RCP.Set(Url, "PP", buf.ToString(), out data);
-
-            return rc;
+            return RCP.Set(Url, "PP", buf.ToString(), out data);
         }
 
         private char ToExLev(RobExecutionLevel exLev)

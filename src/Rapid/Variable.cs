@@ -434,9 +434,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
 
             string[] arSym = strSymbolDecl.Split(new char[] {' '});
-            SymbolDecl symDecl = new SymbolDecl(arSym);
-            
-            return symDecl;
+            return new SymbolDecl(arSym);
         }
 
 
