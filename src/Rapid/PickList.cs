@@ -38,9 +38,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal PickList(Task task, string picklistHead) : base(task.Url, task.RCP)
         {
             this.m_Instructions = null;
-            var ans = picklistHead.Split('#');
-            this.Name = ans[0];
-            this._index = int.Parse(ans[1]);
+            var fields = picklistHead.Split('#');
+            this.Name = fields[0];
+            this._index = int.Parse(fields[1]);
             this._pickListType = (RobPickListType)_index;
         }
 
@@ -61,10 +61,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     return instructions;
                 }
                 
-                string[] tt = this.RCP.GetArray(this.Url, "Pallet", "-Pallet " + _index.ToString(), 0, -1,out rc); 
+                string[] entries = this.RCP.GetArray(this.Url, "Pallet", "-Pallet " + _index.ToString(), 0, -1,out rc); 
                 if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
-                    instructions = new PickListEntry[tt.Length];
+                    instructions = new PickListEntry[entries.Length];
                 }
                 else
                 {
@@ -72,9 +72,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         "Instructions {get} returned error code : '" + rc + "'");
                     return null;
                 }
-                for (int i = 0; i < tt.Length; i++)
+                for (int i = 0; i < entries.Length; i++)
                 {
-                    instructions[i] = new PickListEntry(tt[i]);
+                    instructions[i] = new PickListEntry(entries[i]);
                 }
                 this.m_Instructions = instructions;
                 return instructions;

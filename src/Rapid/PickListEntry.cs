@@ -29,12 +29,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         internal PickListEntry(string pickListEntry)
         {
-            var ans = pickListEntry.Split('#');
-            this.PickListName = ans[0];
-            this.RapidName = ans[1];
-            this.Alt = int.Parse(ans[2]);
-            this.Type = int.Parse(ans[3]);
-            this.Keyword = int.Parse(ans[4]) == 1 ? true : false;
+            var fields = pickListEntry.Split('#');
+            this.PickListName = fields[0];
+            this.RapidName = fields[1];
+            this.Alt = int.Parse(fields[2]);
+            this.Type = int.Parse(fields[3]);
+            this.Keyword = int.Parse(fields[4]) == 1 ? true : false;
 
 
 
