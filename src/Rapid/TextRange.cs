@@ -4,7 +4,7 @@ using System.Text;
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
     /// <summary>
-    /// representation of a row and column
+    /// representation of a range of text, from a start to an end position
     /// </summary>
     public class TextRange
     {
@@ -122,13 +122,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 return false;
         }
 
-        public void Union(TextRange getRange)
+        public void Union(TextRange textRange)
         {
-            if (this.Start.CompareTo(getRange.Start) > 0)
-                this.Start = getRange.Start;
+            if (this.Start.CompareTo(textRange.Start) > 0)
+                this.Start = textRange.Start;
 
-            if (this.End.CompareTo(getRange.End) < 0)
-                this.End = getRange.End;
+            if (this.End.CompareTo(textRange.End) < 0)
+                this.End = textRange.End;
         }
 
         public bool Contains(TextPosition position)
