@@ -23,8 +23,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             int nSelpar = 0;
             UnpackRulesArgsHeader(arguments, ref nVersion, ref nNumArgs, ref nMark, ref bLast, ref nSelpar);
 
-            string[] strtmp = Regex.Split(arguments, " #");
-            if (strtmp.Length < 1)
+            string[] parts = Regex.Split(arguments, " #");
+            if (parts.Length < 1)
             {
                 Log.Msg(Log.Severity.Error, GetType().ToString() + "InstructionTemplate(instruction='" + instruction + "', arguments='" + arguments + "'");
                 return;
@@ -32,7 +32,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             for (int i = 0; i < nNumArgs; i++)
             {
-                m_lstArguments.Add(new InstructionTemplateArgument(this, nVersion, strtmp[i + 1]));
+                m_lstArguments.Add(new InstructionTemplateArgument(this, nVersion, parts[i + 1]));
             }
         }
 

@@ -94,12 +94,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             get
             {
                 SymbolType result = SymbolType.NoSymbol;
-                string tmp = _objtype.ToLower();
-                if (tmp.IndexOf("pers") != -1)
+                string objectType = _objtype.ToLower();
+                if (objectType.IndexOf("pers") != -1)
                     result |= SymbolType.Persistent;
-                if (tmp.IndexOf("const") != -1)
+                if (objectType.IndexOf("const") != -1)
                     result |= SymbolType.Constant;
-                if (tmp.IndexOf("var") != -1)
+                if (objectType.IndexOf("var") != -1)
                     result |= SymbolType.Variable;
 
                 return result;

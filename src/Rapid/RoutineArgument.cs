@@ -19,12 +19,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             // TextPosition of start and end, i.e startLine, startColumn and endLine, endColumn. 
             // {4624,5,4624,13}
-            string[] tmp = arguments[index].Substring(1, arguments[index].Length - 2).Split(',');
+            string[] positions = arguments[index].Substring(1, arguments[index].Length - 2).Split(',');
             index++;
-            if (tmp.Length == 4)
+            if (positions.Length == 4)
             {
-                TextPosition start = new TextPosition(int.Parse(tmp[0]), int.Parse(tmp[1]));
-                TextPosition end = new TextPosition(int.Parse(tmp[2]), int.Parse(tmp[3]));
+                TextPosition start = new TextPosition(int.Parse(positions[0]), int.Parse(positions[1]));
+                TextPosition end = new TextPosition(int.Parse(positions[2]), int.Parse(positions[3]));
                 TextRange = new TextRange(start, end);
             }
             if (_version == 2)

@@ -167,14 +167,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         {
             get
             {
-                string[] arrays = this.Url.Split('/');
-                if (arrays.Length == 2)
+                string[] segments = this.Url.Split('/');
+                if (segments.Length == 2)
                 {
                     return "T_ROB1";
                 }
-                if (arrays.Length > 1)
+                if (segments.Length > 1)
                 {
-                    return arrays[1];
+                    return segments[1];
                 }
                 return null;
             }
@@ -184,14 +184,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         {
             get
             {
-                string[] arrays = this.Url.Split('/');
-                if (arrays.Length == 2)
+                string[] segments = this.Url.Split('/');
+                if (segments.Length == 2)
                 {
                     return "BASE";
                 }
-                if (arrays.Length > 2)
+                if (segments.Length > 2)
                 {
-                    return arrays[2];
+                    return segments[2];
                 }
                 return null;
             }
