@@ -9,11 +9,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public class MotionPointer : ExecutionPointer
     {
         protected int m_nOldLine = -1;
-        private RobEventSubscription? m_robEventSubscription;
+        private RobEventSubscription m_robEventSubscription;
 
         #region events
 
-        private event Handler<ExecutionPointer>? m_Changed;
+        private event Handler<ExecutionPointer> m_Changed;
         public override event Handler<ExecutionPointer> Changed
         {
             add

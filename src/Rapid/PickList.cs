@@ -33,7 +33,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             internal set => this._name = value;
         }
 
-        private volatile PickListEntry[]? m_Instructions;
+        private volatile PickListEntry[] m_Instructions;
 
         internal PickList(Task task, string picklistHead) : base(task.Url, task.RCP)
         {
@@ -55,7 +55,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             get
             {
                 UInt32 rc;
-                PickListEntry[]? instructions = this.m_Instructions;
+                PickListEntry[] instructions = this.m_Instructions;
                 if (instructions != null)
                 {
                     return instructions;
@@ -88,7 +88,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public override bool Equals(object obj)
         {
             if (obj is PickList)
-                return (obj as PickList)!._index.Equals(this._index);
+                return (obj as PickList)._index.Equals(this._index);
             else
                 return base.Equals(obj);
         }

@@ -11,8 +11,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     public class ProgramPointer : ExecutionPointer
     {
-        protected event Handler<ExecutionPointer>? m_Changed;
-        private RobEventSubscription? m_robEventSubscription;
+        protected event Handler<ExecutionPointer> m_Changed;
+        private RobEventSubscription m_robEventSubscription;
         public override event Handler<ExecutionPointer> Changed
         {
             add
