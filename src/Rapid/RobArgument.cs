@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public override bool Equals(object obj)
     {
       RobArgument robArgument = obj as RobArgument;
-      return !(robArgument == (RobArgument) null) && this.ToString().Equals(robArgument.ToString());
+      return !(robArgument == null) && this.ToString().Equals(robArgument.ToString());
     }
 
     public override int GetHashCode()
