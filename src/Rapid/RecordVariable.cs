@@ -35,8 +35,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             string name = this.m_DataType[key].Name;
             if (!string.IsNullOrEmpty(name))
             {
-              RecordVariable recordVariable = new RecordVariable(rapid, this, key, name);
-              this._items.Add(recordVariable);
+              this._items.Add(new RecordVariable(rapid, this, key, name));
             }
           }
         }
@@ -77,8 +76,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         for (int index = 0; index < count; ++index)
         {
           string key = this.m_DataType[index];
-          RecordVariable recordVariable = new RecordVariable(rapid, topReference, key, this.m_DataType[key].Name);
-          this._items.Add(recordVariable);
+          this._items.Add(new RecordVariable(rapid, topReference, key, this.m_DataType[key].Name));
         }
       }
       catch (Exception ex)

@@ -115,8 +115,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         public bool IsMultiLine()
         {
-            int l = this.End.Line - this.Start.Line;
-            if (l > 0)
+            if (this.End.Line - this.Start.Line > 0)
                 return true;
             else
                 return false;

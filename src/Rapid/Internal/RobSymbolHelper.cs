@@ -67,8 +67,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             sb.Append(url.Substring(url.LastIndexOf('/') + 1));
             sb.Append(';');
             sb.Append(url.Replace("/" + rcp.Url, ""));
-            string extra = result.Substring(result.IndexOf(';'));
-            sb.Append(extra);
+            sb.Append(result.Substring(result.IndexOf(';')));
             int i = 0;
 
             symProp = RobSymbolFactory.Create(sb.ToString().Split(';'), version, ref i);
