@@ -212,7 +212,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 				try
 				{
 					if (_robSymbolDynamic != null)
-						return _robSymbolDynamic.GetValue("DatTyp");
+						return _robSymbolDynamic.GetValue(RobSymbolBase.NAME_OF_DATATYPE);
 					return string.Empty;
 				}
 				catch (Exception e)

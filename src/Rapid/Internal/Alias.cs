@@ -36,8 +36,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 this._arlType = int.Parse(robSymbols[index++]);
                 this._key = long.Parse(robSymbols[index++]);
                 this._refCount = 0;
-                base.values.Add("DatTyp", this._dataType);
-                base.values.Add("TypUrl", this._typeUrl);
+                base.values.Add(RobSymbolBase.NAME_OF_DATATYPE, this._dataType);
+                base.values.Add(RobSymbolBase.TYPURL, this._typeUrl);
             }
             catch (Exception exception)
             {

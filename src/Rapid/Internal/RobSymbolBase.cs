@@ -158,8 +158,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         internal string GetDataTypeUrl()
         {
-            if (this.values.ContainsKey("TypUrl"))
-                return this.values["TypUrl"];
+            if (this.values.ContainsKey(TYPURL))
+                return this.values[TYPURL];
             return null;
         }
 
