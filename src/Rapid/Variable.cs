@@ -93,8 +93,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 			{
 				lock (m_Lock)
 					m_Value = string.Empty;
-				Delegate[] d = this.m_OnValueChangedHandler.GetInvocationList();
-				foreach (Handler<Variable, string> handler in d)
+				Delegate[] handlers = this.m_OnValueChangedHandler.GetInvocationList();
+				foreach (Handler<Variable, string> handler in handlers)
 				{
 					try
 					{
