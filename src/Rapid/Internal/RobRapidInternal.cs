@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using pvt = DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 
