@@ -110,11 +110,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             if (m_robEventSubscription == null)
             {
-                String rmdata = String.Empty;
+                String data = String.Empty;
                 UInt32 rc = default;
                 try
                 {
-                    rc = RCP.Get(Url, "PPPosition", "-PPType PP -ExLev Current", out rmdata);
+                    rc = RCP.Get(Url, "PPPosition", "-PPType PP -ExLev Current", out data);
 
                 }
                 catch (Exception ex)
@@ -123,7 +123,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 }
                 if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
-                    PositionData = UnpackPPPositionData(rmdata);
+                    PositionData = UnpackPPPositionData(data);
                 }
                 else
                 {
