@@ -1,5 +1,6 @@
 using System;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
 
 
@@ -8,11 +9,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public class MotionPointer : ExecutionPointer
     {
         protected int m_nOldLine = -1;
-        private RobEventSubscription? m_robEventSubscription;
+        private RobEventSubscription m_robEventSubscription;
 
         #region events
 
-        private event Handler<ExecutionPointer>? m_Changed;
+        private event Handler<ExecutionPointer> m_Changed;
         public override event Handler<ExecutionPointer> Changed
         {
             add
@@ -75,8 +76,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 try
                 {
-                    ExecutionPointer.PPPositionData data = UnpackPPPositionData(msg.Data);
-                    PositionData = data;
+                    PositionData = UnpackPPPositionData(msg.Data);
                     this.m_Changed?.Invoke(this);
 
                 }
@@ -109,7 +109,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     Log.Exception(ex);
                 }
-                if (rc == 294912u)
+                if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
                     PositionData = UnpackPPPositionData(data);
                 }

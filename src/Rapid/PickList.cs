@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.Contracts;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Logging;
 
@@ -32,14 +33,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             internal set => this._name = value;
         }
 
-        private volatile PickListEntry[]? m_Instructions;
+        private volatile PickListEntry[] m_Instructions;
 
         internal PickList(Task task, string picklistHead) : base(task.Url, task.RCP)
         {
             this.m_Instructions = null;
-            var ans = picklistHead.Split('#');
-            this.Name = ans[0];
-            this._index = int.Parse(ans[1]);
+            var fields = picklistHead.Split('#');
+            this.Name = fields[0];
+            this._index = int.Parse(fields[1]);
             this._pickListType = (RobPickListType)_index;
         }
 
@@ -54,16 +55,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             get
             {
                 UInt32 rc;
-                PickListEntry[]? instructions = this.m_Instructions;
+                PickListEntry[] instructions = this.m_Instructions;
                 if (instructions != null)
                 {
                     return instructions;
                 }
                 
-                string[] tt = this.RCP.GetArray(this.Url, "Pallet", "-Pallet " + _index.ToString(), 0, -1,out rc); 
-                if (rc == 294912u)
+                string[] entries = this.RCP.GetArray(this.Url, "Pallet", "-Pallet " + _index.ToString(), 0, -1,out rc); 
+                if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
-                    instructions = new PickListEntry[tt.Length];
+                    instructions = new PickListEntry[entries.Length];
                 }
                 else
                 {
@@ -71,9 +72,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         "Instructions {get} returned error code : '" + rc + "'");
                     return null;
                 }
-                for (int i = 0; i < tt.Length; i++)
+                for (int i = 0; i < entries.Length; i++)
                 {
-                    instructions[i] = new PickListEntry(tt[i]);
+                    instructions[i] = new PickListEntry(entries[i]);
                 }
                 this.m_Instructions = instructions;
                 return instructions;
@@ -87,7 +88,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public override bool Equals(object obj)
         {
             if (obj is PickList)
-                return (obj as PickList)!._index.Equals(this._index);
+                return (obj as PickList)._index.Equals(this._index);
             else
                 return base.Equals(obj);
         }

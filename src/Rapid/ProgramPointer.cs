@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
@@ -10,8 +11,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     public class ProgramPointer : ExecutionPointer
     {
-        protected event Handler<ExecutionPointer>? m_Changed;
-        private RobEventSubscription? m_robEventSubscription;
+        protected event Handler<ExecutionPointer> m_Changed;
+        private RobEventSubscription m_robEventSubscription;
         public override event Handler<ExecutionPointer> Changed
         {
             add
@@ -74,8 +75,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 try
                 {
-                    ExecutionPointer.PPPositionData data = UnpackPPPositionData(msg.Data);
-                    PositionData = data;
+                    PositionData = UnpackPPPositionData(msg.Data);
                     if (m_Changed != null)
                     {
                         foreach (var handler in m_Changed.GetInvocationList())
@@ -110,20 +110,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             if (m_robEventSubscription == null)
             {
-                String rmdata = String.Empty;
+                String data = String.Empty;
                 UInt32 rc = default;
                 try
                 {
-                    rc = RCP.Get(Url, "PPPosition", "-PPType PP -ExLev Current", out rmdata);
+                    rc = RCP.Get(Url, "PPPosition", "-PPType PP -ExLev Current", out data);
 
                 }
                 catch (Exception ex)
                 {
                     Log.Exception(ex);
                 }
-                if (rc == 294912u)
+                if (rc == (uint)RAPIDErrors.RERR_OK)
                 {
-                    PositionData = UnpackPPPositionData(rmdata);
+                    PositionData = UnpackPPPositionData(data);
                 }
                 else
                 {
@@ -242,9 +242,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             buf.Append(" -Module ");
             buf.Append(module);
             var data = String.Empty;
-            UInt32 rc = RCP.Set(Url, "PP", buf.ToString(), out data);
-
-            return rc;
+            return RCP.Set(Url, "PP", buf.ToString(), out data);
         }
 
         /// <summary>
@@ -272,9 +270,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             buf.Append("-Routine ");
             buf.Append(routine);
             var data = String.Empty;
-            UInt32 rc = RCP.Set(Url, "PP", buf.ToString(), out data);
-
-            return rc;
+            return RCP.Set(Url, "PP", buf.ToString(), out data);
         }
 
         /// <summary>
@@ -302,9 +298,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             buf.Append("-RoutineURL ");
             buf.Append(url);
             var data = String.Empty;
-            UInt32 rc = RCP.Set(Url, "PP", buf.ToString(), out data);
-
-            return rc;
+            return RCP.Set(Url, "PP", buf.ToString(), out data);
         }
 
         private char ToExLev(RobExecutionLevel exLev)

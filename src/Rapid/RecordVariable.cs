@@ -26,8 +26,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       }
       try
       {
-        int num = this.m_DataType == null ? 0 : this.m_DataType.Count;
-        for (int index = 0; index < num; ++index)
+        int count = this.m_DataType == null ? 0 : this.m_DataType.Count;
+        for (int index = 0; index < count; ++index)
         {
           string key = this.m_DataType[index];
           if (!string.IsNullOrEmpty(key))
@@ -35,8 +35,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             string name = this.m_DataType[key].Name;
             if (!string.IsNullOrEmpty(name))
             {
-              RecordVariable recordVariable = new RecordVariable(rapid, this, key, name);
-              this._items.Add(recordVariable);
+              this._items.Add(new RecordVariable(rapid, this, key, name));
             }
           }
         }
@@ -47,8 +46,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       }
       try
       {
-        string strValue = owner.Value;
-        this.SetValue(strValue);
+        this.SetValue(owner.Value);
       }
       catch (Exception ex)
       {
@@ -74,12 +72,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       }
       try
       {
-        int num = this.m_DataType == null ? 0 : this.m_DataType.Count;
-        for (int index = 0; index < num; ++index)
+        int count = this.m_DataType == null ? 0 : this.m_DataType.Count;
+        for (int index = 0; index < count; ++index)
         {
           string key = this.m_DataType[index];
-          RecordVariable recordVariable = new RecordVariable(rapid, topReference, key, this.m_DataType[key].Name);
-          this._items.Add(recordVariable);
+          this._items.Add(new RecordVariable(rapid, topReference, key, this.m_DataType[key].Name));
         }
       }
       catch (Exception ex)
@@ -99,13 +96,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       get
       {
         if (this._items == null)
-          return (RecordVariable) null;
+          return null;
         foreach (RecordVariable recordVariable in this._items)
         {
           if (recordVariable.Name.ToLower() == name.ToLower())
             return recordVariable;
         }
-        return (RecordVariable) null;
+        return null;
       }
     }
 
@@ -114,8 +111,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       get
       {
         if (this._items == null)
-          return (RecordVariable) null;
-        return index < this._items.Count && index >= 0 ? this._items[index] : (RecordVariable) null;
+          return null;
+        return index < this._items.Count && index >= 0 ? this._items[index] : null;
       }
     }
 
@@ -148,7 +145,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public static List<string> SplitValue(string text)
     {
       List<string> stringList = new List<string>();
-      if (text.Length < 2 || (int) text[0] != (int) '[' || (int) text[text.Length - 1] != (int) ']')
+      if (text.Length < 2 || text[0] != '[' || text[text.Length - 1] != ']')
       {
         stringList.Add(text);
         return stringList;
@@ -156,28 +153,28 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       text = text.Substring(1, text.Length - 2);
       while (text.Length > 0)
       {
-        int num = 0;
-        bool flag = false;
+        int depth = 0;
+        bool inQuotes = false;
         for (int index = 0; index < text.Length; ++index)
         {
-          if ((int) text[index] == (int) ',' && !flag && num < 1)
+          if (text[index] == ',' && !inQuotes && depth < 1)
           {
             stringList.Add(text.Substring(0, index).Trim());
             text = text.Substring(index, text.Length - index);
-            if ((int) text[0] == (int) ',')
+            if (text[0] == ',')
               text = text.Substring(1);
             index = -1;
           }
-          else if ((int) text[index] == (int) '[' && !flag)
-            ++num;
-          else if ((int) text[index] == (int) ']' && !flag)
-            --num;
-          else if ((int) text[index] == (int) '"')
-            flag = !flag;
+          else if (text[index] == '[' && !inQuotes)
+            ++depth;
+          else if (text[index] == ']' && !inQuotes)
+            --depth;
+          else if (text[index] == '"')
+            inQuotes = !inQuotes;
         }
         if (text.Length > 0)
         {
-          if ((int) text[0] == (int) ',')
+          if (text[0] == ',')
             text = text.Substring(1);
           stringList.Add(text.Trim());
           text = string.Empty;

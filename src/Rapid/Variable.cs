@@ -93,8 +93,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 			{
 				lock (m_Lock)
 					m_Value = string.Empty;
-				Delegate[] d = this.m_OnValueChangedHandler.GetInvocationList();
-				foreach (Handler<Variable, string> handler in d)
+				Delegate[] handlers = this.m_OnValueChangedHandler.GetInvocationList();
+				foreach (Handler<Variable, string> handler in handlers)
 				{
 					try
 					{
@@ -212,7 +212,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 				try
 				{
 					if (_robSymbolDynamic != null)
-						return _robSymbolDynamic.GetValue("DatTyp");
+						return _robSymbolDynamic.GetValue(RobSymbolBase.NAME_OF_DATATYPE);
 					return string.Empty;
 				}
 				catch (Exception e)
@@ -358,13 +358,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                if ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase).Type == RobSymbolType.Variable) 
+                if (RobSymbol.Type == RobSymbolType.Variable) 
                 {
-                    return ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase) as Robotics.Paint.Controller.IRC5.Rapid.Internal.Variable).ReadOnly > 0;
+                    return (RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.Variable).ReadOnly > 0;
                 }
-                if ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase).Type == RobSymbolType.Persistent)
+                if (RobSymbol.Type == RobSymbolType.Persistent)
                 {
-                    return ((RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.RobSymbolBase) as Robotics.Paint.Controller.IRC5.Rapid.Internal.Persistent).ReadOnly > 0;
+                    return (RobSymbol as Robotics.Paint.Controller.IRC5.Rapid.Internal.Persistent).ReadOnly > 0;
                 }
                 return false;
             }
@@ -427,16 +427,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             //  Send the request and wait for the response.
             uint retCode = RCP.Get(urlBuilder.ToString(), "SymbolDecl", resUrl, out strSymbolDecl);
-            if (retCode != 294912u)
+            if (retCode != (uint)RAPIDErrors.RERR_OK)
             {
                 Log.Msg(Log.Severity.Error, this.GetType().ToString() + "GetSymbolDecl:: ReturnCode=" + retCode.ToString());
                 return new SymbolDecl();
             }
 
             string[] arSym = strSymbolDecl.Split(new char[] {' '});
-            SymbolDecl symDecl = new SymbolDecl(arSym);
-            
-            return symDecl;
+            return new SymbolDecl(arSym);
         }
 
 

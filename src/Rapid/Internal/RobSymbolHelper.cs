@@ -44,7 +44,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 {
                     hr = rcp.Get(baseUrl, "SymbolProperties", url.Substring(rapidPos), out result);
                 }
-                if (hr != 0x048000)
+                if (hr != (uint)RAPIDErrors.RERR_OK)
                 {
                     Log.Msg(Log.Severity.Warning, String.Format("DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal.RapidSymbolHelper::GetSymbolProperties(...): Symbol url='{0}' not found.", url));
                     return null;
@@ -61,17 +61,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             {
                 throw new Exception("DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RapidSymbolHelper::UnpackSymbolProperties(...): Unknown format (1)");
             }
-            int stringIdx = Int32.Parse(match.Groups["str_idx"].Value);
+            int version = Int32.Parse(match.Groups["str_idx"].Value);
 
             StringBuilder sb = new StringBuilder();
             sb.Append(url.Substring(url.LastIndexOf('/') + 1));
             sb.Append(';');
             sb.Append(url.Replace("/" + rcp.Url, ""));
-            string extra = result.Substring(result.IndexOf(';'));
-            sb.Append(extra);
+            sb.Append(result.Substring(result.IndexOf(';')));
             int i = 0;
 
-            symProp = RobSymbolFactory.Create(sb.ToString().Split(';'), stringIdx, ref i);
+            symProp = RobSymbolFactory.Create(sb.ToString().Split(';'), version, ref i);
             if (symProp is Record || symProp is RecordComponent || symProp is Atomic)
                 SymbolPropertiesCache.Add(url, symProp);
 
@@ -95,7 +94,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             do
             {
                 uint hr = rcp.Get(url, "SearchSymbols", mark + " -1 " + expression, out returnValue);
-                if (hr != 0x048000)
+                if (hr != (uint)RAPIDErrors.RERR_OK)
                     return result;
 
                 // formatted like {mark};{noelts};{more};#{str_idx}; or {output};{mark};{noelts};{more};#{str_idx}
@@ -108,13 +107,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                         throw new RapFormatException("RapidSymbolHelper::SearchSymbols(...)", ExceptionType.Format, returnValue);
                     }
                 }
-                int idxStr = Int32.Parse(match.Groups["str_idx"].Value);
+                int version = Int32.Parse(match.Groups["str_idx"].Value);
                 returnValue = returnValue.Substring(returnValue.IndexOf(';', returnValue.IndexOf('#')) + 1);
                 last = match.Groups["Last"].Value.Equals("0") ? false : true;
                 string[] elements = returnValue.Split(';');
                 for (int i = 0; i < elements.Length - 1; )
                 {
-                    result.Add(RobSymbolFactory.Create(elements, idxStr, ref i));
+                    result.Add(RobSymbolFactory.Create(elements, version, ref i));
                     mark++;
                 }
             } while (!last);
@@ -129,12 +128,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         /// <param name="url">the url to find symbols 'under'</param>
         /// <param name="type">the type of the symbols to search for</param>
         /// <returns>A List of RobSymbolBase objects, or an empty list</returns>
-        public static List<RobSymbolBase> SeachSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl)
+        public static List<RobSymbolBase> SearchSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl)
         {
-            return SeachSymbols(rcp, url, type, robSearchMethod, contextUrl, SymbolType.Data, RobSymbolSearchOutput.All, string.Empty);
+            return SearchSymbols(rcp, url, type, robSearchMethod, contextUrl, SymbolType.Data, RobSymbolSearchOutput.All, string.Empty);
         }
 
-        public static List<RobSymbolBase> SeachSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl, SymbolType symbolType, RobSymbolSearchOutput robSymbolSearchOutput, string additionalOptions)
+        public static List<RobSymbolBase> SearchSymbols(RobotCommunicationProtocol rcp, string url, string type, RobSymbolSearchMethod robSearchMethod, string contextUrl, SymbolType symbolType, RobSymbolSearchOutput robSymbolSearchOutput, string additionalOptions)
         {
             StringBuilder sb = new StringBuilder();
             if (robSearchMethod != RobSymbolSearchMethod.Undefined)
