@@ -97,9 +97,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if (rsd != null)
             {
                 SetName(rsd.Name);
-                if (rsd.GetValue("DatTyp") != "N/A")
+                if (rsd.GetValue(RobSymbolBase.NAME_OF_DATATYPE) != "N/A")
                 {
-                    m_strDataType = rsd.GetValue("DatTyp");
+                    m_strDataType = rsd.GetValue(RobSymbolBase.NAME_OF_DATATYPE);
                 }
             }
         }
@@ -132,7 +132,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 List<RobSymbolBase> items = m_Rapid.GetRecordComponents(m_rsd.Url);
                 foreach (RobSymbolBase rsd in items)
                 {
-                    itemArrayList.Insert(0, new DataType.ItemInstance(rsd.Name, rsd.GetValue("DatTyp")));
+                    itemArrayList.Insert(0, new DataType.ItemInstance(rsd.Name, rsd.GetValue(RobSymbolBase.NAME_OF_DATATYPE)));
                 }
                 m_Items = itemArrayList.ToArray();
                 return m_Items;
