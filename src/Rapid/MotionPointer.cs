@@ -1,6 +1,5 @@
 using System;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
-using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
 
 
@@ -109,7 +108,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     Log.Exception(ex);
                 }
-                if (rc == (uint)RAPIDErrors.RERR_OK)
+                if (rc == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     PositionData = UnpackPPPositionData(data);
                 }

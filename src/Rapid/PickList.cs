@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.Contracts;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
-using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Logging;
 
@@ -62,7 +61,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 }
                 
                 string[] entries = this.RCP.GetArray(this.Url, "Pallet", "-Pallet " + _index.ToString(), 0, -1,out rc); 
-                if (rc == (uint)RAPIDErrors.RERR_OK)
+                if (rc == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     instructions = new PickListEntry[entries.Length];
                 }

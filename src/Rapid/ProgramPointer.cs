@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
-using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
@@ -121,7 +120,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     Log.Exception(ex);
                 }
-                if (rc == (uint)RAPIDErrors.RERR_OK)
+                if (rc == RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     PositionData = UnpackPPPositionData(data);
                 }

@@ -427,7 +427,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             //  Send the request and wait for the response.
             uint retCode = RCP.Get(urlBuilder.ToString(), "SymbolDecl", resUrl, out strSymbolDecl);
-            if (retCode != (uint)RAPIDErrors.RERR_OK)
+            if (retCode != RobReturnCodes.SYS_CTRL_S_OK)
             {
                 Log.Msg(Log.Severity.Error, this.GetType().ToString() + "GetSymbolDecl:: ReturnCode=" + retCode.ToString());
                 return new SymbolDecl();

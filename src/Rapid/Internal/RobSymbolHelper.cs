@@ -44,7 +44,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 {
                     hr = rcp.Get(baseUrl, "SymbolProperties", url.Substring(rapidPos), out result);
                 }
-                if (hr != (uint)RAPIDErrors.RERR_OK)
+                if (hr != RobReturnCodes.SYS_CTRL_S_OK)
                 {
                     Log.Msg(Log.Severity.Warning, String.Format("DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal.RapidSymbolHelper::GetSymbolProperties(...): Symbol url='{0}' not found.", url));
                     return null;
@@ -94,7 +94,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             do
             {
                 uint hr = rcp.Get(url, "SearchSymbols", mark + " -1 " + expression, out returnValue);
-                if (hr != (uint)RAPIDErrors.RERR_OK)
+                if (hr != RobReturnCodes.SYS_CTRL_S_OK)
                     return result;
 
                 // formatted like {mark};{noelts};{more};#{str_idx}; or {output};{mark};{noelts};{more};#{str_idx}
